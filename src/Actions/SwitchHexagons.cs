@@ -1,0 +1,112 @@
+namespace Actions
+{
+using System.Collections.Generic;
+using Common;
+using valdetix;
+using Playground.Hexagons;
+using UnityEngine;
+using Units;
+
+/// <summary>
+/// Swaps two hexagons' positions, spawn flags and owners. Either the units move along with their
+/// tiles, or they stay on the spots and change tiles.
+/// </summary>
+public class SwitchHexagons : GameCtrl.GCAction
+{
+	private bool _attachementsIncluded;
+
+	private Hexagon _hexA;
+
+	private Hexagon _hexB;
+
+	public SwitchHexagons(Hexagon hexA, Hexagon hexB, bool attachementsIncluded)
+	{
+		this.ExecuteImmediately = true;
+		this._attachementsIncluded = attachementsIncluded;
+		this._hexA = hexA;
+		this._hexB = hexB;
+	}
+
+	public SwitchHexagons(Hexagon hexA, bool attachementsIncluded)
+	{
+		this.ExecuteImmediately = true;
+		this._attachementsIncluded = attachementsIncluded;
+		this._hexA = hexA;
+		this._hexB = null;
+	}
+
+	public override GameCtrl.GCResult DoActionBeforeCoroutine(GameCtrl controller)
+	{
+		if (this._hexB == null)
+		{
+			// With no second hexagon given, a free normal hexagon is picked when the action runs.
+			this._hexB = GameController.Get().Playground.GetNormalFreeHexagon(true, false);
+		}
+		List<Hexagon> list = new List<Hexagon>();
+		bool isSpawnPoint = this._hexA.Definition.IsSpawnPoint;
+		int playerId = this._hexA.Definition.PlayerId;
+		this._hexA.Definition.IsSpawnPoint = this._hexB.Definition.IsSpawnPoint;
+		this._hexA.Definition.PlayerId = this._hexB.Definition.PlayerId;
+		this._hexB.Definition.IsSpawnPoint = isSpawnPoint;
+		this._hexB.Definition.PlayerId = playerId;
+		// Old neighbours are collected before the move, so they can rebuild links that point at
+		// stale positions.
+		for (int i = 0; i < this._hexB.NeighborsHexagons.Count; i++)
+		{
+			list.Add(this._hexB.NeighborsHexagons[i]);
+		}
+		for (int j = 0; j < this._hexA.NeighborsHexagons.Count; j++)
+		{
+			list.Add(this._hexA.NeighborsHexagons[j]);
+		}
+		Vector3 position = this._hexB.transform.position;
+		this._hexB.transform.position = this._hexA.transform.position;
+		this._hexA.transform.position = position;
+		if (this._attachementsIncluded)
+		{
+			// With attachments included, each unit follows its own hexagon to that hexagon's new
+			// position.
+			for (int k = 0; k < this._hexA.AttachedUnits.Count; k++)
+			{
+				this._hexA.AttachedUnits[k].MoveToHexagon(this._hexA);
+			}
+			for (int l = 0; l < this._hexB.AttachedUnits.Count; l++)
+			{
+				this._hexB.AttachedUnits[l].MoveToHexagon(this._hexB);
+			}
+		}
+		else
+		{
+			// The lists are copied first, because MoveToHexagon may change AttachedUnits while the
+			// loop walks over it.
+			List<Unit> list2 = this.CreateCopyOfAttachementsList(this._hexA.AttachedUnits);
+			List<Unit> list3 = this.CreateCopyOfAttachementsList(this._hexB.AttachedUnits);
+			for (int m = 0; m < list2.Count; m++)
+			{
+				list2[m].MoveToHexagon(this._hexB);
+			}
+			for (int n = 0; n < list3.Count; n++)
+			{
+				list3[n].MoveToHexagon(this._hexA);
+			}
+		}
+		for (int num = 0; num < list.Count; num++)
+		{
+			list[num].FindNeighbors();
+		}
+		this._hexA.FindNeighbors();
+		this._hexB.FindNeighbors();
+		return null;
+	}
+
+	private List<Unit> CreateCopyOfAttachementsList(List<Unit> origin)
+	{
+		List<Unit> list = new List<Unit>();
+		for (int i = 0; i < origin.Count; i++)
+		{
+			list.Add(origin[i]);
+		}
+		return list;
+	}
+}
+}

@@ -1,0 +1,8 @@
+namespace UI.MainMenu {
+
+	using UnityEngine;
+	using valdetix;
+
+	public class LevelButton : MonoBehaviourExtend {
+	}
+}

@@ -1,0 +1,10 @@
+namespace UI.MainMenu {
+
+	using UnityEngine;
+	using valdetix;
+
+	public class MainMenuEditor : MonoBehaviourExtend {
+
+
+	}
+}
