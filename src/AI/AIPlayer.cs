@@ -11,7 +11,6 @@ using Units.Collectables;
 using Actions.Targeted;
 using System.Linq;
 using Touches;
-using UI.Dialogs;
 
 namespace AI
 {

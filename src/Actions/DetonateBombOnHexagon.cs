@@ -37,7 +37,7 @@ namespace Actions{
 			Character.MovementDirectionData movementData = Character.GetAnimationTriggerName(_character, direction);
             if (movementData.TurnToCam != string.Empty)
             {
-                _character.SetUnitAnimationTrigger(movementData.TurnToCam);
+                _character.SetUnitAnimationTrigger(movementData.TurnToCam, false);
             }
 
             // Waits a frame so the animator picks up the turn trigger before the idle check.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Common;
 using UnityEngine;
 using valdetix;
-using Helpers;
 
 namespace Actions
 {

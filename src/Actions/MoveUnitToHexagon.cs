@@ -62,9 +62,9 @@ namespace Actions{
 
                     if (enemy != null && enemy.PlayerId != character.PlayerId && enemy.HasShield) {
                         if (!enemy.IsFreezed && enemy.HasBomb){
-                            enemy.SetUnitAnimationTrigger("Defence_0WithBomb");   
+                            enemy.SetUnitAnimationTrigger("Defence_0WithBomb", false);   
                         } else if (!enemy.IsFreezed ) {
-                            enemy.SetUnitAnimationTrigger("Defence_0");    
+                            enemy.SetUnitAnimationTrigger("Defence_0", false);    
                         }
                         interruptMovement = true;
                     }

@@ -38,11 +38,11 @@ public class PlayersCtrlPlayerChanged : GameCtrl.GCAction
 		{
 			if (list[i].IsInSitting())
 			{
-				list[i].SetUnitAnimationTrigger("SitToIdle");
+				list[i].SetUnitAnimationTrigger("SitToIdle", false);
 			}
 			else if (list[i].IsInSayHello())
 			{
-				list[i].SetUnitAnimationTrigger("CancelSayHello");
+				list[i].SetUnitAnimationTrigger("CancelSayHello", false);
 			}
 			list[i].BackFromHighlightMaterialToNormal();
 		}

@@ -66,7 +66,7 @@ public class ShuffleCharactersOnStart : GameCtrl.GCAction
 		// from the queue, not inside this coroutine.
 		while (activeCharacter != null)
 		{
-			moveToHexagon = new MoveUnitToHexagon(activeCharacter);
+			moveToHexagon = new MoveUnitToHexagon(activeCharacter, null, null, false);
 			moveToHexagon.FindActualFreeHexagon = true;
 			GameCtrl.Push(moveToHexagon);
 			targetedCharacters.Remove(activeCharacter);

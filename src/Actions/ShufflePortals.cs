@@ -5,7 +5,6 @@ using Common;
 using valdetix;
 using Playground.Hexagons;
 using UnityEngine;
-using Utils;
 
 /// <summary>
 /// Swaps each portal with a random free normal hexagon. Positions, spawn flags and owner ids are

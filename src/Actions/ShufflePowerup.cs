@@ -23,7 +23,7 @@ public class ShufflePowerup : GameCtrl.GCAction
 	{
 		// The (false, true) flags differ from the ones SwitchHexagons uses, (true, false).
 		Hexagon hexagonScript = GameController.Get().Playground.GetNormalFreeHexagon(false, true);
-		MoveUnitToHexagon action = new MoveUnitToHexagon(_powerup, hexagonScript);
+		MoveUnitToHexagon action = new MoveUnitToHexagon(_powerup, hexagonScript, null, false);
 		GameCtrl.Push(action);
 		return null;
 	}

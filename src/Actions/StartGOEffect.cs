@@ -105,7 +105,7 @@ public class StartGOEffect : GameCtrl.GCAction
 		_effectObj.transform.localPosition = position;
 		// The effect is kept inactive until StartEffect, so it does not play at construction time.
 		_effectObj.SetActive(false);
-		Tools.RemoveCloneFromName(_effectObj);
+		valdetix.Utils.Tools.RemoveCloneFromName(_effectObj);
 		_effectScript = _effectObj.GetComponent<GOEffect>();
 		_effectScript.ApplyEffectData(data);
 		if (GameController.Get() != null)

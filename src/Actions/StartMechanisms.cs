@@ -63,7 +63,7 @@ public class StartMechanisms : GameCtrl.GCAction
 			RotatorMechanism rotator = rotators[0];
 			// PLAYER_CHANGE mechanisms start only when the player changed, while IMMEDIATELY ones
 			// always start. Each one is waited for even if it did not start.
-			if ((rotator.StartingType == Mechanism.StartingEventType.PLAYER_CHANGE && _playerChanged) || rotator.StartingType == Mechanism.StartingEventType.IMMEDIATELY)
+			if ((rotator.StartingType == Mechanism.StartingEventType.PLAYER_CHANGE && _playerChanged) || rotator.StartingType == Mechanism.StartingEventType.PLAYER_MOVE)
 			{
 				rotator.StartMechanism();
 			}
@@ -78,7 +78,7 @@ public class StartMechanisms : GameCtrl.GCAction
 		while (lifts.Count > 0)
 		{
 			LiftMechanism lift = lifts[0];
-			if ((lift.StartingType == Mechanism.StartingEventType.PLAYER_CHANGE && _playerChanged) || lift.StartingType == Mechanism.StartingEventType.IMMEDIATELY)
+			if ((lift.StartingType == Mechanism.StartingEventType.PLAYER_CHANGE && _playerChanged) || lift.StartingType == Mechanism.StartingEventType.PLAYER_MOVE)
 			{
 				lift.StartMechanism();
 			}

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using valdetix; using valdetix.GameCtrl;
+using valdetix; using static valdetix.GameCtrl; using GCController = valdetix.GameCtrl; // GCController/GCAction/GCResult: old names of GameCtrl and its nested types
 using Common;
 using Units;
 using Units.Characters;
@@ -97,7 +97,7 @@ namespace Actions
 					Twister.Data data = new Twister.Data(targetsCopy);
 
 					StartGOEffect startGoe = new StartGOEffect("GOE_Twister", GameObject.Find("GObjects").transform, (Owner as MonoBehaviour).transform.position, data as GOEffect.EffectData);
-					valdetix.GameCtrl.GCController.Push(startGoe);
+					valdetix.GameCtrl.Push(startGoe);
 					StartGOEffectResult result = startGoe.Result as StartGOEffectResult;
 					Twister twister = result.EffectObject.GetComponent<Twister>();
 

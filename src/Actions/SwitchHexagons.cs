@@ -68,11 +68,11 @@ public class SwitchHexagons : GameCtrl.GCAction
 			// position.
 			for (int k = 0; k < this._hexA.AttachedUnits.Count; k++)
 			{
-				this._hexA.AttachedUnits[k].MoveToHexagon(this._hexA);
+				this._hexA.AttachedUnits[k].MoveToHexagon(this._hexA, true);
 			}
 			for (int l = 0; l < this._hexB.AttachedUnits.Count; l++)
 			{
-				this._hexB.AttachedUnits[l].MoveToHexagon(this._hexB);
+				this._hexB.AttachedUnits[l].MoveToHexagon(this._hexB, true);
 			}
 		}
 		else
@@ -83,11 +83,11 @@ public class SwitchHexagons : GameCtrl.GCAction
 			List<Unit> list3 = this.CreateCopyOfAttachementsList(this._hexB.AttachedUnits);
 			for (int m = 0; m < list2.Count; m++)
 			{
-				list2[m].MoveToHexagon(this._hexB);
+				list2[m].MoveToHexagon(this._hexB, true);
 			}
 			for (int n = 0; n < list3.Count; n++)
 			{
-				list3[n].MoveToHexagon(this._hexA);
+				list3[n].MoveToHexagon(this._hexA, true);
 			}
 		}
 		for (int num = 0; num < list.Count; num++)

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using valdetix; using valdetix.GameCtrl;
+using valdetix; using static valdetix.GameCtrl; using GCController = valdetix.GameCtrl; // GCController/GCAction/GCResult: old names of GameCtrl and its nested types
 using Common;
 using Units;
 using Units.Characters;

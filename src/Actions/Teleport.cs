@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using valdetix; using valdetix.GameCtrl;
+using valdetix; using static valdetix.GameCtrl; using GCController = valdetix.GameCtrl; // GCController/GCAction/GCResult: old names of GameCtrl and its nested types
 using Common;
 using Playground.Hexagons;
 using GOE;
@@ -30,7 +30,7 @@ namespace Actions
 				{
 					// Only empty plain tiles are highlighted and offered, so the owner can never
 					// land on an occupied or special tile.
-					if (hexagons[i].Definition.HexagonType == HexagonDefinition.Type.Hex_Plain && hexagons[i].AttachedUnits.Count == 0) {
+					if (hexagons[i].Definition.HexagonType == Hexagon.HexagonType.NORMAL && hexagons[i].AttachedUnits.Count == 0) {
 						hexagons[i].SetIsTargeted(true, "Highlight");
 						AvailableTargets.Add (hexagons[i]);
 					}
@@ -77,7 +77,7 @@ namespace Actions
 				for (int i = 0; i < Targets.Count; i++) 
 				{
 					hexagon = Targets[i] as Playground.Hexagons.Hexagon;
-					valdetix.GameCtrl.GCController.Push(new StartSfx("Spring_Use"));
+					valdetix.GameCtrl.Push(new StartSfx("Spring_Use"));
 					Owner.JumpToHexagon(hexagon);
 
 					while (Owner.IsMoving) {

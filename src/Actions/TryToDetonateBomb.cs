@@ -1,5 +1,5 @@
 using UnityEngine;
-using valdetix; using valdetix.GameCtrl;
+using valdetix; using static valdetix.GameCtrl; using GCController = valdetix.GameCtrl; // GCController/GCAction/GCResult: old names of GameCtrl and its nested types
 using Common;
 
 using Playground.Hexagons;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using valdetix; using valdetix.GameCtrl;
+using valdetix; using static valdetix.GameCtrl; using GCController = valdetix.GameCtrl; // GCController/GCAction/GCResult: old names of GameCtrl and its nested types
 
 namespace Actions
 {

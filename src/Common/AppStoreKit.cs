@@ -6,7 +6,6 @@ using System.Collections.Generic;
 
 using valdetix;
 using valdetix.Sys;
-using Sys.Msg;
 using UI;
 
 namespace Common

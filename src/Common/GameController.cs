@@ -1,6 +1,5 @@
 using UnityEngine;
 using valdetix;
-using P31RestKit;
 
 using Common;
 using Playground;
@@ -52,7 +51,7 @@ namespace Common {
 		private static List<HexArrows> _arrowsHexagonsScripts = null;
 		private static GameController _instance = null;
 
-		private PlayArea.IslandType _islandType = PlayArea.IslandType.FOREST;
+		private PlayArea.IslandType _islandType = PlayArea.IslandType.GREEN;
 		private LevelsList.LevelInfo _levelInfo = null;
 		private List<Character> _characters = null;  // potreba pro: deaktivace vsech charakteru na zacatku, focus kamery na sudeho charakteru
 		private GameObject _bombsContainer = null;
@@ -423,7 +422,7 @@ namespace Common {
 					hits = 3;
 				}
 
-				this.GameUICtrl.HealthBars[i].SetHitsCount(bombsCounts[this.GameUICtrl.HealthBars[i].PlayerId]);
+				this.GameUICtrl.HealthBars[i].SetHitsCount(hits); // was the uncapped bombsCounts entry
 
 				// A player who starts with no active bomb gets no health bar.
 				if(hits == 0) {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Playground.PlayArea;
+using static Playground.PlayArea;
 
 namespace Common
 {

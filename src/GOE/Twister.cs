@@ -92,13 +92,13 @@ namespace GOE {
 			// caller's list.
 			_targetedCharacters.RemoveAt(0);
 
-			var hexagon = Common.GameController.RandomizedNormalFreeHexagon();
+			var hexagon = Common.GameController.RandomizedNormalFreeHexagon(false, false);
 			// Keeps drawing until the tile has no attached units; this never ends if no such tile
 			// exists.
 			while (
 				hexagon.AttachedUnits.Count > 0
 			) {
-				hexagon = Common.GameController.RandomizedNormalFreeHexagon();
+				hexagon = Common.GameController.RandomizedNormalFreeHexagon(false, false);
 			}
 
 			character.JumpToHexagon(hexagon);

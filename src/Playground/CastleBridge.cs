@@ -5,7 +5,7 @@ using Playground.Mechanisms;
 using Units;
 using Units.Collectables;
 using Units.Characters;
-using PlayArea;
+using static Playground.PlayArea;
 using valdetix;
 using valdetix.TouchManager;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RL.Data.HowToPlay;
 using Playground.Hexagons;
 using Units;
 using Units.Characters;

@@ -140,7 +140,7 @@ namespace Touches
 			// next-player animation, or with under half a second left unless the timer is ignored.
 			if (_gameController.Paused || _gameController.CatapultSequenceInProgress || _gameController.TwisterSequenceInProgress || !_gameController.IsReady || _gameController.ObjectsTouchDisabled ||
 				_gameController.RemainingTime() < 0.5f && !_gameController.TimerIgnored ||
-				_gameController.State == Common.GameController.GameState.END || _gameController.GameUICtrl.NextPlayerAnmInProgress)
+				_gameController.State == (int)Common.GameController.ControllerState.GAME_FINISHED || _gameController.GameUICtrl.NextPlayerAnmInProgress)
 			{
 				return hits;
 			}

@@ -5,9 +5,6 @@ using System.Collections.Generic;
 using Common;
 using Playground;
 using Playground.Hexagons;
-using Playground.Skins;
-using RL.Api;
-using RL.Data.HowToPlay;
 using Units.Characters;
 using Units.Collectables;
 

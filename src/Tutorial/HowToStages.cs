@@ -4,9 +4,7 @@ using valdetix;
 using Playground.Hexagons;
 
 using Common;
-using RL.Data.HowToPlay;
 
-using RL.Api;
 using Units.Characters;
 
 namespace Tutorial

@@ -6,7 +6,6 @@ using GOE;
 using Actions;
 using UnityEngine.UI;
 using Units.Characters;
-using Debug = valdetix.Debug;
 
 namespace UI
 {

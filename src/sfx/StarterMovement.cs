@@ -1,7 +1,7 @@
 using UnityEngine;
 using valdetix;
 using valdetix.TouchManager;
-using sfx.UI;
+using UI;
 using Actions;
 
 

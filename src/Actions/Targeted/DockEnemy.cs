@@ -45,11 +45,11 @@ public class DockEnemy : TargetedAction
 				{
 					if (!characters[i].IsFreezed && characters[i].HasBomb)
 					{
-						characters[i].SetUnitAnimationTrigger("Defence_0WithBomb");
+						characters[i].SetUnitAnimationTrigger("Defence_0WithBomb", false);
 					}
 					else if (!characters[i].IsFreezed)
 					{
-						characters[i].SetUnitAnimationTrigger("Defence_0");
+						characters[i].SetUnitAnimationTrigger("Defence_0", false);
 					}
 				}
 				else
@@ -126,7 +126,7 @@ public class DockEnemy : TargetedAction
 			}
 			// Each target's defence finishes before the next target starts. The timer stays paused
 			// the whole time.
-			character.StartDefence(Owner);
+			character.StartDefence(Owner, "Defence_0");
 			while (character.DefenceInProgress)
 			{
 				yield return null;

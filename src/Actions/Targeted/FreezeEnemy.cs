@@ -40,11 +40,11 @@ public class FreezeEnemy : TargetedAction
 				{
 					if (characters[i].HasBomb && !characters[i].IsFreezed)
 					{
-						characters[i].SetUnitAnimationTrigger("Defence_0WithBomb");
+						characters[i].SetUnitAnimationTrigger("Defence_0WithBomb", false);
 					}
 					else if (!characters[i].IsFreezed)
 					{
-						characters[i].SetUnitAnimationTrigger("Defence_0");
+						characters[i].SetUnitAnimationTrigger("Defence_0", false);
 					}
 				}
 				else

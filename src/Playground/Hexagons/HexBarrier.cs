@@ -1,5 +1,4 @@
 using UnityEngine;
-using valdetix.Messenger;
 
 namespace Playground.Hexagons {
     public class HexBarrier : Hexagon {

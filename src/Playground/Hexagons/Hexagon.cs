@@ -419,7 +419,7 @@ namespace Playground.Hexagons
             }
 
             // Handlers are wired in Awake, so Selectable is ready before any Start runs.
-            this.Selectable = this.GetComponent<valdetix.TouchManager.Selectable>() as Touches.Selectable;
+            this.Selectable = this.GetComponent<valdetix.TouchManager.Selectable>() as global::Touches.Selectable;
             this.Selectable.SetOnSelectedHandler(this.OnSelected);
             this.Selectable.SetOnDeselectedHandler(this.OnDeselected);
             this.Selectable.SetOnDeselectedByCodeHandler(this.OnDeselectedByCode);

@@ -2,6 +2,7 @@ namespace UI.MainMenu {
 	using UnityEngine;
 	using UnityEngine.UI;
 	using valdetix;
+	using Sys = valdetix.Sys;
 	using Common;
 
 	/// <summary>

@@ -4,6 +4,7 @@ namespace UI.MainMenu {
 	using UnityEngine.UI;
 	using System.Collections;
 	using valdetix;
+	using Sys = valdetix.Sys;
 
 	/// <summary>
 	/// Drives the main menu: cloud transition before loading a level, the remembered page, and the
@@ -63,7 +64,7 @@ namespace UI.MainMenu {
 			MessengerGlobal<int>.Broadcast("UI_MAIN_MENU_HIDE_RECORD_DETAIL", -1);
 			
 			if (_cloudsUI != null) {
-				_cloudsUI.Show();
+				_cloudsUI.Show(0f);
 			} else {
 				Application.LoadLevel(_levelToStart);
 				ScrollRecord actualScrollRecord = null;
@@ -219,12 +220,12 @@ namespace UI.MainMenu {
 		}
 
 		private void OpenClouds() {
-			_cloudsUI.Hide();
+			_cloudsUI.Hide(0f);
 			_state = State.CLOUDS_OPENING;
 		}
 
 		private void CloseClouds() {
-			_cloudsUI.Show();
+			_cloudsUI.Show(0f);
 			_state = State.CLOUDS_CLOSING;
 		}
 

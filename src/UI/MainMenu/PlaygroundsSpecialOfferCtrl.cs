@@ -6,6 +6,7 @@ namespace UI.MainMenu {
 	using System.Collections.Generic;
 	using System.Globalization;
 	using valdetix;
+	using Sys = valdetix.Sys;
 
 	/// <summary>
 	/// Shows the price of the all-playgrounds bundle next to the summed prices of the single packs

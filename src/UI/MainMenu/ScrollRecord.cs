@@ -3,6 +3,7 @@ namespace UI.MainMenu {
 	using UnityEngine;
 	using UnityEngine.UI;
 	using valdetix;
+	using Sys = valdetix.Sys;
 	using System;
 	using System.Collections.Generic;
 	using UnityEngine.EventSystems;

@@ -2,7 +2,6 @@ using System.Collections;
 using UI;
 using UnityEngine;
 using UnityEngine.UI;
-using Playground.PlayArea;
 using Common;
 using System.Collections.Generic;
 

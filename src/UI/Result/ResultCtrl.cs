@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System;
 using valdetix.Sys;
-using UI.IGame;
 using Common;
 using Units.Characters;
 using System.Collections.Generic;
@@ -10,8 +9,6 @@ using Common.Social;
 using Prime31;
 using System.Linq;
 using UnityEngine.UI;
-using Facebook;
-using Facebook.MiniJSON;
 using Ads;
 
 namespace UI.Result
@@ -83,7 +80,7 @@ namespace UI.Result
 		/// </summary>
 		public void ProcessPlayVideoButton()
 		{
-			GameCtrl.Push(new valdetix.Actions.StartSfx("Button_Click"));
+			valdetix.GameCtrl.Push(new Actions.StartSfx("Button_Click"));
 			// Both branches grant the same VideoCoinsReward and hide the video offer; they differ
 			// only in showing the banner when ShowInterstitial returns false. Setting
 			// _videoRewardObtained stops Update from showing the offer again.
@@ -93,13 +90,13 @@ namespace UI.Result
 				_videoRewardObtained = true;
 				int actualCoinsCount = valdetix.Sys.Singleton<AppStoreKit>.Instance.GetActualCoinsCount();
 				Singleton<AppStoreKit>.Instance.SetActualCoinsCount(actualCoinsCount + Config.Instance.VideoCoinsReward);
-				_coinsCounter.SetValue(Singleton<AppStoreKit>.Instance.GetActualCoinsCount());
+				_coinsCounter.SetValue(Singleton<AppStoreKit>.Instance.GetActualCoinsCount(), false);
 			}
 			else {
 				AdsCtrl.Instance().CreateBanner(iAdBannerPosition.Top, iAdBannerType.Banner);
 				int actualCoinsCount = valdetix.Sys.Singleton<AppStoreKit>.Instance.GetActualCoinsCount();
 				Singleton<AppStoreKit>.Instance.SetActualCoinsCount(actualCoinsCount + Config.Instance.VideoCoinsReward);
-				_coinsCounter.SetValue(Singleton<AppStoreKit>.Instance.GetActualCoinsCount());
+				_coinsCounter.SetValue(Singleton<AppStoreKit>.Instance.GetActualCoinsCount(), false);
 				_videoFunctionalityContainer.SetActive(false);
 				_videoRewardObtained = true;
 			}
@@ -233,7 +230,7 @@ namespace UI.Result
 		/// </summary>
 		public void ProcessFacebookButton()
 		{
-			GameCtrl.Push(new valdetix.Actions.StartSfx("Button_Click"));
+			valdetix.GameCtrl.Push(new Actions.StartSfx("Button_Click"));
 			if (FacebookBinding.isSessionValid()) {
 				Debug.Log("===== ShowFBShareDialog - from ProcessFacebookButton, because session is valid");
 				ShowFBShareDialog();
@@ -248,7 +245,7 @@ namespace UI.Result
 
 		public void ProcessVideoButton()
 		{
-			GameCtrl.Push(new valdetix.Actions.StartSfx("Button_Click"));
+			valdetix.GameCtrl.Push(new Actions.StartSfx("Button_Click"));
 			_coinsCounter.SetValue(Singleton<AppStoreKit>.Instance.GetActualCoinsCount(), true);
 		}
 
@@ -264,12 +261,12 @@ namespace UI.Result
 			// the Facebook handlers.
 			_resultBgObj.SetActive(false);
 			this.gameObject.SetActive(false);
-			GameCtrl.Push(new valdetix.Actions.StartSfx("Button_Click"));
+			valdetix.GameCtrl.Push(new Actions.StartSfx("Button_Click"));
 			const float loadingScreenDelay = 0f;
-			GameCtrl.Push(new valdetix.Actions.ShowUIClouds(loadingScreenDelay) {
+			valdetix.GameCtrl.Push(new Actions.ShowUIClouds(loadingScreenDelay) {
 				UseCoroutine = true
 			});
-			GameCtrl.Push(new valdetix.Actions.RestartScene(sceneId));
+			valdetix.GameCtrl.Push(new Actions.RestartScene(sceneId));
 		}
 
 
@@ -453,10 +450,10 @@ namespace UI.Result
 		{
 			yield return new WaitForSeconds(0.5f);
 			if (winnerIsAI == true) {
-				GameCtrl.Push(new valdetix.Actions.StartSfx("Result_Lose"));
+				valdetix.GameCtrl.Push(new Actions.StartSfx("Result_Lose"));
 			}
 			else {
-				GameCtrl.Push(new valdetix.Actions.StartSfx("Result_Fanfare"));
+				valdetix.GameCtrl.Push(new Actions.StartSfx("Result_Fanfare"));
 			}
 		}
 
@@ -634,7 +631,7 @@ namespace UI.Result
 			// The share reward is granted from this callback, not from the button press. The
 			// container is hidden here, which hides the share button.
 			Singleton<AppStoreKit>.Instance.SetActualCoinsCount(actualCoinsCount + Config.Instance.FBCoinsReward);
-			_coinsCounter.SetValue(Singleton<AppStoreKit>.Instance.GetActualCoinsCount());
+			_coinsCounter.SetValue(Singleton<AppStoreKit>.Instance.GetActualCoinsCount(), false);
 		}
 
 		private void ShowFBShareDialog()
@@ -677,7 +674,7 @@ namespace UI.Result
 						if (_notificator.transform.localScale.x >= 2) {
 							_coinsParticles.Play();
 							_rewardAmountParticles.Play();
-							GameCtrl.Push(new valdetix.Actions.StartSfx("Result_CoinsDrop"));
+							valdetix.GameCtrl.Push(new Actions.StartSfx("Result_CoinsDrop"));
 							Destroy(_coinsBag);
 							_coinsBag = null;
 						}
@@ -687,7 +684,7 @@ namespace UI.Result
 
 				yield return new WaitForSeconds(0.7f);
 
-				_coinsCounter.SetValue(Singleton<AppStoreKit>.Instance.GetActualCoinsCount());
+				_coinsCounter.SetValue(Singleton<AppStoreKit>.Instance.GetActualCoinsCount(), false);
 
 				if (PlaygroundsUnlockedNeedToShow() == true) {
 					yield return new WaitForSeconds(1.0f);
@@ -733,7 +730,7 @@ namespace UI.Result
 		private IEnumerator ThrowSfxCoroutine()
 		{
 			yield return new WaitForSeconds(0.35f);
-			GameCtrl.Push(new valdetix.Actions.StartSfx("Result_Throw"));
+			valdetix.GameCtrl.Push(new Actions.StartSfx("Result_Throw"));
 		}
 	}
 }

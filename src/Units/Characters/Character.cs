@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using valdetix.Sys;
 using valdetix.TouchManager;
 using Common;
-using Common.PlayersController;
+using static Common.PlayersController;
 using Actions;
 using Effects;
 using Playground;
@@ -1977,7 +1977,7 @@ namespace Units.Characters
             StartGOEffectResult result = action.Result as StartGOEffectResult;
             GameObject goeObj = result.EffectObject;
 
-			DeadCharacter goeEffect = goeObj.GetComponent<DeadCharacter>();
+			GOE.DeadCharacter goeEffect = goeObj.GetComponent<GOE.DeadCharacter>();
 			
             GameObject startParticlesObj = (GameObject)Instantiate(Resources.Load("Prefabs/Particles/DeadCharacterParticles"));
 

@@ -42,7 +42,7 @@ namespace Units.Collectables
 			if (character == null)
 			{
 				// Arrows are rotated only on a dock pickup.
-				StartForkCoroutine(controller.Playground.RotateAllArrowsCoroutine(true));
+				StartForkCoroutine(controller.Playground.RotateAllArrowsCoroutine(true, false, false));
 			}
 
 			ProcessMoveWithPrioritizedActionTest(fromDock);

@@ -1,7 +1,7 @@
 namespace Units.Collectables
 {
     using Common;
-    using Common.PlayersController;
+    using static Common.PlayersController;
     using valdetix;
     using Playground;
     using Playground.Hexagons;
@@ -134,7 +134,7 @@ namespace Units.Collectables
 		/// </summary>
 		void CreatePowerup(Powerup.Data data, GameObject powerupObject, HexNormal hexagon)
 		{
-			if (GameController.Get().State == GameController.GameState.GameState_End)
+			if (GameController.Get().State == (int)GameController.ControllerState.GAME_FINISHED)
 				return;
 
 			if (data == null)
@@ -170,7 +170,7 @@ namespace Units.Collectables
 			{
 				if (_mechanisms[i].InProgress)
 				{
-					return false;
+					return true; // was false, so the mechanism test never delayed creation
 				}
 			}
 			return false;

@@ -1,4 +1,3 @@
-using valdetix.Helpers.Builder;
 using System.Collections.Generic;
 using UnityEngine;
 

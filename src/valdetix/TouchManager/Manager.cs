@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using valdetix.Helpers.Builder;
 
 namespace valdetix.TouchManager
 {

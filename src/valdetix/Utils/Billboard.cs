@@ -1,4 +1,3 @@
-using valdetix.Helpers.Builder;
 using UnityEngine;
 
 namespace valdetix.Utils

@@ -1,0 +1,111 @@
+// Scene 0 (splash, music) and scene 1 (main menu: one playground page with its level buttons, the page detail
+// panel, title, dots, clouds), built as the scene files would hold them.
+using Common;
+using UI;
+using UI.MainMenu;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Example
+{
+    public static class MenuScenes
+    {
+        public static void BuildSplash()
+        {
+            World.Add<SplashCtrl>(World.Obj("Splash", null), "_duration", 1.0f);
+            GameObject music = World.Obj("Music", null);
+            AudioSource source = World.Add<AudioSource>(music);
+            source.playOnAwake = false;
+            source.loop = true;
+            World.Add<MusicCtrl>(music, "_soundClip", new AudioClip("Music", 120f), "_audioSource", source);
+            World.Add<RunMusic>(music);
+        }
+
+        public static void BuildMenu()
+        {
+            World.Add<MainMenuController>(World.Obj("GameController", null));
+            World.Obj("Sfx", World.Obj("GObjects", null));
+            GameObject levelsInfo = World.Obj("LevelsInfo", null);
+            Prefabs.MakeLevelsList(levelsInfo);
+            LevelsList levels = levelsInfo.GetComponent<LevelsList>();
+
+            GameObject cameraObj = World.Obj("Main Camera", null, new Vector3(0f, 0f, -10f));
+            cameraObj.tag = "MainCamera";
+            World.Add<Camera>(cameraObj);
+
+            GameObject canvasObj = World.UiObj("Canvas", World.Obj("UI", null));
+            ((RectTransform)canvasObj.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+            Canvas canvas = World.Add<Canvas>(canvasObj);
+            GameObject panel = World.UiObj("MainMenuPanel", canvasObj);
+
+            GameObject scrollView = World.UiObj("ScrollView", panel);
+            GameObject content = World.UiObj("Content", scrollView);
+            ScrollRect scrollRect = World.Add<ScrollRect>(scrollView);
+            scrollRect.content = (RectTransform)content.transform;
+            ScrollRectSnap snap = World.Add<ScrollRectSnap>(scrollView, "_content", content);
+
+            GameObject dots = World.UiObj("ScrollDots", panel);
+            World.Add<ScrollDotsCtrl>(dots, "_dots", World.ListOf(World.UiObj("Dot_PageID_0", dots)), "_scrollRectSnap", snap);
+            World.UiObj("RecordDetailContainer", World.UiObj("RecordDetailPanel", panel));
+
+            GameObject clouds = World.UiObj("Clouds", canvasObj);
+            CloudsUICtrl cloudsCtrl = World.Add<CloudsUICtrl>(clouds, "_animator", World.Animate(clouds, Animations.Clouds));
+
+            GameObject adButton = World.UiObj("AdvertisementButton", panel);
+            MainMenu mainMenu = World.Add<MainMenu>(World.UiObj("MainMenu", panel), "_canvas", canvas, "_cloudsUI", cloudsCtrl,
+                "_scrollRectSnap", snap, "_advertisementButton", World.Add<Button>(adButton));
+
+            Page(content, 0, snap, mainMenu, levels);
+            Title(panel, canvas, snap);
+        }
+
+        // A playground page: its main button opens the detail panel holding the six level buttons.
+        private static void Page(GameObject content, int pageIndex, ScrollRectSnap snap, MainMenu mainMenu, LevelsList levels)
+        {
+            GameObject page = World.UiObj("Page_" + pageIndex, content);
+            GameObject pageContent = World.UiObj("Content", page);
+            GameObject detailContainer = World.UiObj("DetailContainer", page);
+            GameObject mainButton = World.UiObj("MainButton", pageContent);
+            Image image = World.Add<Image>(pageContent);
+            ScrollRecord record = World.Add<ScrollRecord>(page, "_playgroundName", "Green Island", "_inAppProductId", "FREE", "_scrollRectSnap", snap,
+                "_content", pageContent, "_detailContainer", detailContainer, "_mainMenuScript", mainMenu, "_dynamicAlphaImages", World.ListOf(image),
+                "_dynamicAlphaMin", 0.3f, "_buttonYLocator", World.UiObj("ButtonYLocator", page), "_mainButtonTransform", (RectTransform)mainButton.transform);
+            World.Add<Button>(mainButton).onClick.AddListener(record.ProcessAction);
+
+            GameObject detail = World.UiObj("Detail", detailContainer);
+            GameObject detailContent = World.UiObj("Content", detail);
+            World.Animate(detail, Animations.Panel);
+            ScrollRecordDetail recordDetail = World.Add<ScrollRecordDetail>(detail, "_owner", record, "_contentTransform", (RectTransform)detailContent.transform,
+                "_mainMenuScript", mainMenu);
+            World.Set(record, "_recordDetail", recordDetail);
+            World.Add<Button>(World.UiObj("BackButton", detailContent)).onClick.AddListener(recordDetail.ProcessBackButton);
+            for (int id = 1; id <= 6; id++)
+            {
+                GameObject button = World.UiObj("LevelButton_ID_" + id, detailContent);
+                World.Add<Button>(button);
+                World.UiObj("LevelChainImage", button);
+                World.Add<LevelChain>(button, "_levelNumber", pageIndex * 6 + id, "_levelsList", levels);
+            }
+        }
+
+        private static void Title(GameObject panel, Canvas canvas, ScrollRectSnap snap)
+        {
+            GameObject title = World.UiObj("Title", panel);
+            GameObject backgrounds = World.UiObj("Backgrounds", title);
+            World.UiObj("Bg_0", backgrounds);
+            GameObject titles = World.UiObj("Titles", title);
+            World.UiObj("Title_0", titles);
+            GameObject chain = World.UiObj("Chain", title);
+            GameObject lockChain = World.UiObj("LockChain", chain);
+            World.Animate(lockChain, Animations.LockChain);
+            GameObject purchasing = World.Inactive(World.UiObj("PurchasingBreak", title));
+            World.Add<Image>(purchasing);
+            World.Add<TitleCtrl>(title, "_scrollRectSnap", snap, "_showTrans", World.UiObj("Show", title).transform,
+                "_hideTrans", World.UiObj("Hide", title).transform, "_titleObj", World.UiObj("TitleText", title), "_backgroundsContainer", backgrounds,
+                "_titlesContainer", titles, "_chainRectTransform", (RectTransform)chain.transform, "_uiCanvas", canvas,
+                "_buyBuyttonLocatorObj", World.UiObj("BuyButtonLocator", title), "_buyButtonObj", World.UiObj("BuyButton", title),
+                "_abstractPurchasingBreakButtonObj", purchasing, "_priceText", World.Add<Text>(World.UiObj("Price", title)),
+                "_lockChainCtrl", World.Add<LockChainCtrl>(lockChain, "_coreParticles", World.Particles("Particles", lockChain)));
+        }
+    }
+}

@@ -1,0 +1,223 @@
+// Stand-in for the Prime31 Google In-App Billing plug-in (Android): GoogleIAB, GoogleIABManager and the
+// GooglePurchase / GoogleSkuInfo data classes, in the global namespace as Common/AppStoreKit.cs uses them.
+// Written from AppStoreKit's calls only. It reaches no store: it answers "not paid" unless a test says otherwise.
+// - init raises billingSupportedEvent.
+// - queryInventory raises queryInventorySucceededEvent with no purchases and the sku infos a test has set with
+//   GoogleIABTestStore.SetProducts (only those whose productId was asked for; none unless set).
+// - purchaseProduct raises purchaseSucceededEvent when a test has called GoogleIABTestStore.SetPaid for that
+//   product id, else purchaseFailedEvent with Google Play's response code 3 (billing unavailable).
+// Ids are compared exactly, as the store would: the game asks with lower-case ids ("character_dracula").
+// Events are raised synchronously, inside the call. AppStoreKit sets its "in progress" fields before each call,
+// so its handlers see a consistent state. Handlers of destroyed engine objects are not called.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class GoogleIAB
+{
+    /// <summary>Google Play's response code for "billing unavailable", given to every unpaid purchase.</summary>
+    public const int BillingUnavailableResponse = 3;
+
+    private static bool _logging;
+
+    public static void enableLogging(bool shouldEnable)
+    {
+        _logging = shouldEnable;
+    }
+
+    public static void init(string publicKey)
+    {
+        Log("init");
+        GoogleIABManager.RaiseBillingSupported();
+    }
+
+    public static void queryInventory(string[] skus)
+    {
+        var asked = new HashSet<string>(skus ?? new string[0]);
+        var skuInfos = new List<GoogleSkuInfo>();
+        foreach (GoogleSkuInfo info in GoogleIABTestStore.Products)
+        {
+            if (asked.Contains(info.productId))
+            {
+                skuInfos.Add(info);
+            }
+        }
+        Log("queryInventory: " + skuInfos.Count + " of " + asked.Count + " products known");
+        GoogleIABManager.RaiseQueryInventorySucceeded(new List<GooglePurchase>(), skuInfos);
+    }
+
+    public static void purchaseProduct(string sku)
+    {
+        if (GoogleIABTestStore.IsPaid(sku))
+        {
+            Log("purchaseProduct: " + sku + " paid");
+            GoogleIABManager.RaisePurchaseSucceeded(new GooglePurchase(sku));
+        }
+        else
+        {
+            Log("purchaseProduct: " + sku + " not paid");
+            GoogleIABManager.RaisePurchaseFailed("Billing unavailable: no store on this machine (" + sku + ")", BillingUnavailableResponse);
+        }
+    }
+
+    private static void Log(string text)
+    {
+        if (_logging)
+        {
+            Debug.Log("GoogleIAB stand-in: " + text);
+        }
+    }
+}
+
+public class GoogleIABManager
+{
+    // billingNotSupportedEvent and queryInventoryFailedEvent are never raised by the stand-in.
+#pragma warning disable CS0067
+    public static event Action billingSupportedEvent;
+    public static event Action<string> billingNotSupportedEvent;
+    public static event Action<List<GooglePurchase>, List<GoogleSkuInfo>> queryInventorySucceededEvent;
+    public static event Action<string> queryInventoryFailedEvent;
+#pragma warning restore CS0067
+    public static event Action<GooglePurchase> purchaseSucceededEvent;
+    public static event Action<string, int> purchaseFailedEvent;
+
+    internal static void RaiseBillingSupported()
+    {
+        foreach (Action handler in LiveHandlers(billingSupportedEvent))
+        {
+            handler();
+        }
+    }
+
+    internal static void RaiseQueryInventorySucceeded(List<GooglePurchase> purchases, List<GoogleSkuInfo> skus)
+    {
+        foreach (Action<List<GooglePurchase>, List<GoogleSkuInfo>> handler in LiveHandlers(queryInventorySucceededEvent))
+        {
+            handler(purchases, skus);
+        }
+    }
+
+    internal static void RaisePurchaseSucceeded(GooglePurchase purchase)
+    {
+        foreach (Action<GooglePurchase> handler in LiveHandlers(purchaseSucceededEvent))
+        {
+            handler(purchase);
+        }
+    }
+
+    internal static void RaisePurchaseFailed(string message, int responseCode)
+    {
+        foreach (Action<string, int> handler in LiveHandlers(purchaseFailedEvent))
+        {
+            handler(message, responseCode);
+        }
+    }
+
+    // The handlers to call: those of destroyed engine objects are skipped (AppStoreKit never unsubscribes, so a
+    // host that resets the engine would otherwise reach the game objects of earlier runs).
+    private static List<Delegate> LiveHandlers(Delegate eventValue)
+    {
+        var live = new List<Delegate>();
+        if (eventValue != null)
+        {
+            foreach (Delegate handler in eventValue.GetInvocationList())
+            {
+                var owner = handler.Target as UnityEngine.Object;
+                if ((object)owner == null || owner != null)
+                {
+                    live.Add(handler);
+                }
+            }
+        }
+        return live;
+    }
+}
+
+public class GooglePurchase
+{
+    public GooglePurchase(string productId)
+    {
+        this.productId = productId;
+    }
+
+    public string productId { get; set; }
+
+    public override string ToString()
+    {
+        return "GooglePurchase " + productId;
+    }
+}
+
+public class GoogleSkuInfo
+{
+    public GoogleSkuInfo(string productId, string price, string priceCurrencyCode)
+    {
+        this.productId = productId;
+        this.price = price;
+        this.priceCurrencyCode = priceCurrencyCode;
+    }
+
+    /// <summary>
+    /// From the store's fields "productId", "price" and "price_currency_code".
+    /// </summary>
+    public GoogleSkuInfo(Dictionary<string, object> fields)
+    {
+        productId = Field(fields, "productId");
+        price = Field(fields, "price");
+        priceCurrencyCode = Field(fields, "price_currency_code");
+    }
+
+    public string productId { get; set; }
+    public string price { get; set; }
+    public string priceCurrencyCode { get; set; }
+
+    public override string ToString()
+    {
+        return "GoogleSkuInfo " + productId + " " + price + " " + priceCurrencyCode;
+    }
+
+    private static string Field(Dictionary<string, object> fields, string key)
+    {
+        object value;
+        return fields != null && fields.TryGetValue(key, out value) && value != null ? value.ToString() : null;
+    }
+}
+
+/// <summary>
+/// Test-only settings of the billing stand-in (not part of the plug-in).
+/// </summary>
+public static class GoogleIABTestStore
+{
+    private static readonly List<GoogleSkuInfo> _products = new List<GoogleSkuInfo>();
+    private static readonly HashSet<string> _paid = new HashSet<string>();
+
+    internal static IEnumerable<GoogleSkuInfo> Products
+    {
+        get { return _products; }
+    }
+
+    /// <summary>The products queryInventory reports (replaces the earlier set). Use the store's lower-case ids.</summary>
+    public static void SetProducts(params GoogleSkuInfo[] skus)
+    {
+        _products.Clear();
+        _products.AddRange(skus);
+    }
+
+    /// <summary>A later purchaseProduct of this store id succeeds.</summary>
+    public static void SetPaid(string productId)
+    {
+        _paid.Add(productId);
+    }
+
+    /// <summary>No products, nothing paid.</summary>
+    public static void Clear()
+    {
+        _products.Clear();
+        _paid.Clear();
+    }
+
+    internal static bool IsPaid(string productId)
+    {
+        return productId != null && _paid.Contains(productId);
+    }
+}
