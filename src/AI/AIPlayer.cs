@@ -298,6 +298,8 @@ namespace AI
 		/// </summary>
 		IEnumerator ProcessOverviewCoroutine()
 		{
+			// One AIPlayer serves every AI player: overviews of another player's (or a destroyed) character are dropped.
+			_overviews.RemoveAll(x => x.Character == null || x.Character.PlayerId != _player.Id);
 			List<Character> characters = AllCharacters(false);
 			Character character = null;
 
