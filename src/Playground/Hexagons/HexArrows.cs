@@ -442,8 +442,10 @@ namespace Playground.Hexagons {
 
         private void MoveDown(bool deselectedByCode) {
             // A lower done from code is skipped unless the tile is fully up; a user deselect
-            // always lowers it.
+            // lowers it unless it never rose (a refused lift still leaves it selected).
             if (_selectionState != SelectionState.UP && deselectedByCode)
+                return;
+            if (_selectionState == SelectionState.DOWN && !IsMoving)
                 return;
 
             IsMoving = true;
