@@ -149,7 +149,8 @@ namespace Example
             GameUICtrl gameUi = GameUi(canvasObj, camera);
 
             // Rules of this level, as the inspector of Config would hold them.
-            World.Add<Config>(configObj, "_UICanvas", canvas, "_roundTime", options.RoundTime, "_powerupsGeneratorEnabled", options.Powerups.Length > 0);
+            World.Add<Config>(configObj, "_UICanvas", canvas, "_roundTime", options.RoundTime, "_powerupsGeneratorEnabled", options.Powerups.Length > 0,
+                "_skipButtonDisabled", !options.SkipButton);
 
             List<PlayersController.Player> players = new List<PlayersController.Player>();
             for (int player = 0; player < 2; player++)
@@ -251,14 +252,21 @@ namespace Example
                 "_corePanel", corePanel, "_glow", glow, "_buttonSprites", World.ListOf(new Sprite("Pause_0"), new Sprite("Pause_1")),
                 "_glowColors", World.ListOf(Prefabs.PlayerColors[0], Prefabs.PlayerColors[1]));
             World.Add<Button>(pauseButton).onClick.AddListener(gamePause.ProcessPauseButton);
-            foreach (string name in new[] { "RestartButton", "MainMenuButton" })
+            foreach (string name in new[] { "ResumeButton", "RestartButton", "MainMenuButton" })
             {
                 GameObject button = World.UiObj(name, corePanel);
                 World.Add<Image>(button);
                 Button b = World.Add<Button>(button);
                 World.Get<List<Button>>(gamePause, "_buttons").Add(b);
-                b.onClick.AddListener(name == "RestartButton" ? (UnityEngine.Events.UnityAction)gamePause.RestartLevel : gamePause.GoToMainMenu);
+                b.onClick.AddListener(name == "ResumeButton" ? gamePause.ProcessPauseButton
+                    : name == "RestartButton" ? (UnityEngine.Events.UnityAction)gamePause.RestartLevel : gamePause.GoToMainMenu);
             }
+            GameObject music = World.UiObj("Music", corePanel);
+            Button musicOff = World.Add<Button>(World.UiObj("MusicOffButton", music));
+            Button musicOn = World.Add<Button>(World.UiObj("MusicOnButton", music));
+            MusicButtonCtrl musicButtons = World.Add<MusicButtonCtrl>(music, "_offBtn", musicOff, "_onBtn", musicOn);
+            musicOff.onClick.AddListener(musicButtons.DisableMusic);
+            musicOn.onClick.AddListener(musicButtons.EnableMusic);
 
             GameObject skip = World.UiObj("SkipButton", go);
             World.Add<Button>(skip).onClick.AddListener(World.Add<SkipMove>(skip).Skip);

@@ -274,7 +274,7 @@ namespace Playground.Hexagons {
         }
 
         protected override void OnDestroy() {
-             // The base OnDestroy is not called from this override.
+             base.OnDestroy();
              MessengerGlobal<HexArrows>.RemoveListener("HEX_ARROW_MOVE_DOWN", HexMovementDownFinished);
         }
 

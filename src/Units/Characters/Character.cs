@@ -555,6 +555,7 @@ namespace Units.Characters
 		
 		protected override void OnDestroy ()
 		{
+			base.OnDestroy();
 			if(GameController.Get() != null)
 			{
 				GameController.Get().RemoveCharacterScript(this);

@@ -256,6 +256,7 @@ namespace Units.Collectables
 
 		protected override void OnDestroy()
 		{
+			base.OnDestroy();
 			if (_messagesRegistered)
 			{
 				MessengerGlobal<Units.Characters.Character>.RemoveListener("CHARACTER_SELECTED", CharacterSelectedEvent);

@@ -1,0 +1,179 @@
+using System.Collections.Generic;
+using Common;
+using Example;
+using Playground.Hexagons;
+using UI;
+using Units.Characters;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The round in the level scene: its time, the skip button, pause and resume with the energy panel, music on and
+    // off, restart and back to the menu from the pause panel.
+    public class RoundTests
+    {
+        [Fact]
+        public void TimeoutTicksEverySecondAndEndsTheTurn()
+        {
+            GameController controller = Play.Level(new[] { false, false }, 1, new WorldOptions { RoundTime = 4 });
+            Assert.False(controller.GameUICtrl.transform.Find("SkipButton").gameObject.activeSelf);
+            List<float> ticks = new List<float>();
+            Callback<float, float, float> onTick = (time, roundTime, warning) => ticks.Add(time);
+            MessengerGlobal<float, float, float>.AddListener("UI_TIMER_TICK", onTick);
+            try
+            {
+                PlayersController.Player first = controller.PlayersController.GetActualPlayer;
+                Assert.True(Play.Until(() => controller.PlayersController.GetActualPlayer != first, 6f), Flow.Describe());
+                Assert.Equal(new float[] { 3, 2, 1, 0 }, ticks);
+                Assert.Equal("0", EnergyPanel(controller).transform.Find("TimeText").GetComponent<Text>().text);
+                Assert.True(Play.Until(() => ticks.Count > 4));
+                Assert.Equal(3f, ticks[4]);
+            }
+            finally
+            {
+                MessengerGlobal<float, float, float>.RemoveListener("UI_TIMER_TICK", onTick);
+            }
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void SkipButtonEndsTheTurn()
+        {
+            GameController controller = Play.Level(new[] { false, false }, 1, new WorldOptions { SkipButton = true });
+            PlayersController.Player first = controller.PlayersController.GetActualPlayer;
+            Assert.True(Example.World.Press(controller.GameUICtrl.transform.Find("SkipButton").GetComponent<Button>()));
+            Assert.True(Play.Until(() => controller.PlayersController.GetActualPlayer != first, 1f), Flow.Describe());
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void TouchIsRefusedWhilePausedAndAcceptedAfterResuming()
+        {
+            GameController controller = Play.Level(new[] { false, false });
+            Transform pause = controller.GameUICtrl.transform.Find("GamePause");
+            GameObject pauseButton = pause.Find("PauseButton").gameObject;
+            GameObject energy = EnergyPanel(controller);
+            Assert.True(Play.Until(() => pauseButton.activeInHierarchy, 2f));
+            PlayersController.Player player = controller.PlayersController.GetActualPlayer;
+            Character character = OwnCharacter(player.Id);
+
+            Assert.True(Example.World.Press(pauseButton.GetComponent<Button>()));
+            Assert.True(controller.Paused);
+            Assert.True(pause.Find("CorePanel").gameObject.activeSelf);
+            Assert.Equal(Example.Prefabs.PlayerColors[player.Id], pause.Find("CorePanel/Glow").GetComponent<Image>().color);
+            Assert.False(energy.activeSelf);
+            float remaining = controller.RemainingTime();
+            Example.World.TapObject(character.gameObject);
+            Play.Until(() => false, 1f);
+            Assert.False(character.Selectable.IsSelected);
+            Assert.False(pauseButton.activeSelf);
+            Assert.Equal(remaining, controller.RemainingTime(), 3);
+
+            Assert.True(Example.World.Press(pause.Find("CorePanel/ResumeButton").GetComponent<Button>()));
+            Assert.True(Play.Until(() => !controller.Paused, 2f));
+            Assert.True(energy.activeSelf);
+            Example.World.TapObject(character.gameObject);
+            Assert.True(character.Selectable.IsSelected);
+            Assert.True(remaining > controller.RemainingTime());
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void MusicTurnedOffIsSavedAndStaysOffAtTheNextStart()
+        {
+            string prefs = Play.NewPrefsPath();
+            AudioSource music = StartLevelFromSplash(prefs);
+            Assert.True(music.isPlaying);
+            Button off = PressPause().Find("CorePanel/Music/MusicOffButton").GetComponent<Button>();
+            Assert.True(Play.Until(() => off.gameObject.activeInHierarchy, 1f));
+            Assert.True(Example.World.Press(off));
+            Assert.Equal(0, PlayerPrefs.GetInt("MUSIC_ENABLED"));
+            Assert.True(Play.Until(() => music.volume == 0f, 2f));
+
+            music = StartLevelFromSplash(prefs);
+            Assert.False(music.isPlaying);
+            Button on = PressPause().Find("CorePanel/Music/MusicOnButton").GetComponent<Button>();
+            Assert.True(Play.Until(() => on.gameObject.activeInHierarchy, 1f));
+            Assert.True(Example.World.Press(on));
+            Assert.Equal(1, PlayerPrefs.GetInt("MUSIC_ENABLED"));
+            Assert.True(music.isPlaying);
+            Assert.True(Play.Until(() => music.volume == GameController.Get().MusicVolume, 2f));
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void RestartFromThePausePanelLoadsTheLevelAnewAndItPlays()
+        {
+            GameController controller = Play.Level(new[] { false, false });
+            Transform pause = PressPause();
+            Units.Unit[] oldUnits = Object.FindObjectsOfType<Units.Unit>();
+            Assert.True(Example.World.Press(pause.Find("CorePanel/RestartButton").GetComponent<Button>()));
+            Assert.True(Play.Until(() => Flow.Controller() != null && Flow.Controller() != controller, 5f), Flow.Describe());
+            Assert.True(Flow.StartSequence(), Flow.Describe());
+            controller = Flow.Controller();
+            Assert.Same(controller, GameController.Get());
+
+            // The new scene's pause and resume reach its own units only: the old ones stay as they were left.
+            Assert.True(Example.World.Press(PressPause().Find("CorePanel/ResumeButton").GetComponent<Button>()));
+            Assert.True(Play.Until(() => !controller.Paused, 2f));
+            Assert.All(oldUnits, unit => Assert.True(unit.Paused, unit.GetType().Name));
+            PlayersController.Player player = controller.PlayersController.GetActualPlayer;
+            int moves = player.ActualMovesCount;
+            Example.World.TapObject(OwnCharacter(player.Id).gameObject);
+            Hexagon target = System.Array.Find(Object.FindObjectsOfType<Hexagon>(), x => x.Selectable.IsSelected);
+            Assert.NotNull(target);
+            Example.World.TapObject(target.gameObject, 0f);
+            Assert.True(Play.Until(() => player.ActualMovesCount == moves - 1, 5f), Flow.Describe());
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void MainMenuFromThePausePanelOpensTheMenu()
+        {
+            Play.Level(new[] { false, false });
+            Assert.True(Example.World.Press(PressPause().Find("CorePanel/MainMenuButton").GetComponent<Button>()));
+            Assert.True(Play.Until(() => Application.loadedLevel == Example.World.MenuScene && Flow.MenuReady(), 10f), Flow.Describe());
+            Assert.Null(GameController.Get());
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        // Splash, menu, then the level scene with two human players, ready for the first move; returns the music.
+        private static AudioSource StartLevelFromSplash(string prefs)
+        {
+            Play.World(new WorldOptions { PrefsPath = prefs, AiPlayers = new[] { false, false } });
+            Assert.True(Flow.SplashToMenu(), Flow.Describe());
+            Assert.True(Flow.LoadLevel(1));
+            Assert.True(Flow.StartSequence(), Flow.Describe());
+            return Object.FindObjectOfType<MusicCtrl>().GetComponent<AudioSource>();
+        }
+
+        // Waits for the pause button of the level and taps it; returns the pause object.
+        private static Transform PressPause()
+        {
+            Transform pause = Flow.Controller().GameUICtrl.transform.Find("GamePause");
+            Button button = pause.Find("PauseButton").GetComponent<Button>();
+            Assert.True(Play.Until(() => button.gameObject.activeInHierarchy, 2f));
+            Assert.True(Example.World.Press(button));
+            return pause;
+        }
+
+        private static Character OwnCharacter(int playerId)
+        {
+            foreach (Character character in Object.FindObjectsOfType<Character>())
+            {
+                if (character.PlayerId == playerId)
+                {
+                    return character;
+                }
+            }
+            return null;
+        }
+
+        private static GameObject EnergyPanel(GameController controller)
+        {
+            return controller.GameUICtrl.transform.Find("EnergyPanelNew").gameObject;
+        }
+    }
+}
