@@ -235,7 +235,7 @@ namespace Example
             EnergyPanelNew energyPanel = World.Add<EnergyPanelNew>(energy, "_energyFill", fill, "_timeFill", timeFill,
                 "_scrollEdgeParticlesIncrement", World.Particles("EdgeIncrement", energy), "_scrollEdgeParticlesDecrement", World.Particles("EdgeDecrement", energy),
                 "_timeText", World.Add<Text>(World.UiObj("TimeText", energy)), "_timeTickParticles", World.ListOf(World.Particles("TimeTick", energy)),
-                "_imagesForColorize", World.ListOf(fill));
+                "_imagesForColorize", World.ListOf(fill), "_energyLerpSpeed", 5f);
             object colors = World.Get<object>(energyPanel, "_colorScheme");
             for (int player = 0; player < 2; player++)
             {

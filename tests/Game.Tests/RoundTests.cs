@@ -25,8 +25,19 @@ namespace Game.Tests
             try
             {
                 PlayersController.Player first = controller.PlayersController.GetActualPlayer;
-                Assert.True(Play.Until(() => controller.PlayersController.GetActualPlayer != first, 6f), Flow.Describe());
+                HashSet<string> sounds = new HashSet<string>();
+                Assert.True(Play.Until(() =>
+                {
+                    Transform sfx = GameObject.Find("GObjects/Sfx").transform;
+                    for (int i = 0; i < sfx.childCount; i++)
+                    {
+                        sounds.Add(sfx.GetChild(i).name);
+                    }
+                    return controller.PlayersController.GetActualPlayer != first;
+                }, 6f), Flow.Describe());
                 Assert.Equal(new float[] { 3, 2, 1, 0 }, ticks);
+                Assert.Contains("GOE_SFX_Time_WarningBeep", sounds);
+                Assert.Contains("GOE_SFX_Time_Out", sounds);
                 Assert.Equal("0", EnergyPanel(controller).transform.Find("TimeText").GetComponent<Text>().text);
                 Assert.True(Play.Until(() => ticks.Count > 4));
                 Assert.Equal(3f, ticks[4]);
@@ -36,6 +47,49 @@ namespace Game.Tests
                 MessengerGlobal<float, float, float>.RemoveListener("UI_TIMER_TICK", onTick);
             }
             Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void WithOneMoveAfterTimeoutATimeoutCostsOneMoveAndRestartsTheClock()
+        {
+            GameController controller = Play.Level(new[] { false, false }, 1, new WorldOptions { RoundTime = 2 });
+            Example.World.Set(Config.Instance, "_takeOnlyOneMoveAfterTimeOut", true);
+            Example.World.Set(Config.Instance, "_resetTimerAfterEveryMove", true);
+            PlayersController.Player first = controller.PlayersController.GetActualPlayer;
+            int moves = first.ActualMovesCount;
+            Assert.True(Play.Until(() => first.ActualMovesCount < moves, 3f));
+            Play.Until(() => false, 0.5f);
+            Assert.Equal(moves - 1, first.ActualMovesCount);
+            Assert.Same(first, controller.PlayersController.GetActualPlayer);
+            Assert.True(controller.RemainingTime() > 1f);
+        }
+
+        [Fact]
+        public void EnergyPanelShowsTheStarterStepsDownPerMoveAndRefillsForTheNextPlayer()
+        {
+            GameController controller = Play.Level(new[] { false, false }, 1, new WorldOptions { SkipButton = true });
+            EnergyPanelNew energy = EnergyPanel(controller).GetComponent<EnergyPanelNew>();
+            PlayersController.Player first = controller.PlayersController.GetActualPlayer;
+            Image fill = energy.transform.Find("EnergyFill").GetComponent<Image>();
+            Assert.True(fill.gameObject.activeInHierarchy);
+            Assert.Equal(Example.Prefabs.PlayerColors[first.Id], fill.color);
+            float full = Example.World.Get<float>(energy, "_expectedProgress");
+            Assert.True(full > 0f);
+
+            Assert.True(Play.Until(() => fill.rectTransform.localScale.x > full * 0.95f, 2f));
+
+            MoveOwnCharacter(first);
+            float stepped = full - Example.World.Get<float>(energy, "_step");
+            Assert.Equal(stepped, Example.World.Get<float>(energy, "_expectedProgress"), 4);
+            Assert.True(Play.Until(() => fill.rectTransform.localScale.x < stepped + 0.05f, 2f));
+
+            Assert.True(Example.World.Press(controller.GameUICtrl.transform.Find("SkipButton").GetComponent<Button>()));
+            PlayersController.Player second = null;
+            Assert.True(Play.Until(() => (second = controller.PlayersController.GetActualPlayer) != first && !controller.NextPlayerActionInProgress, 5f));
+            Assert.Equal(full, Example.World.Get<float>(energy, "_expectedProgress"));
+            Color colour = Example.Prefabs.PlayerColors[second.Id];
+            Assert.True(Play.Until(() => fill.rectTransform.localScale.x > full * 0.95f && Mathf.Abs(fill.color.r - colour.r) < 0.02f
+                && Mathf.Abs(fill.color.g - colour.g) < 0.02f && Mathf.Abs(fill.color.b - colour.b) < 0.02f, 2f));
         }
 
         [Fact]
@@ -119,13 +173,7 @@ namespace Game.Tests
             Assert.True(Example.World.Press(PressPause().Find("CorePanel/ResumeButton").GetComponent<Button>()));
             Assert.True(Play.Until(() => !controller.Paused, 2f));
             Assert.All(oldUnits, unit => Assert.True(unit.Paused, unit.GetType().Name));
-            PlayersController.Player player = controller.PlayersController.GetActualPlayer;
-            int moves = player.ActualMovesCount;
-            Example.World.TapObject(OwnCharacter(player.Id).gameObject);
-            Hexagon target = System.Array.Find(Object.FindObjectsOfType<Hexagon>(), x => x.Selectable.IsSelected);
-            Assert.NotNull(target);
-            Example.World.TapObject(target.gameObject, 0f);
-            Assert.True(Play.Until(() => player.ActualMovesCount == moves - 1, 5f), Flow.Describe());
+            MoveOwnCharacter(controller.PlayersController.GetActualPlayer);
             Assert.Empty(EngineHost.Exceptions);
         }
 
@@ -157,6 +205,17 @@ namespace Game.Tests
             Assert.True(Play.Until(() => button.gameObject.activeInHierarchy, 2f));
             Assert.True(Example.World.Press(button));
             return pause;
+        }
+
+        // Taps a character of the player and then a tile it can reach, and waits until the move is counted.
+        private static void MoveOwnCharacter(PlayersController.Player player)
+        {
+            int moves = player.ActualMovesCount;
+            Example.World.TapObject(OwnCharacter(player.Id).gameObject);
+            Hexagon target = System.Array.Find(Object.FindObjectsOfType<Hexagon>(), x => x.Selectable.IsSelected);
+            Assert.NotNull(target);
+            Example.World.TapObject(target.gameObject, 0f);
+            Assert.True(Play.Until(() => player.ActualMovesCount == moves - 1, 5f), Flow.Describe());
         }
 
         private static Character OwnCharacter(int playerId)
