@@ -4,6 +4,7 @@ using Example;
 using Playground.Hexagons;
 using UI;
 using Units.Characters;
+using Units.Collectables;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -65,6 +66,36 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TimeoutCancelsATargetedActionWaitingForItsTargetThenEndsTheTurn()
+        {
+            GameController controller = Play.Level(new[] { false, false }, 1, new WorldOptions { RoundTime = 6, SkipButton = true,
+                Powerups = new[] { "FreezeEnemy" } });
+            Button skip = controller.GameUICtrl.transform.Find("SkipButton").GetComponent<Button>();
+            PlayersController.Player first = controller.PlayersController.GetActualPlayer;
+            Character own = MoveOwnCharacter(first);
+            Assert.True(Example.World.Press(skip));
+            Assert.True(Play.Until(() => controller.PlayersController.GetActualPlayer != first && !controller.NextPlayerActionInProgress, 5f));
+            Character enemy = MoveOwnCharacter(controller.PlayersController.GetActualPlayer);
+            Assert.True(Example.World.Press(skip));
+            Assert.True(Play.Until(() => controller.PlayersController.GetActualPlayer == first && !controller.NextPlayerActionInProgress, 5f));
+
+            HexNormal place = (HexNormal)own.ActualHexagon.NeighborsHexagons.Find(x => x is HexNormal && x.AttachedUnits.Count == 0);
+            GameObject powerup = (GameObject)Object.Instantiate(Resources.Load("Prefabs/Powerups/FreezeEnemy"));
+            powerup.name = "FreezeEnemy";
+            controller.GetComponent<PowerupsManager>().RegisterPowerup(powerup, place);
+            Example.World.TapObject(own.gameObject);
+            Assert.True(place.Selectable.IsSelected);
+            Example.World.TapObject(place.gameObject, 0f);
+            Assert.True(Play.Until(() => enemy.GetIsTargeted(), 3f), Flow.Describe());
+            Assert.IsType<Actions.Targeted.FreezeEnemy>(controller.ActualAction);
+
+            Assert.True(Play.Until(() => controller.PlayersController.GetActualPlayer != first, 7f), Flow.Describe());
+            Assert.False(enemy.GetIsTargeted());
+            Assert.False(enemy.IsFreezed);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
         public void EnergyPanelShowsTheStarterStepsDownPerMoveAndRefillsForTheNextPlayer()
         {
             GameController controller = Play.Level(new[] { false, false }, 1, new WorldOptions { SkipButton = true });
@@ -93,12 +124,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SkipButtonEndsTheTurn()
+        public void SkipButtonEndsTheTurnAndThePauseButtonWaitsForTheNextPlayer()
         {
             GameController controller = Play.Level(new[] { false, false }, 1, new WorldOptions { SkipButton = true });
+            GameObject pauseButton = controller.GameUICtrl.transform.Find("GamePause/PauseButton").gameObject;
+            Assert.True(Play.Until(() => pauseButton.activeSelf, 1f));
             PlayersController.Player first = controller.PlayersController.GetActualPlayer;
             Assert.True(Example.World.Press(controller.GameUICtrl.transform.Find("SkipButton").GetComponent<Button>()));
             Assert.True(Play.Until(() => controller.PlayersController.GetActualPlayer != first, 1f), Flow.Describe());
+            Assert.True(Play.Until(() => !pauseButton.activeSelf, 1f));
+            Assert.True(controller.NextPlayerActionInProgress);
+            Assert.True(Play.Until(() => pauseButton.activeSelf, 5f));
+            Assert.False(controller.NextPlayerActionInProgress);
             Assert.Empty(EngineHost.Exceptions);
         }
 
@@ -208,14 +245,16 @@ namespace Game.Tests
         }
 
         // Taps a character of the player and then a tile it can reach, and waits until the move is counted.
-        private static void MoveOwnCharacter(PlayersController.Player player)
+        private static Character MoveOwnCharacter(PlayersController.Player player)
         {
             int moves = player.ActualMovesCount;
-            Example.World.TapObject(OwnCharacter(player.Id).gameObject);
-            Hexagon target = System.Array.Find(Object.FindObjectsOfType<Hexagon>(), x => x.Selectable.IsSelected);
+            Character character = OwnCharacter(player.Id);
+            Example.World.TapObject(character.gameObject);
+            Hexagon target = System.Array.Find(Object.FindObjectsOfType<Hexagon>(), x => x.Selectable.IsSelected && x is HexNormal);
             Assert.NotNull(target);
             Example.World.TapObject(target.gameObject, 0f);
             Assert.True(Play.Until(() => player.ActualMovesCount == moves - 1, 5f), Flow.Describe());
+            return character;
         }
 
         private static Character OwnCharacter(int playerId)
