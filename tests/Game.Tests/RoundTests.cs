@@ -107,7 +107,7 @@ namespace Game.Tests
             float full = Example.World.Get<float>(energy, "_expectedProgress");
             Assert.True(full > 0f);
 
-            Assert.True(Play.Until(() => fill.rectTransform.localScale.x > full * 0.95f, 2f));
+            Assert.True(Play.Until(() => fill.rectTransform.localScale.x > full * 0.95f && ((RectTransform)energy.transform).anchoredPosition.y == -300f, 3f));
 
             MoveOwnCharacter(first);
             float stepped = full - Example.World.Get<float>(energy, "_step");
