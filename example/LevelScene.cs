@@ -71,13 +71,14 @@ namespace Example
             World.Obj("Mechanisms", playgroundObj);
             Dictionary<string, Hexagon> tiles = new Dictionary<string, Hexagon>();
             List<KeyValuePair<int, Vector3>> bombPlaces = new List<KeyValuePair<int, Vector3>>();
-            for (int i = 0; i < Rows.Length; i++)
+            string[] rows = options.Island ?? Rows;
+            for (int i = 0; i < rows.Length; i++)
             {
-                int row = Rows.Length / 2 - i;
+                int row = rows.Length / 2 - i;
                 int owner = row > 0 ? 1 : 0;
                 for (int column = -2; column <= 2; column++)
                 {
-                    char code = Rows[i][column + 2];
+                    char code = rows[i][column + 2];
                     Vector3 position = TilePosition(column, row);
                     Hexagon.HexagonType type = Hexagon.HexagonType.NORMAL;
                     bool spawn = false;
@@ -149,7 +150,8 @@ namespace Example
             GameUICtrl gameUi = GameUi(canvasObj, camera);
 
             // Rules of this level, as the inspector of Config would hold them.
-            World.Add<Config>(configObj, "_UICanvas", canvas, "_roundTime", options.RoundTime, "_powerupsGeneratorEnabled", options.Powerups.Length > 0);
+            World.Add<Config>(configObj, "_UICanvas", canvas, "_roundTime", options.RoundTime, "_powerupsGeneratorEnabled", options.Powerups.Length > 0,
+                "_charactersShuffleOnStart", options.ShuffleCharactersOnStart);
 
             List<PlayersController.Player> players = new List<PlayersController.Player>();
             for (int player = 0; player < 2; player++)
