@@ -214,8 +214,9 @@ namespace AI
 			// every own character, including _actualCharacter.
 			Overview overview = _overviews.Find(x => x.Character == _actualCharacter);
 			// The move history is recorded before the move happens; it is used below to detect
-			// back-and-forth oscillation.
-			overview.PreviousHexagons.Add (_actualCharacter.ActualHexagon);
+			// back-and-forth oscillation. A pass that made no move does not record its tile again.
+			if (overview.PreviousHexagons.Count == 0 || overview.PreviousHexagons [overview.PreviousHexagons.Count - 1] != _actualCharacter.ActualHexagon)
+				overview.PreviousHexagons.Add (_actualCharacter.ActualHexagon);
 
 			// The simulated tap may fail to select the character, for example when it cannot act;
 			// the attempt is dropped and the next loop pass tries again.
@@ -390,9 +391,8 @@ namespace AI
 			}
 
 			if (available) {
-				// Re-rolls among all highlighted cells until one passes the filters. Exceptions
-				// are not re-checked here, so an excluded cell can still be drawn.
-				while (bestHexagon == null || bestHexagon.Definition.HexagonType != Hexagon.HexagonType.NORMAL || IsFriendAttached (bestHexagon) || IsHexagonWithEnemyBomb(bestHexagon, _actualCharacter.PlayerId) || IsHexagonWithShieldedEnemy(bestHexagon, _actualCharacter.PlayerId)) {
+				// Re-rolls among all highlighted cells until one passes the filters and is no exception.
+				while (bestHexagon == null || bestHexagon.Definition.HexagonType != Hexagon.HexagonType.NORMAL || IsFriendAttached (bestHexagon) || IsHexagonWithEnemyBomb(bestHexagon, _actualCharacter.PlayerId) || IsHexagonWithShieldedEnemy(bestHexagon, _actualCharacter.PlayerId) || (exceptions != null && exceptions.Contains (bestHexagon))) {
 					bestHexagon = highlightedHexagons [Random.Range (0, highlightedHexagons.Count)];
 				}
 			} else {

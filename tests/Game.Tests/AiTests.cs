@@ -101,6 +101,45 @@ namespace Game.Tests
             Assert.False(Characters(1)[1].IsFreezed);
         }
 
+        [Fact]
+        public void NeverGoesBackToATileOfItsLastTwoMoves()
+        {
+            // Player 0's bomb lies beyond the barriers: the AI walks towards it into a dead end and must turn elsewhere.
+            GameController controller = Level(0, null,
+                "XXXXX",
+                "1XXXX",
+                "X0XXX",
+                "XXXXX",
+                "XXXXX",
+                "XNXXX",
+                "NSNXX");
+            Dictionary<Character, List<Hexagon>> tiles = new Dictionary<Character, List<Hexagon>>();
+            foreach (Character character in Characters(0))
+            {
+                tiles[character] = new List<Hexagon> { character.ActualHexagon };
+            }
+            int moves = 0;
+            Assert.False(Play.Until(() =>
+            {
+                foreach (KeyValuePair<Character, List<Hexagon>> pair in tiles)
+                {
+                    List<Hexagon> stood = pair.Value;
+                    if (pair.Key.ActualHexagon != stood[stood.Count - 1])
+                    {
+                        stood.Add(pair.Key.ActualHexagon);
+                        moves++;
+                        int k = stood.Count - 1;
+                        if ((k >= 2 && stood[k] == stood[k - 2]) || (k >= 3 && stood[k] == stood[k - 3]))
+                        {
+                            return true;
+                        }
+                    }
+                }
+                return false;
+            }, 70f), Flow.Describe());
+            Assert.True(moves >= 4, Flow.Describe());
+        }
+
         // ---- set-up -------------------------------------------------------------------------------------------
 
         // Level 1 on the given island; player 0 is the AI, player 1 is played by taps; `starter` wins the draw.
