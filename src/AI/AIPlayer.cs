@@ -848,13 +848,12 @@ namespace AI
 		}
 
 		/// <summary>
-		/// Only the first hexagon holding a T is examined. When that unit belongs to another
-		/// player, the method returns null even if a later hexagon matches. A playerId of -1
+		/// The first hexagon holding a T of that player. A playerId of -1
 		/// accepts any owner.
 		/// </summary>
 		Hexagon HexagonWithAttachedUnit<T>(List<Hexagon> hexagons, int playerId) where T:Unit
 		{
-			Hexagon hexagon = hexagons.Find (x => x.AttachedUnit<T> () != null);
+			Hexagon hexagon = hexagons.Find (x => x.AttachedUnit<T> () != null && (playerId == -1 || x.AttachedUnit<T> ().PlayerId == playerId));
 			if (hexagon != null && playerId == -1) {
 				return hexagon;
 			}

@@ -32,7 +32,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TakesItsBombThenFiresFromItsDetonator()
+        public void FiresFromItsDetonatorOnceItCarriesItsBomb()
         {
             // Player 0's spawn point lies beside its bomb and its detonator.
             GameController controller = Level(0, null,
@@ -59,6 +59,29 @@ namespace Game.Tests
             {
                 MessengerGlobal<int>.RemoveListener("INGAME_PLAYER_SCORED", onScored);
             }
+        }
+
+        [Fact]
+        public void TakesItsOwnBombBeforeAttackingThoughAnEnemyBombLiesFirst()
+        {
+            // Beside player 0's spawn point (0,0): an enemy bomb (first in the island's order), an enemy that player 1
+            // (taps) brings there, and player 0's own bomb.
+            GameController controller = Level(1, null,
+                "XXXSN",
+                "XXXXX",
+                "X1SXX",
+                "XXS0X",
+                "XXXXX",
+                "XXXXX",
+                "0XXXX");
+            Character[] enemies = Characters(1);
+            Walk(enemies[0], Tile(0, 1));
+            Walk(enemies[1], Tile(1, 3), Tile(2, 3));
+            Character taker = null;
+            Assert.True(Play.Until(() => (taker = Array.Find(Characters(0), x => x.HasBomb)) != null || enemies[0].IsDocked, 20f), Flow.Describe());
+            Assert.NotNull(taker);
+            Assert.Same(Tile(1, 0), taker.ActualHexagon);
+            Assert.False(enemies[0].IsDocked);
         }
 
         [Fact]
