@@ -35,7 +35,7 @@ namespace Game.Tests
         public void FiresFromItsDetonatorOnceItCarriesItsBomb()
         {
             // Player 0's spawn point lies beside its bomb and its detonator.
-            GameController controller = Level(0, null,
+            Level(0, null,
                 "XXXXX",
                 "XXXXX",
                 "1XXXX",
@@ -66,7 +66,7 @@ namespace Game.Tests
         {
             // Beside player 0's spawn point (0,0): an enemy bomb (first in the island's order), an enemy that player 1
             // (taps) brings there, and player 0's own bomb.
-            GameController controller = Level(1, null,
+            Level(1, null,
                 "XXXSN",
                 "XXXXX",
                 "X1SXX",
@@ -88,7 +88,7 @@ namespace Game.Tests
         public void AttacksAnEnemyCarrierInReach()
         {
             // Player 1 (taps) carries its bomb onto player 0's spawn point, which player 0's docked characters reach.
-            GameController controller = Level(1, null,
+            Level(1, null,
                 "XXXXX",
                 "XXXXX",
                 "X1SXX",
@@ -108,7 +108,7 @@ namespace Game.Tests
         {
             // The only free plain tile (for the power-up) lies beside player 0's spawn point; player 1 (taps) takes its
             // bomb far away.
-            GameController controller = Level(1, new[] { "FreezeEnemy" },
+            Level(1, new[] { "FreezeEnemy" },
                 "XXXXX",
                 "XXXXX",
                 "X1SSX",
@@ -128,7 +128,7 @@ namespace Game.Tests
         public void NeverGoesBackToATileOfItsLastTwoMoves()
         {
             // Player 0's bomb lies beyond the barriers: the AI walks towards it into a dead end and must turn elsewhere.
-            GameController controller = Level(0, null,
+            Level(0, null,
                 "XXXXX",
                 "1XXXX",
                 "X0XXX",
@@ -166,12 +166,12 @@ namespace Game.Tests
         // ---- set-up -------------------------------------------------------------------------------------------
 
         // Level 1 on the given island; player 0 is the AI, player 1 is played by taps; `starter` wins the draw.
-        private GameController Level(int starter, string[] powerups, params string[] island)
+        private void Level(int starter, string[] powerups, params string[] island)
         {
             WorldOptions options = new WorldOptions { Island = island, ShuffleCharactersOnStart = false, ForcedVoteWinner = starter, Powerups = powerups ?? new string[0] };
-            GameController controller = Play.Level(new[] { true, false }, 1, options);
+            Play.Level(new[] { true, false }, 1, options);
+            // The game's moves go to the test's output, for reading a failure.
             Flow.Log = new GameLog(_output.WriteLine);
-            return controller;
         }
 
         private static Character[] Characters(int player)
