@@ -1,0 +1,272 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Actions.Targeted;
+using Common;
+using Example;
+using Playground.Hexagons;
+using Units.Characters;
+using Units.Collectables;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class PowerupsTests
+    {
+        // ---- the level scene with player 0 starting, optionally with its power-up data edited ------------------
+
+        private static GameController Level(string[] powerups, bool[] aiPlayers = null, int roundTime = 30, Action<List<Powerup.Data>> editData = null)
+        {
+            WorldOptions options = new WorldOptions { Powerups = powerups, ForcedVoteWinner = 0, RoundTime = roundTime };
+            options.AiPlayers = aiPlayers ?? new[] { false, false };
+            Play.World(options);
+            if (editData != null)
+            {
+                // The level's inspector values, as a designer would set them in the scene.
+                EngineHost.RegisterScene(Example.World.LevelSceneIndex(1), "GreenIsland_Level_ID_1", () =>
+                {
+                    LevelScene.Build();
+                    editData(Example.World.Get<List<Powerup.Data>>(UnityEngine.Object.FindObjectOfType<PowerupsManager>(), "_powerupsData"));
+                });
+            }
+            EngineHost.LoadScene(Example.World.LevelSceneIndex(1));
+            Assert.True(Flow.StartSequence(), Flow.Describe());
+            return Flow.Controller();
+        }
+
+        private static Powerup.Data Data(string name, int cooldown, Powerup.Data.CooldownType type = Powerup.Data.CooldownType.DECREASE_PER_MOVE)
+        {
+            return new Powerup.Data { Name = name, Cooldown = type, GenerateCooldownMin = cooldown, GenerateCooldownMax = cooldown + 1, MaxCountOnPlayground = 1 };
+        }
+
+        private static List<Character> Characters(int playerId)
+        {
+            return Flow.Controller().CharactersList().FindAll(x => x.PlayerId == playerId);
+        }
+
+        private static List<Powerup> PowerupsOnBoard()
+        {
+            return UnityEngine.Object.FindObjectsOfType<Powerup>().Where(x => x.ActualHexagon != null).ToList();
+        }
+
+        private static bool FreeNormal(Hexagon hexagon)
+        {
+            return hexagon.Definition.HexagonType == Hexagon.HexagonType.NORMAL && hexagon.AttachedUnits.Count == 0;
+        }
+
+        private static bool Idle()
+        {
+            GameController controller = Flow.Controller();
+            return controller.RunningCoroutine == string.Empty && !controller.GameUICtrl.NextPlayerAnmInProgress && !controller.NextPlayerActionInProgress;
+        }
+
+        // A power-up laid on a tile as the level's own scene objects are (PowerupsManager.RegisterPowerup).
+        private static Powerup Place(string name, Hexagon tile)
+        {
+            GameObject go = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Powerups/" + name));
+            go.name = name;
+            Flow.Controller().GetComponent<PowerupsManager>().RegisterPowerup(go, (HexNormal)tile);
+            return go.GetComponent<Powerup>();
+        }
+
+        // The player's touches: its character, then the tile next to it.
+        private static void Step(Character character, Hexagon tile)
+        {
+            Example.World.TapObject(character.gameObject);
+            Example.World.TapObject(tile.gameObject);
+            Assert.True(Play.Until(() => Idle() && character.ActualHexagon == tile && !character.IsMoving, 5f), Flow.Describe());
+        }
+
+        // A character of player 0 steps onto a power-up of that type laid next to it.
+        private static Character Collect(string name, Func<Hexagon, bool> tileFilter = null)
+        {
+            foreach (Character character in Characters(0))
+            {
+                Hexagon tile = character.ActualHexagon.NeighborsHexagons.FirstOrDefault(x => FreeNormal(x) && (tileFilter == null || tileFilter(x)));
+                if (tile != null)
+                {
+                    Place(name, tile);
+                    Example.World.TapObject(character.gameObject);
+                    Example.World.TapObject(tile.gameObject);
+                    Assert.True(Play.Until(() => character.ActualHexagon == tile && tile.AttachedUnit<Powerup>() == null, 5f), Flow.Describe());
+                    return character;
+                }
+            }
+            throw new InvalidOperationException("no free tile next to player 0's characters: " + Flow.Describe());
+        }
+
+        private static TargetedAction WaitingAction()
+        {
+            Assert.True(Play.Until(() => Flow.Controller().ActualAction is TargetedAction && ((TargetedAction)Flow.Controller().ActualAction).WaitingForTargets, 5f), Flow.Describe());
+            return (TargetedAction)Flow.Controller().ActualAction;
+        }
+
+        // The player lets the round time run out; waits for the next player's turn to be ready.
+        private static void EndTurn()
+        {
+            PlayersController.Player player = GameController.ActualPlayer();
+            Assert.True(Play.Until(() => GameController.ActualPlayer() != player && Idle(), Config.Instance.RoundTime + 10f), Flow.Describe());
+        }
+
+        // One step of the character to the free tile nearest to the target.
+        private static void Approach(Character mover, Character target)
+        {
+            Example.World.TapObject(mover.gameObject);
+            Hexagon best = Flow.Controller().Playground.GetHighlightedHexagons().Where(FreeNormal)
+                .OrderBy(x => Vector3.Distance(x.transform.position, target.transform.position)).First();
+            Example.World.TapObject(best.gameObject);
+            Assert.True(Play.Until(() => Idle() && mover.ActualHexagon == best && !mover.IsMoving, 5f), Flow.Describe());
+        }
+
+        // ---- each power-up collected by a touch -----------------------------------------------------------------
+
+        [Fact]
+        public void ShieldGuardsTheCollectorsTeamAgainstAttacksUntilItsNextTurn()
+        {
+            GameController controller = Level(new[] { "Shield" });
+            Character enemy = Characters(1)[0];
+            Character collector = Collect("Shield", tile => Characters(0).Min(x => Vector3.Distance(x.transform.position, enemy.transform.position))
+                >= Vector3.Distance(tile.transform.position, enemy.transform.position) - 1.01f);
+            Assert.True(Play.Until(Idle, 5f));
+            Assert.All(Characters(0), x => Assert.True(x.HasShield));
+            Assert.All(Characters(1), x => Assert.False(x.HasShield));
+            Assert.Equal(2, controller.PlayersController.GetActualPlayer.ActualMovesCount);
+
+            // The collector walks towards the enemy, which then closes in and attacks it.
+            while (GameController.ActualPlayer().Id == 0 && !collector.ActualHexagon.IsNeighbor(enemy.ActualHexagon))
+            {
+                Approach(collector, enemy);
+            }
+            if (GameController.ActualPlayer().Id == 0)
+            {
+                EndTurn();
+            }
+            Assert.All(Characters(0), x => Assert.True(x.HasShield));
+            while (!collector.ActualHexagon.IsNeighbor(enemy.ActualHexagon) && GameController.ActualPlayer().ActualMovesCount > 1)
+            {
+                Approach(enemy, collector);
+            }
+            Hexagon enemyTile = enemy.ActualHexagon;
+            Hexagon collectorTile = collector.ActualHexagon;
+            int moves = GameController.ActualPlayer().ActualMovesCount;
+            Example.World.TapObject(enemy.gameObject);
+            Assert.True(collectorTile.Selectable.IsSelected, Flow.Describe());
+            Example.World.TapObject(collector.gameObject);
+            Assert.True(Play.Until(() => Idle() && enemy.IsInIdle(), 5f), Flow.Describe());
+            Assert.Same(enemyTile, enemy.ActualHexagon);
+            Assert.Same(collectorTile, collector.ActualHexagon);
+            Assert.False(collector.IsDocked);
+            Assert.Equal(moves, GameController.ActualPlayer().ActualMovesCount);
+
+            EndTurn();
+            Assert.All(Characters(0), x => Assert.False(x.HasShield));
+        }
+
+        [Fact]
+        public void FreezeEnemyFreezesTheTouchedEnemyUntilItsTurnEnds()
+        {
+            GameController controller = Level(new[] { "FreezeEnemy" });
+            Collect("FreezeEnemy");
+            TargetedAction action = WaitingAction();
+            List<Character> enemies = Characters(1);
+            Assert.Equal(enemies.OrderBy(x => x.GetInstanceID()), action.AvailableTargets.Cast<Character>().OrderBy(x => x.GetInstanceID()));
+            Assert.All(enemies, x => Assert.True(x.GetIsTargeted()));
+
+            Character target = enemies[0];
+            Example.World.TapObject(target.gameObject);
+            Assert.True(Play.Until(Idle, 5f), Flow.Describe());
+            Assert.True(target.IsFreezed);
+            Assert.Equal(0f, target.UnitAnimator.speed);
+            Assert.False(enemies[1].IsFreezed);
+            Assert.All(enemies, x => Assert.False(x.GetIsTargeted()));
+            Assert.Equal(2, controller.PlayersController.GetActualPlayer.ActualMovesCount);
+
+            EndTurn();
+            Assert.True(target.IsFreezed);
+            Example.World.TapObject(target.gameObject);
+            Assert.False(target.Selectable.IsSelected);
+            Assert.Empty(controller.Playground.GetHighlightedHexagons());
+
+            EndTurn();
+            Assert.False(target.IsFreezed);
+            Assert.Equal(1f, target.UnitAnimator.speed);
+        }
+
+        [Fact]
+        public void DockEnemySendsTheTouchedEnemyBackToItsDock()
+        {
+            Level(new[] { "DockEnemy" });
+            Collect("DockEnemy");
+            TargetedAction action = WaitingAction();
+            Character target = Characters(1)[0];
+            Assert.Contains(target, action.AvailableTargets);
+            Example.World.TapObject(target.gameObject);
+            Assert.True(Play.Until(() => UnityEngine.Object.FindObjectOfType<GOE.Rocket>() != null, 2f), "no rocket flies");
+            Assert.True(Play.Until(() => Idle() && !target.RunningFromCastle && target.ActualHexagon == target.DockHexagon, 10f), Flow.Describe());
+            Assert.True(target.IsDocked);
+        }
+
+        [Fact]
+        public void ShuffleEnemiesThrowsEachEnemyOnAFreeTileWithTheTimerPausedAndTouchBlocked()
+        {
+            GameController controller = Level(new[] { "ShuffleEnemies" });
+            Dictionary<Character, Hexagon> before = Characters(1).ToDictionary(x => x, x => x.ActualHexagon);
+            Character collector = Collect("ShuffleEnemies");
+            Assert.True(Play.Until(() => controller.TwisterSequenceInProgress, 2f), Flow.Describe());
+            float remaining = controller.RemainingTime();
+            Flow.Wait(1f);
+            Assert.Equal(remaining, controller.RemainingTime());
+            Example.World.TapObject(collector.gameObject);
+            Assert.False(collector.Selectable.IsSelected);
+
+            Assert.True(Play.Until(() => Idle() && !controller.TwisterSequenceInProgress && before.Keys.All(x => !x.IsMoving), 10f), Flow.Describe());
+            foreach (KeyValuePair<Character, Hexagon> pair in before)
+            {
+                Hexagon tile = pair.Key.ActualHexagon;
+                Assert.NotSame(pair.Value, tile);
+                Assert.Equal(Hexagon.HexagonType.NORMAL, tile.Definition.HexagonType);
+                Assert.Single(tile.AttachedUnits);
+                Assert.Equal(tile.transform.position.x, pair.Key.transform.position.x, 2);
+                Assert.Equal(tile.transform.position.z, pair.Key.transform.position.z, 2);
+            }
+            Assert.True(controller.RemainingTime() < remaining);
+        }
+
+        [Fact]
+        public void TeleportMarksEveryEmptyNormalTileAndJumpsToTheTouchedOne()
+        {
+            GameController controller = Level(new[] { "Teleport" });
+            Character collector = Collect("Teleport");
+            TargetedAction action = WaitingAction();
+            List<Hexagon> empty = controller.Playground.HexagonScripts.FindAll(FreeNormal);
+            Assert.Equal(empty.OrderBy(x => x.name), action.AvailableTargets.Cast<Hexagon>().OrderBy(x => x.name));
+            Assert.All(empty, x => Assert.True(x.GetIsTargeted()));
+
+            Hexagon far = empty.OrderByDescending(x => Vector3.Distance(x.transform.position, collector.transform.position)).First();
+            Example.World.TapObject(far.gameObject);
+            Assert.True(Play.Until(() => Idle() && !collector.IsMoving, 5f), Flow.Describe());
+            Assert.Same(far, collector.ActualHexagon);
+            Assert.All(empty, x => Assert.False(x.GetIsTargeted()));
+            Assert.Equal(2, controller.PlayersController.GetActualPlayer.ActualMovesCount);
+        }
+
+        [Fact]
+        public void RotateArrowsTurnsEveryAwakeArrowTileBySixtyDegreeStepsAndPutsItToSleep()
+        {
+            GameController controller = Level(new[] { "RotateArrows" });
+            List<HexArrows> arrows = GameController.HexArrowsScripts();
+            Assert.NotEmpty(arrows);
+            Dictionary<HexArrows, float> yaw = arrows.ToDictionary(x => x, x => x.transform.eulerAngles.y);
+            Collect("RotateArrows");
+            Assert.True(Play.Until(() => Idle() && arrows.All(x => !x.IsRotating), 10f), Flow.Describe());
+            List<float> sixties = arrows.Select(x => ((x.transform.eulerAngles.y - yaw[x]) % 360f + 360f) % 360f / 60f).ToList();
+            Assert.All(sixties, x => Assert.Equal(Math.Round(x), x, 1));
+            Assert.Contains(sixties, x => Math.Round(x) % 6 != 0);
+            Assert.Equal(2, controller.PlayersController.GetActualPlayer.ActualMovesCount);
+
+            EndTurn();
+            Assert.All(arrows, x => Assert.True(x.IsSleeping));
+        }
+    }
+}
