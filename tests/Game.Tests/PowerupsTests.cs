@@ -8,6 +8,7 @@ using Playground.Hexagons;
 using Units.Characters;
 using Units.Collectables;
 using UnityEngine;
+using valdetix;
 using Xunit;
 
 namespace Game.Tests
@@ -16,23 +17,39 @@ namespace Game.Tests
     {
         // ---- the level scene with player 0 starting, optionally with its power-up data edited ------------------
 
-        private static GameController Level(string[] powerups, bool[] aiPlayers = null, int roundTime = 30, Action<List<Powerup.Data>> editData = null)
+        private static GameController Level(string[] powerups, bool[] aiPlayers = null, Action<List<Powerup.Data>> editData = null, Action editScene = null)
         {
-            WorldOptions options = new WorldOptions { Powerups = powerups, ForcedVoteWinner = 0, RoundTime = roundTime };
+            WorldOptions options = new WorldOptions { Powerups = powerups, ForcedVoteWinner = 0 };
             options.AiPlayers = aiPlayers ?? new[] { false, false };
             Play.World(options);
-            if (editData != null)
+            if (editData != null || editScene != null)
             {
                 // The level's inspector values, as a designer would set them in the scene.
                 EngineHost.RegisterScene(Example.World.LevelSceneIndex(1), "GreenIsland_Level_ID_1", () =>
                 {
                     LevelScene.Build();
-                    editData(Example.World.Get<List<Powerup.Data>>(UnityEngine.Object.FindObjectOfType<PowerupsManager>(), "_powerupsData"));
+                    if (editData != null)
+                    {
+                        editData(Example.World.Get<List<Powerup.Data>>(UnityEngine.Object.FindObjectOfType<PowerupsManager>(), "_powerupsData"));
+                    }
+                    if (editScene != null)
+                    {
+                        editScene();
+                    }
                 });
             }
             EngineHost.LoadScene(Example.World.LevelSceneIndex(1));
             Assert.True(Flow.StartSequence(), Flow.Describe());
             return Flow.Controller();
+        }
+
+        private static Action<List<Powerup.Data>> Only(params Powerup.Data[] data)
+        {
+            return list =>
+            {
+                list.Clear();
+                list.AddRange(data);
+            };
         }
 
         private static Powerup.Data Data(string name, int cooldown, Powerup.Data.CooldownType type = Powerup.Data.CooldownType.DECREASE_PER_MOVE)
@@ -94,6 +111,30 @@ namespace Game.Tests
                 }
             }
             throw new InvalidOperationException("no free tile next to player 0's characters: " + Flow.Describe());
+        }
+
+        // A move of the actual player: one of its characters steps to a free tile next to it.
+        private static void StepAny()
+        {
+            PlayersController.Player player = GameController.ActualPlayer();
+            int moves = player.ActualMovesCount;
+            foreach (Character character in Characters(player.Id).Where(x => !x.IsFreezed))
+            {
+                Hexagon tile = character.ActualHexagon.NeighborsHexagons.FirstOrDefault(FreeNormal);
+                if (tile != null)
+                {
+                    Example.World.TapObject(character.gameObject);
+                    Example.World.TapObject(tile.gameObject);
+                    Assert.True(Play.Until(() => Idle() && (player.ActualMovesCount != moves || GameController.ActualPlayer() != player), 5f), Flow.Describe());
+                    return;
+                }
+            }
+            throw new InvalidOperationException("no free tile next to the player's characters: " + Flow.Describe());
+        }
+
+        private static int Count(string name)
+        {
+            return PowerupsOnBoard().Count(x => x.name == name);
         }
 
         private static TargetedAction WaitingAction()
@@ -267,6 +308,158 @@ namespace Game.Tests
 
             EndTurn();
             Assert.All(arrows, x => Assert.True(x.IsSleeping));
+        }
+
+        [Fact]
+        public void TurnOfAPlayerWhoseCharactersAreAllFrozenIsSkippedAfterTwoSeconds()
+        {
+            Level(new[] { "FreezeEnemy" });
+            foreach (Character enemy in Characters(1))
+            {
+                Collect("FreezeEnemy");
+                WaitingAction();
+                Example.World.TapObject(enemy.gameObject);
+                Assert.True(Play.Until(() => Idle() && enemy.IsFreezed, 5f), Flow.Describe());
+            }
+            StepAny();
+            Assert.Equal(1, GameController.ActualPlayer().Id);
+            float start = Time.time;
+            Assert.True(Play.Until(() => GameController.ActualPlayer().Id == 0, 5f), Flow.Describe());
+            Assert.InRange(Time.time - start, 1.9f, 2.5f);
+            Assert.True(Play.Until(Idle, 5f), Flow.Describe());
+            Assert.All(Characters(1), x => Assert.False(x.IsFreezed));
+        }
+
+        // ---- targeted actions: the round's timeout and the AI ---------------------------------------------------
+
+        [Fact]
+        public void TargetedActionWaitingForItsTargetIsCancelledAtTheTimeout()
+        {
+            Level(new[] { "FreezeEnemy" });
+            Collect("FreezeEnemy");
+            TargetedAction action = WaitingAction();
+            Assert.All(Characters(1), x => Assert.True(x.GetIsTargeted()));
+            EndTurn();
+            Assert.Equal(GameCtrl.GCAction.ProgressState.END, action.Progress);
+            Assert.All(Characters(1), x => Assert.False(x.GetIsTargeted() || x.IsFreezed));
+        }
+
+        [Fact]
+        public void AIPicksTheTargetOfAFreezeEnemyItCollected()
+        {
+            Level(new[] { "FreezeEnemy" }, new[] { true, false });
+            foreach (Character character in Characters(0))
+            {
+                foreach (Hexagon tile in character.ActualHexagon.NeighborsHexagons.Where(FreeNormal).ToList())
+                {
+                    Place("FreezeEnemy", tile);
+                }
+            }
+            Assert.True(Play.Until(() => Characters(1).Any(x => x.IsFreezed) || GameController.ActualPlayer().Id != 0, 20f), Flow.Describe());
+            Assert.Contains(Characters(1), x => x.IsFreezed);
+        }
+
+        // ---- appearing: cooldowns, counts, the generator switch, shuffling, mechanisms ------------------------
+
+        [Fact]
+        public void CooldownsCountMovesOrPlayerChangesAndPowerupsAppearOnFreeNormalTilesOffSpawnPoints()
+        {
+            Level(new[] { "Shield" }, editData: Only(Data("Shield", 2), Data("Teleport", 1, Powerup.Data.CooldownType.DECREASE_PER_PLAYER_CHANGE)));
+            Flow.Wait(0.5f);
+            Assert.Empty(PowerupsOnBoard());
+            StepAny();
+            Flow.Wait(0.5f);
+            Assert.Empty(PowerupsOnBoard());
+            StepAny();
+            Flow.Wait(0.5f);
+            Assert.Equal(1, Count("Shield"));
+            Assert.Equal(0, Count("Teleport"));
+            StepAny();
+            Assert.Equal(1, GameController.ActualPlayer().Id);
+            Flow.Wait(0.5f);
+            Assert.Equal(1, Count("Shield"));
+            Assert.Equal(1, Count("Teleport"));
+            foreach (Powerup powerup in PowerupsOnBoard())
+            {
+                Assert.Equal(Hexagon.HexagonType.NORMAL, powerup.ActualHexagon.Definition.HexagonType);
+                Assert.False(powerup.ActualHexagon.Definition.IsSpawnPoint);
+                Assert.Equal(new Units.Unit[] { powerup }, powerup.ActualHexagon.AttachedUnits);
+            }
+        }
+
+        [Fact]
+        public void CountsOnTheBoardAndPerGameLimitTheAppearing()
+        {
+            Powerup.Data onePerGame = Data("Teleport", 1);
+            onePerGame.MaxCountOnPlayground = 3;
+            onePerGame.MaxCountPerGame = 1;
+            Level(new[] { "Shield" }, editData: Only(Data("Shield", 1), onePerGame));
+            for (int i = 0; i < 6; i++)
+            {
+                StepAny();
+                Flow.Wait(0.5f);
+                Assert.True(Count("Shield") <= 1 && Count("Teleport") <= 1, Flow.Describe());
+            }
+            Assert.Equal(1, Count("Shield"));
+            Assert.Equal(1, Count("Teleport"));
+        }
+
+        [Fact]
+        public void NothingAppearsWhileTheGeneratorIsOff()
+        {
+            Level(new[] { "Shield" }, editData: Only(Data("Shield", 1)),
+                editScene: () => Example.World.Set(UnityEngine.Object.FindObjectOfType<Config>(), "_powerupsGeneratorEnabled", false));
+            for (int i = 0; i < 4; i++)
+            {
+                StepAny();
+            }
+            Flow.Wait(0.5f);
+            Assert.Empty(PowerupsOnBoard());
+        }
+
+        [Fact]
+        public void PowerupWithAShuffleFrequencyMovesToAnotherFreeTile()
+        {
+            Powerup.Data shuffled = Data("Shield", 1);
+            shuffled.ShuffleFrequency = 2;
+            Level(new[] { "Shield" }, editData: Only(shuffled));
+            StepAny();
+            Flow.Wait(0.5f);
+            Powerup powerup = PowerupsOnBoard().Single();
+            Hexagon first = powerup.ActualHexagon;
+            StepAny();
+            Assert.Same(first, powerup.ActualHexagon);
+            StepAny();
+            Assert.True(Play.Until(() => Idle() && powerup.ActualHexagon != first, 3f), Flow.Describe());
+            Assert.Equal(Hexagon.HexagonType.NORMAL, powerup.ActualHexagon.Definition.HexagonType);
+            Assert.False(powerup.ActualHexagon.Definition.IsSpawnPoint);
+            Assert.Single(powerup.ActualHexagon.AttachedUnits);
+            Assert.Empty(first.AttachedUnits);
+        }
+
+        [Fact]
+        public void CreationWaitsWhileAMechanismMoves()
+        {
+            Playground.Mechanisms.RotatorMechanism rotator = null;
+            Level(new[] { "Shield" }, editData: Only(Data("Shield", 1)), editScene: () =>
+            {
+                // A rotator turning a tile pair after every move.
+                GameObject go = Example.World.Obj("Rotator", GameObject.Find("Playground/Mechanisms"));
+                Hexagon pivot = GameObject.Find("Playground/HexagonsContainer/Hex_0_-2").GetComponent<Hexagon>();
+                Hexagon target = GameObject.Find("Playground/HexagonsContainer/Hex_1_-2").GetComponent<Hexagon>();
+                rotator = Example.World.Add<Playground.Mechanisms.RotatorMechanism>(go, "_pivot", pivot, "_targets", Example.World.ListOf(target));
+            });
+            Character character = Characters(0).First(x => x.ActualHexagon.NeighborsHexagons.Any(FreeNormal));
+            Example.World.TapObject(character.gameObject);
+            Example.World.TapObject(character.ActualHexagon.NeighborsHexagons.First(FreeNormal).gameObject);
+            bool rotated = false;
+            Assert.True(Play.Until(() =>
+            {
+                rotated |= rotator.InProgress;
+                return PowerupsOnBoard().Count > 0;
+            }, 3f), Flow.Describe());
+            Assert.True(rotated);
+            Assert.False(rotator.InProgress);
         }
     }
 }
