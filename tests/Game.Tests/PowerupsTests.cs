@@ -96,11 +96,11 @@ namespace Game.Tests
         }
 
         // A character of player 0 steps onto a power-up of that type laid next to it.
-        private static Character Collect(string name, Func<Hexagon, bool> tileFilter = null)
+        private static Character Collect(string name)
         {
             foreach (Character character in Characters(0))
             {
-                Hexagon tile = character.ActualHexagon.NeighborsHexagons.FirstOrDefault(x => FreeNormal(x) && (tileFilter == null || tileFilter(x)));
+                Hexagon tile = character.ActualHexagon.NeighborsHexagons.FirstOrDefault(FreeNormal);
                 if (tile != null)
                 {
                     Place(name, tile);
@@ -116,16 +116,12 @@ namespace Game.Tests
         // A move of the actual player: one of its characters steps to a free tile next to it.
         private static void StepAny()
         {
-            PlayersController.Player player = GameController.ActualPlayer();
-            int moves = player.ActualMovesCount;
-            foreach (Character character in Characters(player.Id).Where(x => !x.IsFreezed))
+            foreach (Character character in Characters(GameController.ActualPlayer().Id).Where(x => !x.IsFreezed))
             {
                 Hexagon tile = character.ActualHexagon.NeighborsHexagons.FirstOrDefault(FreeNormal);
                 if (tile != null)
                 {
-                    Example.World.TapObject(character.gameObject);
-                    Example.World.TapObject(tile.gameObject);
-                    Assert.True(Play.Until(() => Idle() && (player.ActualMovesCount != moves || GameController.ActualPlayer() != player), 5f), Flow.Describe());
+                    Step(character, tile);
                     return;
                 }
             }
@@ -153,11 +149,8 @@ namespace Game.Tests
         // One step of the character to the free tile nearest to the target.
         private static void Approach(Character mover, Character target)
         {
-            Example.World.TapObject(mover.gameObject);
-            Hexagon best = Flow.Controller().Playground.GetHighlightedHexagons().Where(FreeNormal)
-                .OrderBy(x => Vector3.Distance(x.transform.position, target.transform.position)).First();
-            Example.World.TapObject(best.gameObject);
-            Assert.True(Play.Until(() => Idle() && mover.ActualHexagon == best && !mover.IsMoving, 5f), Flow.Describe());
+            Step(mover, mover.ActualHexagon.NeighborsHexagons.Where(FreeNormal)
+                .OrderBy(x => Vector3.Distance(x.transform.position, target.transform.position)).First());
         }
 
         // ---- each power-up collected by a touch -----------------------------------------------------------------
@@ -166,10 +159,13 @@ namespace Game.Tests
         public void ShieldGuardsTheCollectorsTeamAgainstAttacksUntilItsNextTurn()
         {
             GameController controller = Level(new[] { "Shield" });
+            // The shield lies on the free tile next to player 0's characters that is nearest to an enemy.
             Character enemy = Characters(1)[0];
-            Character collector = Collect("Shield", tile => Characters(0).Min(x => Vector3.Distance(x.transform.position, enemy.transform.position))
-                >= Vector3.Distance(tile.transform.position, enemy.transform.position) - 1.01f);
-            Assert.True(Play.Until(Idle, 5f));
+            Hexagon tile = Characters(0).SelectMany(x => x.ActualHexagon.NeighborsHexagons).Where(FreeNormal)
+                .OrderBy(x => Vector3.Distance(x.transform.position, enemy.transform.position)).First();
+            Character collector = Characters(0).First(x => x.ActualHexagon.IsNeighbor(tile));
+            Place("Shield", tile);
+            Step(collector, tile);
             Assert.All(Characters(0), x => Assert.True(x.HasShield));
             Assert.All(Characters(1), x => Assert.False(x.HasShield));
             Assert.Equal(2, controller.PlayersController.GetActualPlayer.ActualMovesCount);
@@ -344,19 +340,29 @@ namespace Game.Tests
             Assert.All(Characters(1), x => Assert.False(x.GetIsTargeted() || x.IsFreezed));
         }
 
-        [Fact]
-        public void AIPicksTheTargetOfAFreezeEnemyItCollected()
+        [Theory]
+        [InlineData("FreezeEnemy")]
+        [InlineData("DockEnemy")]
+        [InlineData("Teleport")]
+        public void AIPicksTheTargetOfATargetedPowerupItCollected(string name)
         {
-            Level(new[] { "FreezeEnemy" }, new[] { true, false });
+            Level(new[] { name }, new[] { true, false });
             foreach (Character character in Characters(0))
             {
                 foreach (Hexagon tile in character.ActualHexagon.NeighborsHexagons.Where(FreeNormal).ToList())
                 {
-                    Place("FreezeEnemy", tile);
+                    Place(name, tile);
                 }
             }
-            Assert.True(Play.Until(() => Characters(1).Any(x => x.IsFreezed) || GameController.ActualPlayer().Id != 0, 20f), Flow.Describe());
-            Assert.Contains(Characters(1), x => x.IsFreezed);
+            TargetedAction action = null;
+            Assert.True(Play.Until(() =>
+            {
+                action = action ?? Flow.Controller().ActualAction as TargetedAction;
+                return (action != null && action.Progress == GameCtrl.GCAction.ProgressState.END) || GameController.ActualPlayer().Id != 0;
+            }, 20f), Flow.Describe());
+            Assert.NotNull(action);
+            Assert.Single(action.Targets);
+            Assert.Contains(action.Targets[0], action.AvailableTargets);
         }
 
         // ---- appearing: cooldowns, counts, the generator switch, shuffling, mechanisms ------------------------
@@ -402,6 +408,23 @@ namespace Game.Tests
             }
             Assert.Equal(1, Count("Shield"));
             Assert.Equal(1, Count("Teleport"));
+        }
+
+        [Fact]
+        public void CollectingRestartsTheCooldownOfThatType()
+        {
+            Level(new[] { "Shield" }, editData: Only(Data("Shield", 2)));
+            Character collector = Characters(0).First(x => x.ActualHexagon.NeighborsHexagons.Any(FreeNormal));
+            Hexagon tile = collector.ActualHexagon.NeighborsHexagons.First(FreeNormal);
+            Place("Shield", tile);
+            Character other = Characters(0).First(x => x != collector);
+            Step(other, other.ActualHexagon.NeighborsHexagons.First(x => FreeNormal(x) && !x.IsNeighbor(collector.ActualHexagon)));
+            Step(collector, tile);
+            Flow.Wait(0.5f);
+            Assert.Empty(PowerupsOnBoard());
+            StepAny();
+            Flow.Wait(0.5f);
+            Assert.Equal(1, Count("Shield"));
         }
 
         [Fact]
