@@ -95,10 +95,10 @@ namespace Game.Tests
             Assert.True(Play.Until(() => Idle() && character.ActualHexagon == tile && !character.IsMoving, 5f), Flow.Describe());
         }
 
-        // A character of player 0 steps onto a power-up of that type laid next to it.
+        // A character of the actual player steps onto a power-up of that type laid next to it.
         private static Character Collect(string name)
         {
-            foreach (Character character in Characters(0))
+            foreach (Character character in Characters(GameController.ActualPlayer().Id))
             {
                 Hexagon tile = character.ActualHexagon.NeighborsHexagons.FirstOrDefault(FreeNormal);
                 if (tile != null)
@@ -110,7 +110,7 @@ namespace Game.Tests
                     return character;
                 }
             }
-            throw new InvalidOperationException("no free tile next to player 0's characters: " + Flow.Describe());
+            throw new InvalidOperationException("no free tile next to the player's characters: " + Flow.Describe());
         }
 
         // A move of the actual player: one of its characters steps to a free tile next to it.
@@ -198,6 +198,25 @@ namespace Game.Tests
 
             EndTurn();
             Assert.All(Characters(0), x => Assert.False(x.HasShield));
+        }
+
+        [Fact]
+        public void ShieldedEnemiesCannotBeFrozenDockedOrTwisted()
+        {
+            GameController controller = Level(new[] { "Shield", "FreezeEnemy", "DockEnemy", "ShuffleEnemies" });
+            EndTurn();
+            Collect("Shield");
+            EndTurn();
+            Dictionary<Character, Hexagon> enemies = Characters(1).ToDictionary(x => x, x => x.ActualHexagon);
+            Assert.All(enemies.Keys, x => Assert.True(x.HasShield));
+            foreach (string name in new[] { "FreezeEnemy", "DockEnemy", "ShuffleEnemies" })
+            {
+                Collect(name);
+                Assert.True(Play.Until(Idle, 5f), name + ": " + Flow.Describe());
+                Assert.False(controller.TwisterSequenceInProgress);
+            }
+            Assert.All(enemies, x => Assert.Same(x.Value, x.Key.ActualHexagon));
+            Assert.All(enemies.Keys, x => Assert.False(x.IsFreezed || x.IsDocked));
         }
 
         [Fact]
