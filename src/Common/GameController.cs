@@ -847,7 +847,7 @@ namespace Common {
 		/// </summary>
 		private void PlayerChangedEnd(PlayersController.Player previousPlayer, PlayersController.Player newPlayer) {
 			_timer.ResetCounting();
-			_timer.StartCounting();
+			UnpauseTimer();
 
 			if(AllActualCharactersFreezed(newPlayer.Id)) {  // pokud jsou vsechny postavicky aktualniho hrace freezed => preskocit tah
 				StartForkCoroutine(DelayedSkipTurnCoroutine(2.0f));

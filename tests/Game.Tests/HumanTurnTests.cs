@@ -252,13 +252,15 @@ namespace Game.Tests
             Assert.True(Play.Until(() => Flow.Result() != null, 10f), Flow.Describe());
             Assert.Equal((int)GameController.ControllerState.GAME_FINISHED, controller.State);
             Assert.Equal(0, Flow.EmptyHealthBarPlayer());
-            Timer timer = controller.GetComponent<Timer>();
-            Assert.NotEqual(Timer.State.RUNNING, timer.TimerState);
             ResultCtrl result = Flow.Result();
             Assert.True(World.Get<bool>(result, "_winnerSet"));
             Assert.False(World.Get<bool>(result, "_winnerIsAI"));
             Assert.Equal(coins + Config.Instance.ResultCoinsReward, AppStoreKit.Instance.GetActualCoinsCount());
             Assert.Equal(1, PlayerPrefs.GetInt("FINISHED_LEVEL_1"));
+            // The winning shot was the turn's last move: the turn still passes behind the result screen.
+            Assert.True(Play.Until(() => GameController.ActualPlayer().Id == 1 && controller.RunningCoroutine == string.Empty, 10f), Flow.Describe());
+            Flow.Wait(1f);
+            Assert.NotEqual(Timer.State.RUNNING, controller.GetComponent<Timer>().TimerState);
         }
 
         [Fact]
