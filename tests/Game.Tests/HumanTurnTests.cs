@@ -159,14 +159,17 @@ namespace Game.Tests
             World.TapObject(enemy.gameObject);
 
             bool parked = false;
+            bool away = false;
             Assert.True(Play.Until(() =>
             {
                 parked |= bomb.transform.position.y < -1000f;
+                away |= enemy.transform.position.y < -100f;
                 return Settled(controller) && a.ActualHexagon == enemyTile;
             }, 15f), Flow.Describe());
             Assert.True(enemy.IsDocked);
             Assert.False(enemy.HasBomb);
             Assert.True(parked);
+            Assert.True(away);
             // RespawnBombs after the move puts the bomb back on the board, free of any character.
             Assert.True(Play.Until(() => bomb.ActualHexagon != null && Mathf.Abs(bomb.transform.position.y) < 0.5f, 5f), Flow.Describe());
             Assert.Null(bomb.GetComponentInParent<Character>());
@@ -320,9 +323,12 @@ namespace Game.Tests
             Assert.True(Play.Until(() => !controller.Paused, 5f));
             Assert.Equal(4, Select(a).Count);
 
+            // The AI's turn, in the second before it starts moving: nothing else holds the touch, and the touched
+            // character is one of the player whose turn it is.
             Walk(controller, 3, 0, false);
-            Assert.True(Play.Until(() => controller.GetComponent<AI.AIPlayer>().InProgress, 15f), Flow.Describe());
-            Assert.Empty(Select(a));
+            Assert.True(Play.Until(() => GameController.ActualPlayer().Id == 1 && !controller.ObjectsTouchDisabled && controller.RunningCoroutine == string.Empty
+                && !controller.GameUICtrl.NextPlayerAnmInProgress, 15f), Flow.Describe());
+            Assert.Empty(Select(controller.CharactersList().First(c => c.PlayerId == 1)));
 
             Assert.True(Play.Until(() => HumanTurn(controller), 90f), Flow.Describe());
             Assert.True(Play.Until(() => controller.RemainingTime() < 0.4f, 40f));
