@@ -179,13 +179,14 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void WalkingOntoAnOwnBombPicksItUp()
+        public void WalkingOntoAnOwnBombPicksItUpAndACarrierHoldsOne()
         {
-            GameController controller = Start();
+            // The level gives the human a third bomb next to the one at (1,1).
+            GameController controller = Start(() => Prefabs.MakeBomb(0, GameObject.Find("GObjects/Bombs")).transform.position = LevelScene.TilePosition(2, 1));
             Character b = Mine(controller, B);
             Hexagon bombTile = Tile(1, 1);
             Bomb bomb = bombTile.AttachedUnit<Bomb>();
-            Assert.NotNull(bomb);
+            Bomb next = Tile(2, 1).AttachedUnit<Bomb>();
             Assert.Equal(0, bomb.PlayerId);
             Walk(controller, 6);
 
@@ -193,8 +194,13 @@ namespace Game.Tests
             Assert.True(b.HasBomb);
             Assert.True(b.UnitAnimator.GetBool("HasBomb"));
             Assert.Same(b, bomb.GetComponentInParent<Character>());
-            Assert.Single(b.GetComponentsInChildren<Bomb>());
             Assert.Null(bombTile.AttachedUnit<Bomb>());
+
+            // Onto the next bomb: the carried one is left on the tile it came from.
+            Move(controller, b, 2, 1);
+            Assert.Same(next, b.GetComponentsInChildren<Bomb>().Single());
+            Assert.Same(bomb, bombTile.AttachedUnit<Bomb>());
+            Assert.Null(bomb.GetComponentInParent<Character>());
         }
 
         [Fact]
