@@ -6,6 +6,7 @@ using Example;
 using Playground.Hexagons;
 using UI;
 using UI.Result;
+using Units;
 using Units.Characters;
 using Units.Collectables;
 using UnityEngine;
