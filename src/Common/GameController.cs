@@ -422,7 +422,7 @@ namespace Common {
 					hits = 3;
 				}
 
-				this.GameUICtrl.HealthBars[i].SetHitsCount(hits); // was the uncapped bombsCounts entry
+				this.GameUICtrl.HealthBars[i].SetHitsCount(hits);
 
 				// A player who starts with no active bomb gets no health bar.
 				if(hits == 0) {

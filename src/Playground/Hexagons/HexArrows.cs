@@ -435,7 +435,7 @@ namespace Playground.Hexagons {
             // The lift is one unit above OriginPosition and takes 0.15 s. When it completes,
             // iTween calls MovementUpFinished by name, so that method must keep its name.
             iTween.MoveTo(gameObject, iTween.Hash("x", OriginPosition.x, "y", OriginPosition.y + 1f, "z", OriginPosition.z, "easetype", iTween.EaseType.linear, "time", .15f, "oncomplete", "MovementUpFinished"));
-            MessengerGlobal<HexArrows>.Broadcast("HEX_ARROW_MOVE_UP", this); // was MessengerGlobal<int> with -1, a channel GameController never heard
+            MessengerGlobal<HexArrows>.Broadcast("HEX_ARROW_MOVE_UP", this);
 
             StartForkCoroutine(UpdateShadowCoroutine());
         }

@@ -170,7 +170,7 @@ namespace Units.Collectables
 			{
 				if (_mechanisms[i].InProgress)
 				{
-					return true; // was false, so the mechanism test never delayed creation
+					return true;
 				}
 			}
 			return false;
