@@ -7,6 +7,7 @@ using Common;
 using Playground;
 using Playground.AreaGenerators;
 using Playground.Hexagons;
+using Playground.Mechanisms;
 using sfx;
 using UI;
 using UI.Result;
@@ -68,7 +69,7 @@ namespace Example
             // Island: the tiles are already laid out under the container, where the Generator collects them.
             GameObject container = World.Obj("HexagonsContainer", playgroundObj);
             GameObject locators = World.Obj("Locators", playgroundObj);
-            World.Obj("Mechanisms", playgroundObj);
+            GameObject mechanisms = World.Obj("Mechanisms", playgroundObj);
             Dictionary<string, Hexagon> tiles = new Dictionary<string, Hexagon>();
             List<KeyValuePair<int, Vector3>> bombPlaces = new List<KeyValuePair<int, Vector3>>();
             for (int i = 0; i < Rows.Length; i++)
@@ -100,6 +101,10 @@ namespace Example
             // Arrow tiles point along the island: up-right on the left side, down-left on the right side.
             tiles["-2_0"].transform.localRotation = Quaternion.Euler(0f, -60f, 0f);
             tiles["2_0"].transform.localRotation = Quaternion.Euler(0f, 120f, 0f);
+            if (options.Mechanisms)
+            {
+                Mechanisms(mechanisms, container, tiles);
+            }
             World.Add<PlayArea>(playgroundObj);
             World.Add<NormalGenerator>(playgroundObj, "Locators", locators, "HexagonsContainer", container, "PrefabForGenerate", Prefabs.NormalHexagon);
 
@@ -172,6 +177,27 @@ namespace Example
             World.Add<GameController>(controllerObj, "_forcedVoteWinner", options.ForcedVoteWinner, "_gameUICtrl", gameUi, "_UI", ui, "_timer", timer,
                 "_cameraCtrl", cameraCtrl, "_cloudsCtrl", clouds, "_startingDelay", 0.5f, "_mechanismsContainer", playgroundObj.transform.Find("Mechanisms").gameObject,
                 "_castleBridges", bridges, "_camera", camera);
+        }
+
+        // A rotator turning the ring around the tile next to player 1's detonator, and a lift tile beyond the right edge
+        // that ferries between player 1's side and player 0's side, one leg per player change.
+        private static void Mechanisms(GameObject mechanisms, GameObject container, Dictionary<string, Hexagon> tiles)
+        {
+            List<Hexagon> ring = new List<Hexagon>();
+            foreach (string place in new[] { "1_2", "0_3", "-1_3", "-1_2", "-1_1", "0_1" })
+            {
+                ring.Add(tiles[place]);
+            }
+            World.Add<RotatorMechanism>(World.Obj("Rotator", mechanisms), "_pivot", tiles["0_2"], "_targets", ring,
+                "_startingEventType", Mechanism.StartingEventType.PLAYER_MOVE);
+
+            GameObject lift = World.Obj("Lift", mechanisms);
+            GameObject tile = Prefabs.MakeHexagon(Hexagon.HexagonType.NORMAL, container, "Hex_Lift", false, -1);
+            tile.transform.localPosition = TilePosition(3, 2);
+            GameObject target = Prefabs.MakeHexagon(Hexagon.HexagonType.NORMAL, World.Inactive(World.Obj("Targets", lift)), "Target_0", false, -1);
+            target.transform.localPosition = TilePosition(3, -2);
+            World.Add<LiftMechanism>(lift, "_pivot", World.Add<MoveToContainer>(World.Obj("Pivot", lift, TilePosition(3, 2))), "_liftHexagon", tile.GetComponent<Hexagon>(),
+                "_targets", World.ListOf(target.GetComponent<Hexagon>()), "_hexagonsContainer", container, "_startingEventType", Mechanism.StartingEventType.PLAYER_CHANGE);
         }
 
         private static Castle Castle(GameObject playground, int player, Vector3 position, List<CastleBridge> bridges)
