@@ -257,7 +257,7 @@ namespace Playground
 			for (int i = 0; i < hexagons.Count; i++) {
 				result = hexagons[i];
 				if (result.Definition.HexagonType == Hexagon.HexagonType.NORMAL && 
-				    	result.AttachedUnits.Count == 0) {
+				    	result.AttachedUnits.Count == 0 && !result.IsPartiOfMechanism) {
 					if (skipSpawnPoint && result.Definition.IsSpawnPoint) {
 						continue;
 					}
