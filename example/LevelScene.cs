@@ -1,6 +1,7 @@
 // A level scene ("…Level_ID_<n>", build index n + 1): a small hexagon island with, per player, a castle with its
 // bridge, two characters each with its dock, bombs and a detonator; arrow tiles, a portal pair and a barrier; the
-// GameController object, the camera rig and the in-game UI. All levels share this island.
+// GameController object, the camera rig and the in-game UI (with WorldOptions.Mechanisms also a rotator and a lift). All
+// levels share this island.
 using System.Collections.Generic;
 using AI;
 using Common;
@@ -179,8 +180,8 @@ namespace Example
                 "_castleBridges", bridges, "_camera", camera);
         }
 
-        // A rotator turning the ring around the tile next to player 1's detonator, and a lift tile beyond the right edge
-        // that ferries between player 1's side and player 0's side, one leg per player change.
+        // A rotator turning a ring of six tiles (player 1's detonator among them) around their centre tile, and a lift tile
+        // beyond the right edge that ferries between player 1's side and player 0's side, one leg per player change.
         private static void Mechanisms(GameObject mechanisms, GameObject container, Dictionary<string, Hexagon> tiles)
         {
             List<Hexagon> ring = new List<Hexagon>();

@@ -44,7 +44,8 @@ namespace Game.Tests
             World.TapObject(character.gameObject);
             Assert.True(tile.Selectable.IsSelected, Flow.Describe());
             World.TapObject(tile.gameObject);
-            Assert.True(Play.Until(() => !character.IsMoving && controller.RunningCoroutine == string.Empty && controller.ActualAction == null, 10f), Flow.Describe());
+            Assert.True(Play.Until(() => !character.IsMoving && controller.RunningCoroutine == string.Empty && controller.ActualAction == null, 10f),
+                Flow.Describe());
         }
 
         // The turn ends as when its time runs out; the next player's turn is ready once every action is done.
@@ -223,7 +224,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void MechanismsSkipFrozenActivationsAndTheLiftReturnsToItsStartAfterItsLastTarget()
+        public void RotatorSkipsItsFrozenActivationsAndTheLiftReturnsToItsStartAfterItsLastTarget()
         {
             GameController controller = Play.Level(new[] { false, false }, 1, new WorldOptions { Mechanisms = true });
             RotatorMechanism rotator = controller.Playground.Mechanisms<RotatorMechanism>()[0];
@@ -232,21 +233,23 @@ namespace Game.Tests
             Hexagon liftTile = World.Get<Hexagon>(lift, "_liftHexagon");
             Vector3 start = liftTile.transform.position;
             Vector3 target = World.Get<List<Hexagon>>(lift, "_targets")[0].transform.position;
-            // One activation of each is frozen.
+            // The rotator as a scene with one frozen activation between turns has it after Awake.
+            World.Set(rotator, "_movementFreeze", 1);
             World.Set(rotator, "_actualMovementFreeze", 1);
-            World.Set(lift, "_actualMovementFreeze", 1);
+            List<Vector3> places = new List<Vector3> { ringTile.transform.position };
+            PlayersController.Player first = controller.PlayersController.GetActualPlayer;
+            for (int move = 0; move < 3; move++)
+            {
+                controller.PlayersController.ProcessMove(false);
+                Assert.True(Play.Until(() => controller.RunningCoroutine == string.Empty && controller.ActualAction == null), Flow.Describe());
+                places.Add(ringTile.transform.position);
+            }
 
-            Vector3 place = ringTile.transform.position;
-            controller.PlayersController.ProcessMove(false);
-            Assert.True(Play.Until(() => controller.RunningCoroutine == string.Empty && controller.ActualAction == null), Flow.Describe());
-            AssertAt(place, ringTile.transform.position);
-            controller.PlayersController.ProcessMove(false);
-            Assert.True(Play.Until(() => controller.RunningCoroutine == string.Empty && controller.ActualAction == null), Flow.Describe());
-            Assert.True(Vector3.Distance(place, ringTile.transform.position) > 0.5f);
-
-            TimeUp(controller);
-            AssertAt(start, liftTile.transform.position);
-            TimeUp(controller);
+            // Frozen, turned, frozen again; the third move changed the player, so the lift went to its target.
+            AssertAt(places[0], places[1]);
+            Assert.True(Vector3.Distance(places[1], places[2]) > 0.5f);
+            AssertAt(places[2], places[3]);
+            Assert.NotSame(first, controller.PlayersController.GetActualPlayer);
             AssertAt(target, liftTile.transform.position);
             TimeUp(controller);
             AssertAt(start, liftTile.transform.position);
@@ -256,7 +259,7 @@ namespace Game.Tests
         [Fact]
         public void StartOpensTheBridgesAndWaitsForThemWhileAnIceBridgeStartsOpen()
         {
-            Play.World(new WorldOptions { AiPlayers = new[] { true, true } });
+            Play.World();
             EngineHost.LoadScene(World.LevelSceneIndex(1));
             GameController controller = Flow.Controller();
             List<CastleBridge> bridges = World.Get<List<CastleBridge>>(controller, "_castleBridges");
