@@ -17,6 +17,8 @@ namespace Example
         public static RuntimeAnimatorController Starter;
         public static RuntimeAnimatorController Panel;
         public static RuntimeAnimatorController LockChain;
+        public static RuntimeAnimatorController Dialog;
+        public static RuntimeAnimatorController Customization;
         public static RuntimeAnimatorController Effect;
         public static RuntimeAnimatorController EffectCheckpoint;
         public static RuntimeAnimatorController EffectIdle;
@@ -199,6 +201,20 @@ namespace Example
             panel.AddState("Start", 0.5f, "Idle");
             panel.AddState("Stop", 0.1f, "Idle");
             Panel = panel;
+
+            // A message panel or notice: its hide clip ends with HideAnimationFinished.
+            RuntimeAnimatorController dialog = new RuntimeAnimatorController("Dialog");
+            dialog.AddState("Idle");
+            dialog.AddState("Show", 0.3f, "Shown");
+            dialog.AddState("Shown");
+            dialog.AddState("Hide", 0.3f, "Idle").Event(0.3f, "HideAnimationFinished");
+            Dialog = dialog;
+
+            RuntimeAnimatorController customization = new RuntimeAnimatorController("Customization");
+            customization.AddState("Idle");
+            customization.AddState("NeedCoins", 1.0f, "Idle");
+            customization.AddState("PurchasedForCoins", 1.0f, "Idle");
+            Customization = customization;
 
             RuntimeAnimatorController chain = new RuntimeAnimatorController("LockChain");
             chain.AddState("Locked");

@@ -1,6 +1,7 @@
 // A level scene ("…Level_ID_<n>", build index n + 1): a small hexagon island with, per player, a castle with its
 // bridge, two characters each with its dock, bombs and a detonator; arrow tiles, a portal pair and a barrier; the
-// GameController object, the camera rig and the in-game UI. All levels share this island.
+// GameController object, the camera rig and the in-game UI (with the result and customization screens). All levels
+// share this island.
 using System.Collections.Generic;
 using AI;
 using Common;
@@ -9,6 +10,7 @@ using Playground.AreaGenerators;
 using Playground.Hexagons;
 using sfx;
 using UI;
+using UI.CharacterCustomization;
 using UI.Result;
 using Units.Characters;
 using Units.Collectables;
@@ -251,13 +253,16 @@ namespace Example
                 "_corePanel", corePanel, "_glow", glow, "_buttonSprites", World.ListOf(new Sprite("Pause_0"), new Sprite("Pause_1")),
                 "_glowColors", World.ListOf(Prefabs.PlayerColors[0], Prefabs.PlayerColors[1]));
             World.Add<Button>(pauseButton).onClick.AddListener(gamePause.ProcessPauseButton);
-            foreach (string name in new[] { "RestartButton", "MainMenuButton" })
+            foreach (string name in new[] { "RestartButton", "MainMenuButton", "CustomizationButton" })
             {
                 GameObject button = World.UiObj(name, corePanel);
                 World.Add<Image>(button);
                 Button b = World.Add<Button>(button);
                 World.Get<List<Button>>(gamePause, "_buttons").Add(b);
-                b.onClick.AddListener(name == "RestartButton" ? (UnityEngine.Events.UnityAction)gamePause.RestartLevel : gamePause.GoToMainMenu);
+                if (name != "CustomizationButton")
+                {
+                    b.onClick.AddListener(name == "RestartButton" ? (UnityEngine.Events.UnityAction)gamePause.RestartLevel : gamePause.GoToMainMenu);
+                }
             }
 
             GameObject skip = World.UiObj("SkipButton", go);
@@ -266,8 +271,72 @@ namespace Example
             VotePlayerUICtrl vote = Vote(go, camera);
             GameObject resultBg = World.Inactive(World.UiObj("ResultBg", go));
             GameObject result = Result(go, resultBg);
-            return World.Add<GameUICtrl>(go, "_nextPlayerUI", nextPlayer, "_votePlayerUICtrl", vote, "_resultCoreObject", result,
-                "_resultBgObject", resultBg, "_energyPanel", energy, "_healthBars", healthBars, "_skipButton", skip.GetComponent<Button>());
+            Customization customization = Customization(go, camera, result, resultBg);
+            GameUICtrl gameUiCtrl = World.Add<GameUICtrl>(go, "_nextPlayerUI", nextPlayer, "_votePlayerUICtrl", vote, "_resultCoreObject", result,
+                "_resultBgObject", resultBg, "_energyPanel", energy, "_healthBars", healthBars, "_skipButton", skip.GetComponent<Button>(),
+                "_characterCustomization", customization);
+            // The customization opens from the pause panel and from the result screen's collection button.
+            corePanel.transform.Find("CustomizationButton").GetComponent<Button>().onClick.AddListener(gameUiCtrl.ShowCharacterCustomizationUI);
+            World.Add<Button>(result.transform.Find("CollectionButton").gameObject).onClick.AddListener(gameUiCtrl.ShowCharacterCustomizationUI);
+            World.Add<Button>(customization.transform.Find("CloseButton").gameObject).onClick.AddListener(gameUiCtrl.HideCharacterCustomizationUI);
+            return gameUiCtrl;
+        }
+
+        // The customization screen: a view per player and the item picker (each item with its model, its buy, buy for
+        // coins and use buttons); the first character and weapon are free, the other character sells for money or coins.
+        private static Customization Customization(GameObject parent, Camera camera, GameObject result, GameObject resultBg)
+        {
+            GameObject go = World.UiObj("Customization", parent);
+            GameObject coins = World.UiObj("CoinsCounter", go);
+            CoinsCounter counter = World.Add<CoinsCounter>(coins, "_text", World.Add<Text>(coins));
+            World.UiObj("CloseButton", go);
+            MenuScenes.MessagePanel(go, 1);
+            GameObject picker = World.UiObj("Content", World.UiObj("ItemsPicker", go));
+            for (int i = 0; i < Prefabs.CharacterNames.Length; i++)
+            {
+                string name = Prefabs.CharacterNames[i];
+                Item(picker, name, i == 0 ? "FREE" : "Character_" + name, i == 0 ? -1 : 8, InAppProduct.ProductType.CHARACTER, counter, camera);
+            }
+            foreach (string name in Prefabs.WeaponNames)
+            {
+                Item(picker, name, "FREE", -1, InAppProduct.ProductType.WEAPON, counter, camera);
+            }
+            for (int player = 0; player < 2; player++)
+            {
+                GameObject view = World.UiObj("CharacterView_" + player, go);
+                GameObject locator = World.Obj("ModelLocator", view);
+                GameObject figure = Prefabs.MakeModel("Figure", World.Obj("3DContainer", locator));
+                World.Obj("shadow", locator);
+                CharacterView characterView = World.Add<CharacterView>(view, "_playerId", player, "_animator", World.Animate(figure, Animations.Panel),
+                    "_selectOnStart", player == 0, "_ItemsPickerContent", picker, "_starsParticles", World.Particles("Stars", view));
+                World.Add<Button>(view).onClick.AddListener(characterView.SendSelectMessage);
+            }
+            return World.Add<Customization>(go, "_coinsCounter", counter, "_resultCanvas", result, "_resultBg", resultBg,
+                "_animator", World.Animate(go, Animations.Customization));
+        }
+
+        private static void Item(GameObject picker, string model, string product, int coinsPrice, InAppProduct.ProductType type, CoinsCounter counter, Camera camera)
+        {
+            GameObject go = World.UiObj("Item_" + model, picker);
+            GameObject holder = World.Obj("Holder", World.Obj("ModelLocator", go));
+            if (type == InAppProduct.ProductType.CHARACTER)
+            {
+                Prefabs.MakeModel(model, holder);
+            }
+            else
+            {
+                Prefabs.MakeWeapon(model, holder);
+            }
+            GameObject buy = World.UiObj("BuyButton", go);
+            GameObject buyForCoins = World.UiObj("BuyForCoinsButton", go);
+            GameObject use = World.UiObj("UseButton", go);
+            InAppProduct item = World.Add<InAppProduct>(go, "_productName", product, "_coinsPrice", coinsPrice, "_buyBtn", buy, "_buyForCoinsBtn", buyForCoins,
+                "_useButton", use, "_coinsCounter", counter, "_productType", type, "_connectingObj", World.Inactive(World.UiObj("Connecting", go)),
+                "_moneyPriceText", World.Add<Text>(World.UiObj("Price", buy)), "_coinsPriceText", World.Add<Text>(World.UiObj("CoinsPrice", buyForCoins)),
+                "_modelHalfScreenScale", World.Add<HalfScreenScale>(holder, "_cam", camera), "_particleSystem", World.Particles("Particles", go));
+            World.Add<Button>(buy).onClick.AddListener(item.PurchaseProduct);
+            World.Add<Button>(buyForCoins).onClick.AddListener(item.UnlockForCoins);
+            World.Add<Button>(use).onClick.AddListener(item.UseProduct);
         }
 
         // The starting-player draw; a tap anywhere on it (its full-screen button) stops the swing.
@@ -296,7 +365,7 @@ namespace Example
             GameObject model = World.UiObj("CharacterModel", World.UiObj("ModelLocator", go));
             Animator modelAnimator = World.Animate(model, Animations.ResultModel);
             GameObject unlocked = World.UiObj("PlaygroundsUnlocked", go);
-            World.Animate(unlocked, Animations.Panel);
+            World.Animate(unlocked, Animations.Dialog);
             GameObject coins = World.UiObj("CoinsCounter", go);
             CoinsCounter counter = World.Add<CoinsCounter>(coins, "_text", World.Add<Text>(coins));
             GameObject restart = World.UiObj("RestartButton", go);
@@ -312,6 +381,9 @@ namespace Example
                 "_nextLevelButtonAnimator", World.Animate(next, Animations.Panel), "_playAgainButtonAnimator", World.Animate(restart, Animations.Panel),
                 "_rectTransformForRestartBtnAIWinner", (RectTransform)World.UiObj("RestartButtonAIWinner", go).transform,
                 "_restartBtn", World.Add<Button>(restart), "_objectsForDisableIfAI", World.ListOf(next), "_objectsForEnableIfAI", new List<GameObject>());
+            World.Add<Button>(World.UiObj("CloseButton", unlocked)).onClick.AddListener(unlocked.GetComponent<PlaygroundsUnlocked>().ProcessCloseButton);
+            World.Add<Button>(World.UiObj("FacebookButton", result.transform.Find("Facebook").gameObject)).onClick.AddListener(result.ProcessFacebookButton);
+            World.Add<Button>(World.UiObj("VideoButton", result.transform.Find("Video").gameObject)).onClick.AddListener(result.ProcessPlayVideoButton);
             restart.GetComponent<Button>().onClick.AddListener(result.RestartLevel);
             World.Add<Button>(next).onClick.AddListener(result.ProcessStartNextLevelButton);
             World.Add<Button>(menu).onClick.AddListener(result.GoToMainMenu);

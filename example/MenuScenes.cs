@@ -107,5 +107,16 @@ namespace Example
                 "_abstractPurchasingBreakButtonObj", purchasing, "_priceText", World.Add<Text>(World.UiObj("Price", title)),
                 "_lockChainCtrl", World.Add<LockChainCtrl>(lockChain, "_coreParticles", World.Particles("Particles", lockChain)));
         }
+
+        // A message panel answering SHOW_MESSAGE_PANEL for its handler id (0 menu, 1 customization), with its close button.
+        public static MessagePanel MessagePanel(GameObject parent, int handlerId)
+        {
+            GameObject go = World.UiObj("MessagePanel", parent);
+            World.Animate(go, Animations.Dialog);
+            MessagePanel panel = World.Add<MessagePanel>(go, "_handlerId", handlerId, "_titleText", World.Add<Text>(World.UiObj("Title", go)),
+                "_messageText", World.Add<Text>(World.UiObj("Message", go)));
+            World.Add<Button>(World.UiObj("CloseButton", go)).onClick.AddListener(panel.ProcessCloseButton);
+            return panel;
+        }
     }
 }

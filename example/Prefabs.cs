@@ -20,6 +20,10 @@ namespace Example
 
         public static readonly string[] PowerupNames = { "Shield", "FreezeEnemy", "DockEnemy", "ShuffleEnemies", "RotateArrows", "Teleport" };
 
+        // The characters and weapons of the customization screen (the first of each is the game's default).
+        public static readonly string[] CharacterNames = { "Knight", "Dracula" };
+        public static readonly string[] WeaponNames = { "Sword", "Axe_0" };
+
         private static readonly string[] SoundNames =
         {
             "Attack", "Button_Click", "Castle_Explosion", "Character_JumpEnd", "Character_JumpStart", "Character_MoveEnd",
@@ -56,7 +60,10 @@ namespace Example
             }
             for (int player = 0; player < 2; player++)
             {
-                Resource("Prefabs/Units/Characters/Knight/Knight_" + player, MakeCharacter("Knight_" + player, player, null));
+                foreach (string name in CharacterNames)
+                {
+                    Resource("Prefabs/Units/Characters/" + name + "/" + name + "_" + player, MakeCharacter(name + "_" + player, player, null));
+                }
                 Resource("Prefabs/Units/Collectables/Bomb_" + player, MakeBomb(player, null));
             }
             Resource("Prefabs/Units/Collectables/FlyingBomb", MakeFlyingBomb());
@@ -87,7 +94,10 @@ namespace Example
                 World.Add<Playground.LevelInfo>(info);
                 Resource("Prefabs/Playground/LevelInfo/LevelInfo_" + level, info);
             }
-            MakeResultModel();
+            foreach (string name in CharacterNames)
+            {
+                Resource("Models/Characters/" + name + "/" + name, MakeModel(name, null));
+            }
             Resource("Prefabs/Units/Purse", Root("Purse"));
         }
 
@@ -308,47 +318,55 @@ namespace Example
 
         private static void MakeWeapons()
         {
-            GameObject sword = Root("Sword");
-            World.Mesh(sword, World.Mat("Sword", Color.gray));
-            World.Obj("Bone", sword);
-            Resource("Prefabs/Weapons/Sword", sword);
-            GameObject trail = Root("WeaponTrail_Sword");
-            World.Add<WeaponTrail>(trail);
-            Resource("Prefabs/Weapons/WeaponTrail_Sword", trail);
+            foreach (string name in WeaponNames)
+            {
+                Resource("Prefabs/Weapons/" + name, MakeWeapon(name, null));
+                GameObject trail = Root("WeaponTrail_" + name);
+                World.Add<WeaponTrail>(trail);
+                Resource("Prefabs/Weapons/WeaponTrail_" + name, trail);
+                Resource("Prefabs/Common/Materials/Weapons/" + name + "Materials", PlayerMaterials(name + "Materials"));
+            }
             GameObject hammer = Root("ThorHammer");
             World.Obj("ParticlesLocator", hammer, new Vector3(0f, 0f, 0.5f));
             Resource("Prefabs/Weapons/ThorHammer", hammer);
-            Resource("Prefabs/Common/Materials/Weapons/SwordMaterials", PlayerMaterials("SwordMaterials", true));
-            Resource("Prefabs/Common/Materials/Characters/KnightMaterials", PlayerMaterials("KnightMaterials", false));
+            foreach (string name in CharacterNames)
+            {
+                Resource("Prefabs/Common/Materials/Characters/" + name + "Materials", PlayerMaterials(name + "Materials"));
+            }
+        }
+
+        public static GameObject MakeWeapon(string name, GameObject parent)
+        {
+            GameObject weapon = Under(name, parent);
+            World.Mesh(weapon, World.Mat(name, Color.gray));
+            World.Obj("Bone", weapon);
+            return weapon;
         }
 
         // Children named by player id (and "<id>_Highlight", "Shadow") whose renderers carry the materials.
-        private static GameObject PlayerMaterials(string name, bool withHighlight)
+        private static GameObject PlayerMaterials(string name)
         {
             GameObject go = Root(name);
             for (int player = 0; player < PlayerColors.Length; player++)
             {
                 World.Mesh(World.Obj("" + player, go), World.Mat(name + "_" + player, PlayerColors[player]));
-                if (withHighlight)
-                {
-                    World.Mesh(World.Obj(player + "_Highlight", go), World.Mat(name + "_" + player + "_Highlight", Color.white));
-                }
+                World.Mesh(World.Obj(player + "_Highlight", go), World.Mat(name + "_" + player + "_Highlight", Color.white));
             }
             World.Mesh(World.Obj("Shadow", go), World.Mat(name + "_Shadow", Color.black));
             return go;
         }
 
-        // The knight model shown on the result screen: a rig with the hand and head notification bones.
-        private static void MakeResultModel()
+        // A character model (result screen, customization): a rig with the hand and head notification bones.
+        public static GameObject MakeModel(string name, GameObject parent)
         {
-            GameObject go = Root("Knight");
-            Animator animator = World.Add<Animator>(go);
+            GameObject go = Under(name, parent);
+            World.Add<Animator>(go);
             GameObject chest = World.Obj("chest", World.Obj("spine", World.Obj("HIPS", World.Obj("Root", go))));
             World.Obj("hand_loc_R", World.Obj("forearm_R", World.Obj("arm_R", World.Obj("shoulders_R", chest))));
             World.Obj("notification", World.Obj("head", World.Obj("neck", chest)));
-            World.Mesh(World.Obj("body", go), World.Mat("KnightBody", Color.white));
-            World.Mesh(World.Obj("shadow", go), World.Mat("KnightShadow", Color.black));
-            Resource("Models/Characters/Knight/Knight", go);
+            World.Mesh(World.Obj("body", go), World.Mat(name + "Body", Color.white));
+            World.Mesh(World.Obj("shadow", go), World.Mat(name + "Shadow", Color.black));
+            return go;
         }
 
         // ---- effects and sounds -------------------------------------------------------------------------------
