@@ -7,8 +7,9 @@
 // - purchaseProduct raises purchaseSucceededEvent when a test has called GoogleIABTestStore.SetPaid for that
 //   product id, else purchaseFailedEvent with Google Play's response code 3 (billing unavailable).
 // Ids are compared exactly, as the store would: the game asks with lower-case ids ("character_dracula").
-// Events are raised synchronously, inside the call. AppStoreKit sets its "in progress" fields before each call,
-// so its handlers see a consistent state. Handlers of destroyed engine objects are not called.
+// init and queryInventory raise their events synchronously, inside the call. A purchase is answered at the next
+// frame, as the plug-in answers when the store's purchase screen returns: TitleCtrl marks its purchase in progress
+// only after purchaseProduct has returned. Handlers of destroyed engine objects are not called.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -48,16 +49,19 @@ public static class GoogleIAB
 
     public static void purchaseProduct(string sku)
     {
-        if (GoogleIABTestStore.IsPaid(sku))
+        bool paid = GoogleIABTestStore.IsPaid(sku);
+        Log("purchaseProduct: " + sku + (paid ? " paid" : " not paid"));
+        GoogleIABAnswer.NextFrame(() =>
         {
-            Log("purchaseProduct: " + sku + " paid");
-            GoogleIABManager.RaisePurchaseSucceeded(new GooglePurchase(sku));
-        }
-        else
-        {
-            Log("purchaseProduct: " + sku + " not paid");
-            GoogleIABManager.RaisePurchaseFailed("Billing unavailable: no store on this machine (" + sku + ")", BillingUnavailableResponse);
-        }
+            if (paid)
+            {
+                GoogleIABManager.RaisePurchaseSucceeded(new GooglePurchase(sku));
+            }
+            else
+            {
+                GoogleIABManager.RaisePurchaseFailed("Billing unavailable: no store on this machine (" + sku + ")", BillingUnavailableResponse);
+            }
+        });
     }
 
     private static void Log(string text)
@@ -65,6 +69,35 @@ public static class GoogleIAB
         if (_logging)
         {
             Debug.Log("GoogleIAB stand-in: " + text);
+        }
+    }
+}
+
+// Delivers a deferred answer at the next frame (a hidden object that survives scene loads; an engine reset drops it
+// and its pending answers).
+internal class GoogleIABAnswer : MonoBehaviour
+{
+    private static GoogleIABAnswer _instance;
+    private readonly List<Action> _pending = new List<Action>();
+
+    internal static void NextFrame(Action answer)
+    {
+        if (_instance == null)
+        {
+            GameObject go = new GameObject("GoogleIABManager");
+            UnityEngine.Object.DontDestroyOnLoad(go);
+            _instance = go.AddComponent<GoogleIABAnswer>();
+        }
+        _instance._pending.Add(answer);
+    }
+
+    private void Update()
+    {
+        List<Action> answers = new List<Action>(_pending);
+        _pending.Clear();
+        foreach (Action answer in answers)
+        {
+            answer();
         }
     }
 }

@@ -63,6 +63,7 @@ namespace UI.MainMenu {
 					return (x.productIdentifier == "Playground_AllPlayground");
 				});
 				Debug.Assert(product != null,"UI.MainMenu.PlaygroundsSpecialOffserCtrl.InAppPurchasesTestCoroutine() - all playgrounds product not found!!!");
+				if (product == null) yield break;
 				_specialPriceText.gameObject.SetActive(true);
 				_originalPriceText.gameObject.SetActive(true);
 				_specialPriceText.text		= product.formattedPrice;
