@@ -373,7 +373,7 @@ namespace Example
             GameObject menu = World.UiObj("MainMenuButton", go);
             ResultCtrl result = World.Add<ResultCtrl>(go, "_characterAnimator", modelAnimator, "_playAgainBtnObj", restart, "_coinsCounter", counter,
                 "_resultBgObj", resultBg, "_playgroundsUnlockedScript", World.Add<PlaygroundsUnlocked>(unlocked),
-                "_coinsParticles", World.Particles("CoinsParticles", go), "_videoFunctionalityContainer", World.UiObj("Video", go),
+                "_coinsParticles", World.Particles("CoinsParticles", go), "_videoFunctionalityContainer", World.Inactive(World.UiObj("Video", go)),
                 "_facebookFunctionalityContainer", World.Inactive(World.UiObj("Facebook", go)), "_rewardAmountParticles", World.Particles("RewardParticles", go),
                 "_brokenGlass", World.UiObj("BrokenGlass", go), "_fbRewardValueText", World.Add<Text>(World.UiObj("FbReward", go)),
                 "_advertisementRewardValueText", World.Add<Text>(World.UiObj("AdReward", go)), "_fbSpecialRewardAnimator", PanelAnimator("FbSpecial", go),

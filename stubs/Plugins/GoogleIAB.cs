@@ -5,7 +5,8 @@
 // - queryInventory raises queryInventorySucceededEvent with no purchases and the sku infos a test has set with
 //   GoogleIABTestStore.SetProducts (only those whose productId was asked for; none unless set).
 // - purchaseProduct raises purchaseSucceededEvent when a test has called GoogleIABTestStore.SetPaid for that
-//   product id, else purchaseFailedEvent with Google Play's response code 3 (billing unavailable).
+//   product id, and the product is owned from then on; a purchase of an owned product fails with Google Play's
+//   response code 7 (item already owned); any other fails with code 3 (billing unavailable).
 // Ids are compared exactly, as the store would: the game asks with lower-case ids ("character_dracula").
 // init and queryInventory raise their events synchronously, inside the call. A purchase is answered at the next
 // frame, as the plug-in answers when the store's purchase screen returns: TitleCtrl marks its purchase in progress
@@ -18,6 +19,9 @@ public static class GoogleIAB
 {
     /// <summary>Google Play's response code for "billing unavailable", given to every unpaid purchase.</summary>
     public const int BillingUnavailableResponse = 3;
+
+    /// <summary>Google Play's response code for "item already owned".</summary>
+    public const int ItemAlreadyOwnedResponse = 7;
 
     private static bool _logging;
 
@@ -49,11 +53,20 @@ public static class GoogleIAB
 
     public static void purchaseProduct(string sku)
     {
-        bool paid = GoogleIABTestStore.IsPaid(sku);
-        Log("purchaseProduct: " + sku + (paid ? " paid" : " not paid"));
+        bool owned = GoogleIABTestStore.IsOwned(sku);
+        bool paid = !owned && GoogleIABTestStore.IsPaid(sku);
+        Log("purchaseProduct: " + sku + (owned ? " already owned" : paid ? " paid" : " not paid"));
+        if (paid)
+        {
+            GoogleIABTestStore.Own(sku);
+        }
         GoogleIABAnswer.NextFrame(() =>
         {
-            if (paid)
+            if (owned)
+            {
+                GoogleIABManager.RaisePurchaseFailed("Item already owned (" + sku + ")", ItemAlreadyOwnedResponse);
+            }
+            else if (paid)
             {
                 GoogleIABManager.RaisePurchaseSucceeded(new GooglePurchase(sku));
             }
@@ -223,6 +236,7 @@ public static class GoogleIABTestStore
 {
     private static readonly List<GoogleSkuInfo> _products = new List<GoogleSkuInfo>();
     private static readonly HashSet<string> _paid = new HashSet<string>();
+    private static readonly HashSet<string> _owned = new HashSet<string>();
 
     internal static IEnumerable<GoogleSkuInfo> Products
     {
@@ -242,11 +256,22 @@ public static class GoogleIABTestStore
         _paid.Add(productId);
     }
 
-    /// <summary>No products, nothing paid.</summary>
+    /// <summary>No products, nothing paid or owned.</summary>
     public static void Clear()
     {
         _products.Clear();
         _paid.Clear();
+        _owned.Clear();
+    }
+
+    internal static void Own(string productId)
+    {
+        _owned.Add(productId);
+    }
+
+    internal static bool IsOwned(string productId)
+    {
+        return productId != null && _owned.Contains(productId);
     }
 
     internal static bool IsPaid(string productId)

@@ -47,6 +47,7 @@ namespace Game.Tests
             Assert.Equal(0, PlayerPrefs.GetInt("COINS"));
             Assert.False(Child(result, "NextLevelButton").activeSelf);
             Assert.False(Child(result, "Facebook").activeSelf);
+            Assert.False(Child(result, "Video").activeSelf);
 
             GameController old = Flow.Controller();
             Assert.True(World.Press(Child(result, "RestartButton").GetComponent<Button>()));

@@ -175,6 +175,14 @@ namespace Game.Tests
             }
             Assert.Equal(1, PlayerPrefs.GetInt("SOME_PLAYGROUND_PURCHASED"));
             Assert.False(Child(title, "Chain").activeSelf);
+
+            // A fresh install knows nothing of it; buying it again, the store answers "already owned", which unlocks.
+            title = MenuOnPaidPage();
+            Assert.Equal(0, PlayerPrefs.GetInt("IN_APP_PRODUCT_Playground_GreenIsland_3"));
+            Assert.True(World.Press(GameObject.Find("UI/Canvas/MainMenuPanel/SpecialOffer/BuyAllButton").GetComponent<Button>()));
+            Assert.True(Play.Until(() => !Child(title, "PurchasingBreak").activeSelf, 5f), Flow.Describe());
+            Assert.Equal(1, PlayerPrefs.GetInt("IN_APP_PRODUCT_Playground_GreenIsland_3"));
+            Assert.False(Child(title, "Chain").activeSelf);
         }
 
         // The menu after the splash, scrolled by its dot to the page sold in the store.
