@@ -48,6 +48,8 @@ namespace Game.Tests
             Assert.False(Child(result, "NextLevelButton").activeSelf);
             Assert.False(Child(result, "Facebook").activeSelf);
             Assert.False(Child(result, "Video").activeSelf);
+            // The winner is shown with player 1's character, holding the AI's weapon taken from the board.
+            Assert.Equal("Sword", Child(result, "ModelLocator/Knight/Root/HIPS/spine/chest/shoulders_R/arm_R/forearm_R/hand_loc_R").transform.GetChild(0).name);
 
             GameController old = Flow.Controller();
             Assert.True(World.Press(Child(result, "RestartButton").GetComponent<Button>()));
@@ -120,10 +122,9 @@ namespace Game.Tests
             Assert.Equal(coins + Config.Instance.FBCoinsReward, PlayerPrefs.GetInt("COINS"));
         }
 
-        // A level whose two players are both human, played to its end: each turn the game's own AI picks the human's moves
-        // and taps them in (its simulated touches), so whoever wins is a human. Returns the result screen.
-        // A level of two human players played to player 0's win by touches: player 0 walks a character to its bomb and
-        // carries it to its own detonator, which fires; player 1 skips its turns. Returns the result screen.
+        // A level of two human players played to player 0's win by touches: each turn player 0 taps the character nearest
+        // to its bomb (or the one carrying it) and then the reachable tile nearest to the bomb (or its own detonator, which
+        // fires); player 1 lets its turns time out. Returns the result screen once it is up.
         internal static ResultCtrl HumanWin(int levelId)
         {
             GameController controller = Play.Level(new[] { false, false }, levelId,
