@@ -80,7 +80,7 @@ namespace Example
             GameObject levelsInfo = Root("LevelsInfo");
             MakeLevelsList(levelsInfo);
             Resource("Prefabs/Common/LevelsInfo", levelsInfo);
-            for (int level = 1; level <= World.LevelsCount; level++)
+            for (int level = 1; level <= World.TutorialLevel; level++)
             {
                 GameObject info = Root("LevelInfo_" + level);
                 World.Animate(info, Animations.LevelInfo);
@@ -112,15 +112,16 @@ namespace Example
         {
             LevelsList list = World.Add<LevelsList>(go, "_greenIslandBgColor", GreenIslandBg, "_frozenLakeBgColor", new Color(0.8f, 0.9f, 1f, 1f),
                 "_volcanoBgColor", new Color(0.3f, 0.1f, 0.1f, 1f));
-            for (int level = 1; level <= World.LevelsCount; level++)
+            for (int level = 1; level <= World.TutorialLevel; level++)
             {
+                bool frozen = level > 12 && level <= World.LevelsCount;
                 LevelsList.LevelInfo info = new LevelsList.LevelInfo();
-                info.Name = "Green Island " + level;
+                info.Name = level == World.TutorialLevel ? "How to play" : (frozen ? "Frozen Lake " : "Green Island ") + level;
                 info.LevelId = level;
-                info.PlayersCount = 1;
-                info.IslandType = Playground.PlayArea.IslandType.GREEN;
-                info.PlaygroundProductId = "FREE";
-                info.BgColor = GreenIslandBg;
+                info.PlayersCount = level > 6 && level <= World.LevelsCount ? 2 : 1;
+                info.IslandType = frozen ? Playground.PlayArea.IslandType.ICE : Playground.PlayArea.IslandType.GREEN;
+                info.PlaygroundProductId = frozen ? "Playground_FrozenLake_2" : "FREE";
+                info.BgColor = frozen ? new Color(0.8f, 0.9f, 1f, 1f) : GreenIslandBg;
                 list.InfoList.Add(info);
             }
         }
