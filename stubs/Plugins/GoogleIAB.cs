@@ -7,8 +7,9 @@
 // - purchaseProduct raises purchaseSucceededEvent when a test has called GoogleIABTestStore.SetPaid for that
 //   product id, else purchaseFailedEvent with Google Play's response code 3 (billing unavailable).
 // Ids are compared exactly, as the store would: the game asks with lower-case ids ("character_dracula").
-// Events are raised synchronously, inside the call. AppStoreKit sets its "in progress" fields before each call,
-// so its handlers see a consistent state. Handlers of destroyed engine objects are not called.
+// init and queryInventory raise their events synchronously, inside the call. The purchase events come as the
+// plug-in's manager object receives them from the store: on the next frame (callers such as TitleCtrl mark the
+// purchase in progress after purchaseProduct returns). Handlers of destroyed engine objects are not called.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -51,12 +52,13 @@ public static class GoogleIAB
         if (GoogleIABTestStore.IsPaid(sku))
         {
             Log("purchaseProduct: " + sku + " paid");
-            GoogleIABManager.RaisePurchaseSucceeded(new GooglePurchase(sku));
+            GoogleIABManager.Deliver(() => GoogleIABManager.RaisePurchaseSucceeded(new GooglePurchase(sku)));
         }
         else
         {
             Log("purchaseProduct: " + sku + " not paid");
-            GoogleIABManager.RaisePurchaseFailed("Billing unavailable: no store on this machine (" + sku + ")", BillingUnavailableResponse);
+            GoogleIABManager.Deliver(() => GoogleIABManager.RaisePurchaseFailed("Billing unavailable: no store on this machine (" + sku + ")",
+                BillingUnavailableResponse));
         }
     }
 
@@ -69,8 +71,12 @@ public static class GoogleIAB
     }
 }
 
-public class GoogleIABManager
+// The plug-in's manager: a scene object (kept across loads) that hands the store's answers to the events in its Update.
+public class GoogleIABManager : MonoBehaviour
 {
+    private static GoogleIABManager _instance;
+    private static readonly List<Action> _pending = new List<Action>();
+
     // billingNotSupportedEvent and queryInventoryFailedEvent are never raised by the stand-in.
 #pragma warning disable CS0067
     public static event Action billingSupportedEvent;
@@ -80,6 +86,27 @@ public class GoogleIABManager
 #pragma warning restore CS0067
     public static event Action<GooglePurchase> purchaseSucceededEvent;
     public static event Action<string, int> purchaseFailedEvent;
+
+    internal static void Deliver(Action raise)
+    {
+        if (_instance == null)
+        {
+            _pending.Clear();
+            _instance = new GameObject("GoogleIABManager").AddComponent<GoogleIABManager>();
+            DontDestroyOnLoad(_instance.gameObject);
+        }
+        _pending.Add(raise);
+    }
+
+    private void Update()
+    {
+        var now = new List<Action>(_pending);
+        _pending.Clear();
+        foreach (Action raise in now)
+        {
+            raise();
+        }
+    }
 
     internal static void RaiseBillingSupported()
     {

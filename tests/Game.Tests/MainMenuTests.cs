@@ -91,7 +91,6 @@ namespace Game.Tests
         {
             GoogleIABTestStore.Clear();
             GoogleIABTestStore.SetProducts(new GoogleSkuInfo("playground_frozenlake_2", "0.99 EUR", "EUR"));
-            GoogleIABTestStore.SetPaid("playground_frozenlake_2");
             try
             {
                 Play.World(new WorldOptions { AiPlayers = new[] { false, false } });
@@ -100,12 +99,22 @@ namespace Game.Tests
                 TapDot(2);
                 Assert.True(Play.Until(() => PageIndex() == 2 && PageSettled(), 5f));
                 Assert.Equal("0.99 EUR", GameObject.Find(Panel + "Title/Chain/Price").GetComponent<Text>().text);
+
+                // Not paid: the store refuses, and the page stays locked.
+                Assert.True(Example.World.Press(Panel + "Title/BuyButton"));
+                Assert.True(Play.Until(() => GameObject.Find(Panel + "Title/PurchasingBreak") == null, 1f));
+                Assert.False(Singleton().IsInAppProductPurchased("Playground_FrozenLake_2"));
                 Example.World.Press(Pages + "Page_2/Content/MainButton");
                 EngineHost.RunFrames(10);
                 Assert.Equal(0, detailContainer.childCount);
 
+                // Paid: the chain unlocks and goes, and the page opens.
+                GoogleIABTestStore.SetPaid("playground_frozenlake_2");
                 Assert.True(Example.World.Press(Panel + "Title/BuyButton"));
+                Assert.True(Play.Until(() => GameObject.Find(Panel + "Title/PurchasingBreak") == null, 3f));
                 Assert.True(Singleton().IsInAppProductPurchased("Playground_FrozenLake_2"));
+                Assert.Null(GameObject.Find(Panel + "Title/Chain"));
+                Assert.Null(GameObject.Find(Panel + "Title/BuyButton"));
                 Example.World.Press(Pages + "Page_2/Content/MainButton");
                 Assert.True(Play.Until(() => detailContainer.childCount == 1, 1f));
                 Assert.False(Chained("LevelButton_ID_1"));
