@@ -244,6 +244,8 @@ namespace Example
                     Units.Characters.Character character = knight.GetComponent<Units.Characters.Character>();
                     World.Set(character, "_dockHexagon", hexagons[k]);
                     World.Set(character, "_runFromCastleAfterModelChange", true);
+                    // The game's start hands its controller to the characters there at the start; these join later.
+                    character.SetGameController(controller);
                     character.HowToPlayStageId = s;
                     knights.Add(knight);
                 }
