@@ -227,7 +227,7 @@ namespace Example
                 for (int i = 0; i < 3; i++)
                 {
                     GameObject hex = Prefabs.MakeHexagon(Playground.Hexagons.Hexagon.HexagonType.NORMAL, container, "Segment_" + s + "_Hex_" + i, false, -1);
-                    hex.transform.localPosition = new Vector3(i * 2 - 2, 0f, 0f);
+                    hex.transform.localPosition = new Vector3(i - 1f, 0f, 0f);
                     hexagons.Add(hex.GetComponent<Playground.Hexagons.Hexagon>());
                 }
                 GameObject segment = World.Obj("HowToStage_" + s, howTo);
