@@ -49,20 +49,20 @@ namespace Game.Tests
 
             Assert.True(Example.World.Press(Ui + "NextButton"));
             List<float> xs = new List<float>();
+            List<bool> offScreen = new List<bool>();
             Assert.True(Play.Until(() =>
             {
                 xs.Add(container.position.x);
+                offScreen.Add(TilesOffScreen(container));
                 return !Sliding();
             }, 10f));
             // Out to one side until every tile is off screen, over to the other side, and back to the middle.
             int turn = xs.FindIndex(x => x < origin.x);
-            Assert.True(turn > 0);
-            Camera camera = GameController.GameCamera();
-            foreach (float x in new[] { xs[turn - 1], xs[turn] })
-            {
-                Vector3 screen = camera.WorldToScreenPoint(new Vector3(x, origin.y, origin.z));
-                Assert.True(screen.x < -Screen.width * 0.05f || screen.x > Screen.width * 1.05f, "x " + x + " on screen at " + screen.x);
-            }
+            Assert.True(turn > 1);
+            Assert.False(offScreen[turn - 2]);
+            Assert.True(offScreen[turn - 1]);
+            // The jump mirrors the container about its middle; the slide back starts from there.
+            Assert.InRange(xs[turn], 2f * origin.x - xs[turn - 1], 2f * origin.x - xs[turn - 1] + 1f);
             Assert.True(xs.GetRange(turn, xs.Count - turn).TrueForAll(x => x <= origin.x));
             Assert.Equal(origin, container.position);
 
@@ -161,6 +161,20 @@ namespace Game.Tests
         private static string[] ActivePieceNames()
         {
             return Pieces().FindAll(x => x.activeSelf).ConvertAll(x => x.name).ToArray();
+        }
+
+        private static bool TilesOffScreen(Transform container)
+        {
+            Camera camera = GameController.GameCamera();
+            for (int i = 0; i < container.childCount; i++)
+            {
+                Vector3 screen = camera.WorldToScreenPoint(container.GetChild(i).position);
+                if (screen.x >= 0f && screen.x <= Screen.width)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         // The segment's tiles alone are shown, and its dot alone.
