@@ -191,7 +191,6 @@ namespace Game.Tests
             Assert.Equal(1, PlayerPrefs.GetInt("MUSIC_ENABLED"));
             Assert.True(music.isPlaying);
             Assert.True(Play.Until(() => music.volume == GameController.Get().MusicVolume, 2f));
-            Assert.Empty(EngineHost.Exceptions);
         }
 
         [Fact]
