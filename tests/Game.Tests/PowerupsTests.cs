@@ -433,12 +433,13 @@ namespace Game.Tests
         public void CollectingRestartsTheCooldownOfThatType()
         {
             Level(new[] { "Shield" }, editData: Only(Data("Shield", 2)));
-            Character collector = Characters(0).First(x => x.ActualHexagon.NeighborsHexagons.Any(FreeNormal));
-            Hexagon tile = collector.ActualHexagon.NeighborsHexagons.First(FreeNormal);
-            Place("Shield", tile);
-            Character other = Characters(0).First(x => x != collector);
-            Step(other, other.ActualHexagon.NeighborsHexagons.First(x => FreeNormal(x) && !x.IsNeighbor(collector.ActualHexagon)));
-            Step(collector, tile);
+            // Two steps of one character wherever the start's shuffle put it: a free tile, then the shield laid next to that
+            // one before the first step (laying it restarts the cooldown too), so the cooldown is 1 when it is collected.
+            var path = Characters(0).SelectMany(c => c.ActualHexagon.NeighborsHexagons.Where(FreeNormal)
+                .SelectMany(a => a.NeighborsHexagons.Where(FreeNormal).Select(b => new { Collector = c, First = a, Tile = b }))).First();
+            Place("Shield", path.Tile);
+            Step(path.Collector, path.First);
+            Step(path.Collector, path.Tile);
             Flow.Wait(0.5f);
             Assert.Empty(PowerupsOnBoard());
             StepAny();
