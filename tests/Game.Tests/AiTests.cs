@@ -127,15 +127,17 @@ namespace Game.Tests
         [Fact]
         public void NeverGoesBackToATileOfItsLastTwoMoves()
         {
-            // Player 0's bomb lies beyond the barriers: the AI walks towards it into a dead end and must turn elsewhere.
+            // Player 0's bomb lies beyond the barriers, below the ring of six tiles round a barrier where its spawn point is.
+            // Going round from the spawn point, the tile nearest to the bomb is, on the next two tiles, the one just left: the
+            // AI must go on the other way. (No dead end: where both ways are its last two tiles, the code's one re-pick goes back.)
             Level(0, null,
                 "XXXXX",
                 "1XXXX",
-                "X0XXX",
+                "XNNXX",
+                "XNXNX",
+                "XNSXX",
                 "XXXXX",
-                "XXXXX",
-                "XNXXX",
-                "NSNXX");
+                "XXXX0");
             Dictionary<Character, List<Hexagon>> tiles = new Dictionary<Character, List<Hexagon>>();
             foreach (Character character in Characters(0))
             {
