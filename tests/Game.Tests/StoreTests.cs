@@ -146,11 +146,11 @@ namespace Game.Tests
             Assert.True(Press(title, "BuyButton"));
             Assert.StartsWith("Purchases not available.", MenuMessage());
 
-            GoogleIABTestStore.SetProducts(new GoogleSkuInfo("playground_greenisland_3", "1,99 €", "EUR"), new GoogleSkuInfo("playground_greenisland_4", "2,99 €", "EUR"),
+            GoogleIABTestStore.SetProducts(new GoogleSkuInfo("playground_frozenlake_2", "1,99 €", "EUR"), new GoogleSkuInfo("playground_volcano_2", "2,99 €", "EUR"),
                 new GoogleSkuInfo("playground_allplayground", "3,49 €", "EUR"));
             GoogleIABTestStore.SetPaid("playground_allplayground");
             title = MenuOnPaidPage();
-            Assert.Equal("1,99 €", Child(title, "Price").GetComponent<Text>().text);
+            Assert.Equal("1,99 €", Child(title, "Chain/Price").GetComponent<Text>().text);
             GameObject offer = GameObject.Find("UI/Canvas/MainMenuPanel/SpecialOffer/BuyAllButton");
             Assert.Equal("3,49 €", Child(offer.transform, "SpecialPrice").GetComponent<Text>().text);
             Assert.Equal("4.98", Child(offer.transform, "OriginalPrice").GetComponent<Text>().text);
@@ -159,7 +159,7 @@ namespace Game.Tests
             Assert.True(Press(title, "BuyButton"));
             Flow.Wait(0.2f);
             Assert.Equal("Unable to purchase product at this time.", MenuMessage());
-            Assert.Equal(0, PlayerPrefs.GetInt("IN_APP_PRODUCT_Playground_GreenIsland_3"));
+            Assert.Equal(0, PlayerPrefs.GetInt("IN_APP_PRODUCT_Playground_FrozenLake_2"));
             Assert.True(Child(title, "Chain").activeSelf);
             Assert.False(Child(title, "PurchasingBreak").activeSelf);
             Assert.True(Press(GameObject.Find("UI/Canvas/MessagePanel").transform, "CloseButton"));
@@ -178,10 +178,10 @@ namespace Game.Tests
 
             // A fresh install knows nothing of it; buying it again, the store answers "already owned", which unlocks.
             title = MenuOnPaidPage();
-            Assert.Equal(0, PlayerPrefs.GetInt("IN_APP_PRODUCT_Playground_GreenIsland_3"));
+            Assert.Equal(0, PlayerPrefs.GetInt("IN_APP_PRODUCT_Playground_FrozenLake_2"));
             Assert.True(World.Press(GameObject.Find("UI/Canvas/MainMenuPanel/SpecialOffer/BuyAllButton").GetComponent<Button>()));
             Assert.True(Play.Until(() => !Child(title, "PurchasingBreak").activeSelf, 5f), Flow.Describe());
-            Assert.Equal(1, PlayerPrefs.GetInt("IN_APP_PRODUCT_Playground_GreenIsland_3"));
+            Assert.Equal(1, PlayerPrefs.GetInt("IN_APP_PRODUCT_Playground_FrozenLake_2"));
             Assert.False(Child(title, "Chain").activeSelf);
         }
 
@@ -191,13 +191,13 @@ namespace Game.Tests
             Play.World();
             Assert.True(Flow.SplashToMenu(), Flow.Describe());
             ScrollDotsCtrl dots = GameObject.Find("UI/Canvas/MainMenuPanel/ScrollDots").GetComponent<ScrollDotsCtrl>();
-            dots.ProcessDotTouch(new PointerEventData { selectedObject = Child(dots, "Dot_PageID_1") });
+            dots.ProcessDotTouch(new PointerEventData { selectedObject = Child(dots, "Dot_PageID_2") });
             TitleCtrl title = GameObject.Find("UI/Canvas/MainMenuPanel/Title").GetComponent<TitleCtrl>();
             ScrollRectSnap snap = GameObject.Find("UI/Canvas/MainMenuPanel/ScrollView").GetComponent<ScrollRectSnap>();
             ScrollRecord page = null;
-            Assert.True(Play.Until(() => snap.ActualPageIndex(ref page) == 1, 5f), Flow.Describe());
+            Assert.True(Play.Until(() => snap.ActualPageIndex(ref page) == 2, 5f), Flow.Describe());
             Flow.Wait(1f);
-            Assert.Equal("Playground_GreenIsland_3", page.InAppProductId);
+            Assert.Equal("Playground_FrozenLake_2", page.InAppProductId);
             Assert.True(Child(title, "Chain").activeSelf);
             return title;
         }
