@@ -16,13 +16,16 @@ using Object = UnityEngine.Object;
 namespace Game.Tests
 {
     // A human's turn by touch in the example's level scene: player 0 human, player 1 AI, the draw won by the human.
-    // The characters start on their docks; the seed makes the AI's answers the same on every run, so the human walks
-    // one route: character B from its dock to its bomb at (1,1), through the arrow tile (2,0) back to the own
-    // detonator (-1,-2), while the AI fetches its bombs on the human's side; then character A meets an AI carrier.
+    // The characters start on their docks. A test that needs a position puts the pieces there in the human's first turn
+    // (Put), before the AI has moved; the others walk one route, which the seed keeps the same with the AI's answers:
+    // character B from its dock to its bomb at (1,1), through the arrow tile (2,0) back to the own detonator (-1,-2).
     public class HumanTurnTests
     {
         private const int A = 0;
         private const int B = 1;
+
+        // The island of these tests (LevelScene's tile codes, top row = player 1's side, columns -2..2; rows 3..-3).
+        private static readonly string[] Island = { "SSSSN", "NNNDN", "0NN00", "APXPA", "11N1N", "NDNNN", "SSSSN" };
 
         // character, column, row of the tapped target; one line per turn of the human.
         private static readonly int[][] Route =
@@ -115,28 +118,26 @@ namespace Game.Tests
         [Fact]
         public void RefusedTargetsSpendNoMoveAndPlayNoNo()
         {
-            // The enemy detonator next to the bomb tile.
             GameController controller = Start();
+            Character a = Mine(controller, A);
             Character b = Mine(controller, B);
-            Walk(controller, 6);
+            // The enemy detonator next to the own bomb at (1,1), for its carrier.
+            Put(b, 0, 1);
+            Move(controller, b, 1, 1);
             Assert.True(b.HasBomb);
             Refused(controller, b, Tile(1, 2));
 
-            controller = Start();
-            Character a = Mine(controller, A);
-            b = Mine(controller, B);
-            Walk(controller, Route.Length);
-            // The own detonator without a bomb.
+            // From (0,-2): the own detonator without a bomb.
+            Put(a, 0, -2);
             Assert.False(a.HasBomb);
             Refused(controller, a, Tile(-1, -2));
             // A tile holding an enemy bomb.
             Bomb bomb = Tile(-1, -1).AttachedUnit<Bomb>();
             Assert.NotNull(bomb);
             Assert.Equal(1, bomb.PlayerId);
-            Refused(controller, b, Tile(-1, -1));
+            Refused(controller, a, Tile(-1, -1));
             // A shielded enemy (as after its Shield power-up).
-            Character enemy = Tile(-2, -1).AttachedUnit<Character>();
-            Assert.NotNull(enemy);
+            Character enemy = Put(Enemy(controller), 0, -1);
             enemy.ActivateShield();
             Refused(controller, a, enemy.ActualHexagon, enemy.gameObject);
             Assert.False(enemy.IsDocked);
@@ -146,11 +147,10 @@ namespace Game.Tests
         public void AttackSendsTheDefenderToItsDockAndRespawnsItsBomb()
         {
             GameController controller = Start();
-            Character a = Mine(controller, A);
-            Walk(controller, Route.Length);
-
-            Character enemy = Tile(-2, -1).AttachedUnit<Character>();
-            Assert.NotNull(enemy);
+            // An enemy next to A, carrying its bomb from (-1,-1).
+            Character a = Put(Mine(controller, A), 0, -2);
+            Character enemy = Put(Enemy(controller), 0, -1);
+            enemy.Collect(Tile(-1, -1).AttachedUnit<Bomb>(), false);
             Assert.True(enemy.HasBomb);
             Bomb bomb = enemy.GetComponentInChildren<Bomb>();
             Assert.NotNull(bomb);
@@ -188,7 +188,8 @@ namespace Game.Tests
             Bomb bomb = bombTile.AttachedUnit<Bomb>();
             Bomb next = Tile(2, 1).AttachedUnit<Bomb>();
             Assert.Equal(0, bomb.PlayerId);
-            Walk(controller, 6);
+            Put(b, 0, 1);
+            Move(controller, b, 1, 1);
 
             Assert.Same(bombTile, b.ActualHexagon);
             Assert.True(b.HasBomb);
@@ -365,7 +366,7 @@ namespace Game.Tests
         // scene's data before it wakes up.
         private static GameController Load(Action change, int bombs = 2)
         {
-            WorldOptions options = new WorldOptions { AiPlayers = new[] { false, true }, ForcedVoteWinner = 0, Powerups = new string[0], BombsPerPlayer = bombs };
+            WorldOptions options = new WorldOptions { AiPlayers = new[] { false, true }, ForcedVoteWinner = 0, Powerups = new string[0], BombsPerPlayer = bombs, Island = Island };
             Play.World(options);
             int index = World.LevelSceneIndex(1);
             EngineHost.RegisterScene(index, "GreenIsland_Level_ID_1", () =>
@@ -392,6 +393,22 @@ namespace Game.Tests
         private static Character Mine(GameController controller, int index)
         {
             return controller.CharactersList().Where(c => c.PlayerId == 0).OrderBy(c => c.DockHexagon.transform.position.x).ElementAt(index);
+        }
+
+        private static Character Enemy(GameController controller)
+        {
+            return controller.CharactersList().First(c => c.PlayerId == 1);
+        }
+
+        // Puts the character straight on the tile (a set-up, no move of the game): off its dock first, so the game's
+        // MoveToHexagon neither jumps nor counts a move.
+        private static Character Put(Character character, int column, int row)
+        {
+            Hexagon tile = Tile(column, row);
+            character.ActualHexagon.DettachUnit(character);
+            character.ActualHexagon = tile;
+            character.MoveToHexagon(tile, true);
+            return character;
         }
 
         private static Hexagon Tile(int column, int row)
