@@ -16,25 +16,16 @@ using Object = UnityEngine.Object;
 namespace Game.Tests
 {
     // A human's turn by touch in the example's level scene: player 0 human, player 1 AI, the draw won by the human.
-    // The characters start on their docks. A test that needs a position puts the pieces there in the human's first turn
-    // (Put), before the AI has moved; the others walk one route, which the seed keeps the same with the AI's answers:
-    // character B from its dock to its bomb at (1,1), through the arrow tile (2,0) back to the own detonator (-1,-2).
+    // The characters start on their docks; a test that needs a position puts the pieces there in the human's first turn
+    // (Put), before the AI has moved, so no test hangs on the AI's route or the random sequence.
     public class HumanTurnTests
     {
         private const int A = 0;
         private const int B = 1;
 
-        // The island of these tests (LevelScene's tile codes, top row = player 1's side, columns -2..2; rows 3..-3).
-        private static readonly string[] Island = { "SSSSN", "NNNDN", "0NN00", "APXPA", "11N1N", "NDNNN", "SSSSN" };
-
-        // character, column, row of the tapped target; one line per turn of the human.
-        private static readonly int[][] Route =
-        {
-            new[] { B, 1, -3 }, new[] { B, 2, -2 }, new[] { B, 2, -1 },
-            new[] { B, 1, -1 }, new[] { B, 1, 0 }, new[] { B, 1, 1 },
-            new[] { B, 1, -2 }, new[] { B, 0, -2 }, new[] { B, -1, -2 },
-            new[] { A, -2, -3 }, new[] { A, -2, -2 }
-        };
+        // The island of these tests (LevelScene's tile codes, top row = player 1's side, columns -2..2; rows 3..-3): the
+        // example's island without its portals, which the start swaps with random tiles.
+        private static readonly string[] Island = { "SSSSN", "NNNDN", "0NN00", "ANXNA", "11N1N", "NDNNN", "SSSSN" };
 
         [Fact]
         public void TwoAiPlayersPlayToAWinner()
@@ -73,16 +64,15 @@ namespace Game.Tests
             Assert.Equal(4, spawnPoints.Count);
             AssertSameTiles(spawnPoints, Select(a));
 
-            Walk(controller, 1);
+            Move(controller, b, 1, -3);
             // The other character's spawn point is taken by its team-mate now; its own dock is a neighbour.
             AssertSameTiles(spawnPoints.FindAll(h => h != b.ActualHexagon), Select(a));
             Hexagon dock = b.DockHexagon;
             Assert.True(b.ActualHexagon.IsNeighbor(dock));
             Assert.DoesNotContain(dock, Select(b));
 
-            Walk(controller, 2, 1);
-            Move(controller, a, 1, -3);
-            Move(controller, a, 2, -2);
+            Put(b, 2, -1);
+            Put(a, 2, -2);
             // From (2,-1): the neighbours, the arrow tile (2,0) and through it (1,-2); not the team-mate's (2,-2), not its own tile.
             AssertSameTiles(new[] { Tile(1, -1), Tile(2, 0), Tile(1, -2) }, Select(b));
         }
@@ -91,9 +81,7 @@ namespace Game.Tests
         public void MoveWalksTheShortestPathAndSpendsOneMove()
         {
             GameController controller = Start();
-            Character b = Mine(controller, B);
-            Walk(controller, 3);
-
+            Character b = Put(Mine(controller, B), 2, -1);
             Hexagon start = b.ActualHexagon;
             Hexagon target = Tile(1, -2);
             List<Hexagon> highlighted = Select(b);
@@ -208,9 +196,7 @@ namespace Game.Tests
         public void CarrierOnItsDetonatorFiresAtTheEnemyCastle()
         {
             GameController controller = Start();
-            Character b = Mine(controller, B);
-            Walk(controller, 8);
-            Assert.True(b.HasBomb);
+            Character b = Carrier(controller);
             Assert.Equal(1, GameController.ActualPlayer().ActualMovesCount);
             HealthBar bar = controller.GameUICtrl.HealthBars.First(h => h.PlayerId == 0);
             Assert.Equal(2, World.Get<int>(bar, "_actualCount"));
@@ -256,8 +242,7 @@ namespace Game.Tests
             // The level gives the human one bomb: the one at (1,1).
             GameController controller = Start(() => BombAt(0, -2, 1).gameObject.SetActive(false));
             int coins = AppStoreKit.Instance.GetActualCoinsCount();
-            Walk(controller, 8);
-            Move(controller, Mine(controller, B), -1, -2);
+            Move(controller, Carrier(controller), -1, -2);
 
             Assert.True(Play.Until(() => Flow.Result() != null, 10f), Flow.Describe());
             Assert.Equal((int)GameController.ControllerState.GAME_FINISHED, controller.State);
@@ -332,7 +317,10 @@ namespace Game.Tests
 
             // The AI's turn, in the second before it starts moving: nothing else holds the touch, and the touched
             // character is one of the player whose turn it is.
-            Walk(controller, 3, 0, false);
+            Character b = Mine(controller, B);
+            Move(controller, b, 1, -3);
+            Move(controller, b, 2, -2);
+            Move(controller, b, 2, -1);
             Assert.True(Play.Until(() => GameController.ActualPlayer().Id == 1 && !controller.ObjectsTouchDisabled && controller.RunningCoroutine == string.Empty
                 && !controller.GameUICtrl.NextPlayerAnmInProgress, 15f), Flow.Describe());
             Assert.Empty(Select(controller.CharactersList().First(c => c.PlayerId == 1)));
@@ -457,17 +445,15 @@ namespace Game.Tests
             Assert.True(moves == 1 || GameController.ActualPlayer().ActualMovesCount == moves - 1, Flow.Describe());
         }
 
-        // Plays `count` steps of the route from `from`; after the third move of a turn, waits for the turn to come back.
-        private static void Walk(GameController controller, int count, int from = 0, bool waitForTurn = true)
+        // B takes its bomb at (1,1) and stands next to the own detonator (-1,-2), the turn's last move left.
+        private static Character Carrier(GameController controller)
         {
-            for (int i = from; i < from + count; i++)
-            {
-                Move(controller, Mine(controller, Route[i][0]), Route[i][1], Route[i][2]);
-                if (waitForTurn && GameController.ActualPlayer().Id != 0)
-                {
-                    Assert.True(Play.Until(() => HumanTurn(controller), 90f), Flow.Describe());
-                }
-            }
+            Character b = Put(Mine(controller, B), 0, 1);
+            Move(controller, b, 1, 1);
+            Put(b, 1, -2);
+            Move(controller, b, 0, -2);
+            Assert.True(b.HasBomb);
+            return b;
         }
 
         private static void Refused(GameController controller, Character character, Hexagon target, GameObject tapped = null)
