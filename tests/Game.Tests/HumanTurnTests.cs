@@ -16,22 +16,16 @@ using Object = UnityEngine.Object;
 namespace Game.Tests
 {
     // A human's turn by touch in the example's level scene: player 0 human, player 1 AI, the draw won by the human.
-    // The characters start on their docks; the seed makes the AI's answers the same on every run, so the human walks
-    // one route: character B from its dock to its bomb at (1,1), through the arrow tile (2,0) back to the own
-    // detonator (-1,-2), while the AI fetches its bombs on the human's side; then character A meets an AI carrier.
+    // The characters start on their docks; a test that needs a position puts the pieces there in the human's first turn
+    // (Put), before the AI has moved, so no test hangs on the AI's route or the random sequence.
     public class HumanTurnTests
     {
         private const int A = 0;
         private const int B = 1;
 
-        // character, column, row of the tapped target; one line per turn of the human.
-        private static readonly int[][] Route =
-        {
-            new[] { B, 1, -3 }, new[] { B, 2, -2 }, new[] { B, 2, -1 },
-            new[] { B, 1, -1 }, new[] { B, 1, 0 }, new[] { B, 1, 1 },
-            new[] { B, 1, -2 }, new[] { B, 0, -2 }, new[] { B, -1, -2 },
-            new[] { A, -2, -3 }, new[] { A, -2, -2 }
-        };
+        // The island of these tests (LevelScene's tile codes, top row = player 1's side, columns -2..2; rows 3..-3): the
+        // example's island without its portals, which the start swaps with random tiles.
+        private static readonly string[] Island = { "SSSSN", "NNNDN", "0NN00", "ANXNA", "11N1N", "NDNNN", "SSSSN" };
 
         [Fact]
         public void TwoAiPlayersPlayToAWinner()
@@ -70,16 +64,15 @@ namespace Game.Tests
             Assert.Equal(4, spawnPoints.Count);
             AssertSameTiles(spawnPoints, Select(a));
 
-            Walk(controller, 1);
+            Move(controller, b, 1, -3);
             // The other character's spawn point is taken by its team-mate now; its own dock is a neighbour.
             AssertSameTiles(spawnPoints.FindAll(h => h != b.ActualHexagon), Select(a));
             Hexagon dock = b.DockHexagon;
             Assert.True(b.ActualHexagon.IsNeighbor(dock));
             Assert.DoesNotContain(dock, Select(b));
 
-            Walk(controller, 2, 1);
-            Move(controller, a, 1, -3);
-            Move(controller, a, 2, -2);
+            Put(b, 2, -1);
+            Put(a, 2, -2);
             // From (2,-1): the neighbours, the arrow tile (2,0) and through it (1,-2); not the team-mate's (2,-2), not its own tile.
             AssertSameTiles(new[] { Tile(1, -1), Tile(2, 0), Tile(1, -2) }, Select(b));
         }
@@ -88,9 +81,7 @@ namespace Game.Tests
         public void MoveWalksTheShortestPathAndSpendsOneMove()
         {
             GameController controller = Start();
-            Character b = Mine(controller, B);
-            Walk(controller, 3);
-
+            Character b = Put(Mine(controller, B), 2, -1);
             Hexagon start = b.ActualHexagon;
             Hexagon target = Tile(1, -2);
             List<Hexagon> highlighted = Select(b);
@@ -115,28 +106,26 @@ namespace Game.Tests
         [Fact]
         public void RefusedTargetsSpendNoMoveAndPlayNoNo()
         {
-            // The enemy detonator next to the bomb tile.
             GameController controller = Start();
+            Character a = Mine(controller, A);
             Character b = Mine(controller, B);
-            Walk(controller, 6);
+            // The enemy detonator next to the own bomb at (1,1), for its carrier.
+            Put(b, 0, 1);
+            Move(controller, b, 1, 1);
             Assert.True(b.HasBomb);
             Refused(controller, b, Tile(1, 2));
 
-            controller = Start();
-            Character a = Mine(controller, A);
-            b = Mine(controller, B);
-            Walk(controller, Route.Length);
-            // The own detonator without a bomb.
+            // From (0,-2): the own detonator without a bomb.
+            Put(a, 0, -2);
             Assert.False(a.HasBomb);
             Refused(controller, a, Tile(-1, -2));
             // A tile holding an enemy bomb.
             Bomb bomb = Tile(-1, -1).AttachedUnit<Bomb>();
             Assert.NotNull(bomb);
             Assert.Equal(1, bomb.PlayerId);
-            Refused(controller, b, Tile(-1, -1));
+            Refused(controller, a, Tile(-1, -1));
             // A shielded enemy (as after its Shield power-up).
-            Character enemy = Tile(-2, -1).AttachedUnit<Character>();
-            Assert.NotNull(enemy);
+            Character enemy = Put(Enemy(controller), 0, -1);
             enemy.ActivateShield();
             Refused(controller, a, enemy.ActualHexagon, enemy.gameObject);
             Assert.False(enemy.IsDocked);
@@ -146,11 +135,10 @@ namespace Game.Tests
         public void AttackSendsTheDefenderToItsDockAndRespawnsItsBomb()
         {
             GameController controller = Start();
-            Character a = Mine(controller, A);
-            Walk(controller, Route.Length);
-
-            Character enemy = Tile(-2, -1).AttachedUnit<Character>();
-            Assert.NotNull(enemy);
+            // An enemy next to A, carrying its bomb from (-1,-1).
+            Character a = Put(Mine(controller, A), 0, -2);
+            Character enemy = Put(Enemy(controller), 0, -1);
+            enemy.Collect(Tile(-1, -1).AttachedUnit<Bomb>(), false);
             Assert.True(enemy.HasBomb);
             Bomb bomb = enemy.GetComponentInChildren<Bomb>();
             Assert.NotNull(bomb);
@@ -188,7 +176,8 @@ namespace Game.Tests
             Bomb bomb = bombTile.AttachedUnit<Bomb>();
             Bomb next = Tile(2, 1).AttachedUnit<Bomb>();
             Assert.Equal(0, bomb.PlayerId);
-            Walk(controller, 6);
+            Put(b, 0, 1);
+            Move(controller, b, 1, 1);
 
             Assert.Same(bombTile, b.ActualHexagon);
             Assert.True(b.HasBomb);
@@ -207,9 +196,7 @@ namespace Game.Tests
         public void CarrierOnItsDetonatorFiresAtTheEnemyCastle()
         {
             GameController controller = Start();
-            Character b = Mine(controller, B);
-            Walk(controller, 8);
-            Assert.True(b.HasBomb);
+            Character b = Carrier(controller);
             Assert.Equal(1, GameController.ActualPlayer().ActualMovesCount);
             HealthBar bar = controller.GameUICtrl.HealthBars.First(h => h.PlayerId == 0);
             Assert.Equal(2, World.Get<int>(bar, "_actualCount"));
@@ -255,8 +242,7 @@ namespace Game.Tests
             // The level gives the human one bomb: the one at (1,1).
             GameController controller = Start(() => BombAt(0, -2, 1).gameObject.SetActive(false));
             int coins = AppStoreKit.Instance.GetActualCoinsCount();
-            Walk(controller, 8);
-            Move(controller, Mine(controller, B), -1, -2);
+            Move(controller, Carrier(controller), -1, -2);
 
             Assert.True(Play.Until(() => Flow.Result() != null, 10f), Flow.Describe());
             Assert.Equal((int)GameController.ControllerState.GAME_FINISHED, controller.State);
@@ -331,7 +317,10 @@ namespace Game.Tests
 
             // The AI's turn, in the second before it starts moving: nothing else holds the touch, and the touched
             // character is one of the player whose turn it is.
-            Walk(controller, 3, 0, false);
+            Character b = Mine(controller, B);
+            Move(controller, b, 1, -3);
+            Move(controller, b, 2, -2);
+            Move(controller, b, 2, -1);
             Assert.True(Play.Until(() => GameController.ActualPlayer().Id == 1 && !controller.ObjectsTouchDisabled && controller.RunningCoroutine == string.Empty
                 && !controller.GameUICtrl.NextPlayerAnmInProgress, 15f), Flow.Describe());
             Assert.Empty(Select(controller.CharactersList().First(c => c.PlayerId == 1)));
@@ -365,7 +354,7 @@ namespace Game.Tests
         // scene's data before it wakes up.
         private static GameController Load(Action change, int bombs = 2)
         {
-            WorldOptions options = new WorldOptions { AiPlayers = new[] { false, true }, ForcedVoteWinner = 0, Powerups = new string[0], BombsPerPlayer = bombs };
+            WorldOptions options = new WorldOptions { AiPlayers = new[] { false, true }, ForcedVoteWinner = 0, Powerups = new string[0], BombsPerPlayer = bombs, Island = Island };
             Play.World(options);
             int index = World.LevelSceneIndex(1);
             EngineHost.RegisterScene(index, "GreenIsland_Level_ID_1", () =>
@@ -392,6 +381,22 @@ namespace Game.Tests
         private static Character Mine(GameController controller, int index)
         {
             return controller.CharactersList().Where(c => c.PlayerId == 0).OrderBy(c => c.DockHexagon.transform.position.x).ElementAt(index);
+        }
+
+        private static Character Enemy(GameController controller)
+        {
+            return controller.CharactersList().First(c => c.PlayerId == 1);
+        }
+
+        // Puts the character straight on the tile (a set-up, no move of the game): off its dock first, so the game's
+        // MoveToHexagon neither jumps nor counts a move.
+        private static Character Put(Character character, int column, int row)
+        {
+            Hexagon tile = Tile(column, row);
+            character.ActualHexagon.DettachUnit(character);
+            character.ActualHexagon = tile;
+            character.MoveToHexagon(tile, true);
+            return character;
         }
 
         private static Hexagon Tile(int column, int row)
@@ -440,17 +445,15 @@ namespace Game.Tests
             Assert.True(moves == 1 || GameController.ActualPlayer().ActualMovesCount == moves - 1, Flow.Describe());
         }
 
-        // Plays `count` steps of the route from `from`; after the third move of a turn, waits for the turn to come back.
-        private static void Walk(GameController controller, int count, int from = 0, bool waitForTurn = true)
+        // B takes its bomb at (1,1) and stands next to the own detonator (-1,-2), the turn's last move left.
+        private static Character Carrier(GameController controller)
         {
-            for (int i = from; i < from + count; i++)
-            {
-                Move(controller, Mine(controller, Route[i][0]), Route[i][1], Route[i][2]);
-                if (waitForTurn && GameController.ActualPlayer().Id != 0)
-                {
-                    Assert.True(Play.Until(() => HumanTurn(controller), 90f), Flow.Describe());
-                }
-            }
+            Character b = Put(Mine(controller, B), 0, 1);
+            Move(controller, b, 1, 1);
+            Put(b, 1, -2);
+            Move(controller, b, 0, -2);
+            Assert.True(b.HasBomb);
+            return b;
         }
 
         private static void Refused(GameController controller, Character character, Hexagon target, GameObject tapped = null)
