@@ -80,7 +80,7 @@ namespace Prime31
 
         internal static void RaiseSessionOpened()
         {
-            foreach (Action handler in LiveHandlers(sessionOpenedEvent))
+            foreach (Action handler in GoogleIABManager.LiveHandlers(sessionOpenedEvent))
             {
                 handler();
             }
@@ -88,29 +88,10 @@ namespace Prime31
 
         internal static void RaiseDialogCompletedWithUrl(string url)
         {
-            foreach (Action<string> handler in LiveHandlers(dialogCompletedWithUrlEvent))
+            foreach (Action<string> handler in GoogleIABManager.LiveHandlers(dialogCompletedWithUrlEvent))
             {
                 handler(url);
             }
-        }
-
-        // The handlers to call: those of destroyed engine objects are skipped, so a host that resets the engine
-        // does not reach the game objects of earlier runs.
-        private static List<Delegate> LiveHandlers(Delegate eventValue)
-        {
-            var live = new List<Delegate>();
-            if (eventValue != null)
-            {
-                foreach (Delegate handler in eventValue.GetInvocationList())
-                {
-                    var owner = handler.Target as UnityEngine.Object;
-                    if ((object)owner == null || owner != null)
-                    {
-                        live.Add(handler);
-                    }
-                }
-            }
-            return live;
         }
     }
 

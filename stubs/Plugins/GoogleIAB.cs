@@ -159,9 +159,9 @@ public class GoogleIABManager
         }
     }
 
-    // The handlers to call: those of destroyed engine objects are skipped (AppStoreKit never unsubscribes, so a
+    // The handlers to call (the Facebook stand-in uses it too): those of destroyed engine objects are skipped (AppStoreKit never unsubscribes, so a
     // host that resets the engine would otherwise reach the game objects of earlier runs).
-    private static List<Delegate> LiveHandlers(Delegate eventValue)
+    internal static List<Delegate> LiveHandlers(Delegate eventValue)
     {
         var live = new List<Delegate>();
         if (eventValue != null)
