@@ -520,7 +520,7 @@ namespace UnityEngine
             }
         }
 
-        static void DeactivateTree(GameObject go)
+        static List<GameObject> DeactivateTree(GameObject go)
         {
             List<GameObject> tree = new List<GameObject>();
             CollectTree(go, tree);
@@ -532,6 +532,7 @@ namespace UnityEngine
                     Disable(c);
                 }
             }
+            return tree;
         }
 
         static void Disable(Component c)
@@ -778,16 +779,7 @@ namespace UnityEngine
 
         static void DestroyGameObject(GameObject go)
         {
-            List<GameObject> tree = new List<GameObject>();
-            CollectTree(go, tree);
-            StopCoroutinesOf(tree);
-            foreach (GameObject g in tree)
-            {
-                foreach (Component c in g.components.ToArray())
-                {
-                    Disable(c);
-                }
-            }
+            List<GameObject> tree = DeactivateTree(go);
             foreach (GameObject g in tree)
             {
                 foreach (Component c in g.components.ToArray())
