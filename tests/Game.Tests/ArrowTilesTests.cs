@@ -121,6 +121,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TileLeftUpAtTheTimeoutComesDownAndTheTurnComesBackFromTheAi()
+        {
+            GameController controller = Play.Level(new[] { false, true }, 1, new WorldOptions { RoundTime = 4, ForcedVoteWinner = 0 });
+            Assert.True(Play.Until(() => controller.RunningCoroutine == string.Empty));
+            PlayersController players = controller.PlayersController;
+            PlayersController.Player human = players.GetActualPlayer;
+            HexArrows tile = Tile("Hex_-2_0");
+
+            Lift(tile);
+            Assert.True(Play.Until(() => players.GetActualPlayer != human, 6f), Flow.Describe());
+            Assert.True(Play.Until(() => tile.GetSelectionState == HexArrows.SelectionState.DOWN && !tile.IsMoving, 2f), Flow.Describe());
+            Assert.True(Play.Until(() => players.GetActualPlayer == human, 60f), Flow.Describe());
+        }
+
+        [Fact]
         public void LevelConfigTurnsTilesToTheirForcedAngleAtStartAndCanLockThem()
         {
             // A level whose inspector asks for arrows shuffled at start, forced angles on its tiles and no manual turning.

@@ -167,6 +167,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SecondAttackWithinTenSecondsEndsNormally()
+        {
+            GameController controller = Start();
+            Character a = Put(Mine(controller, A), 0, -2);
+            Character first = Put(Enemy(controller), 0, -1);
+            Character second = controller.CharactersList().Last(c => c.PlayerId == 1);
+            Select(a);
+            World.TapObject(first.gameObject);
+            Assert.True(Play.Until(() => a.AttackInProgress, 5f), Flow.Describe());
+            float start = Time.time;
+            Assert.True(Play.Until(() => !a.AttackInProgress, 5f), Flow.Describe());
+            float end = Time.time;
+            Assert.True(Play.Until(() => Settled(controller) && a.ActualHexagon == Tile(0, -1), 15f), Flow.Describe());
+
+            // The second attack is under way when the first's trail is removed, ten seconds after that attack ended.
+            Put(second, 1, 0);
+            Flow.Wait(end + 10f - (end - start) / 2f - Time.time);
+            Select(a);
+            World.TapObject(second.gameObject);
+            Assert.True(Play.Until(() => Settled(controller) && a.ActualHexagon == Tile(1, 0), 15f), Flow.Describe());
+            Assert.True(second.IsDocked);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
         public void WalkingOntoAnOwnBombPicksItUpAndACarrierHoldsOne()
         {
             // The level gives the human a third bomb next to the one at (1,1).

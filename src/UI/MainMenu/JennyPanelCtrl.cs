@@ -72,7 +72,7 @@ namespace UI.MainMenu {
 			PlayerPrefs.SetInt("JENNYS_IGNORED_STARTS",1);
 			_animator.SetTrigger("Start");
 
-			PlayerPrefs.SetInt("JENNYS_IGNORED_STARTS_COUNT", _ignoredStartsCount + _ignoredStartIncrement);
+			PlayerPrefs.SetInt("JENNYS_IGNORED_STARTS_COUNT", _ignoredStartsCount);
 			PlayerPrefs.SetInt("JENNYS_IGNORED_STARTS",1);
 			PlayerPrefs.Save();
 		}

@@ -1887,14 +1887,18 @@ namespace Units.Characters
 
         private IEnumerator RemoveSwordTrailsCoroutine()
         {
-            if (_swordTrail == null)
+            WeaponTrail swordTrail = _swordTrail;
+            if (swordTrail == null)
             {
                 yield break;
             }
 
             yield return new WaitForSeconds(10f);
 
-            RemoveSwordTrailImmediately();
+            if (_swordTrail == swordTrail)
+            {
+                RemoveSwordTrailImmediately();
+            }
         }
 
         private void RemoveSwordTrailImmediately()
