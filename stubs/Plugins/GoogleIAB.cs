@@ -2,8 +2,9 @@
 // GooglePurchase / GoogleSkuInfo data classes, in the global namespace as Common/AppStoreKit.cs uses them.
 // Written from AppStoreKit's calls only. It reaches no store: it answers "not paid" unless a test says otherwise.
 // - init raises billingSupportedEvent.
-// - queryInventory raises queryInventorySucceededEvent with no purchases and the sku infos a test has set with
-//   GoogleIABTestStore.SetProducts (only those whose productId was asked for; none unless set).
+// - queryInventory raises queryInventorySucceededEvent with no purchases and the sku infos its host has listed with
+//   GoogleIABTestStore.SetProducts (only those whose productId was asked for; none unless set). The example lists the
+//   game's products at each World.Register, doing the store's part as it does the engine's; a test may list others.
 // - purchaseProduct raises purchaseSucceededEvent when a test has called GoogleIABTestStore.SetPaid for that
 //   product id, and the product is owned from then on; a purchase of an owned product fails with Google Play's
 //   response code 7 (item already owned); any other fails with code 3 (billing unavailable).
@@ -230,7 +231,8 @@ public class GoogleSkuInfo
 }
 
 /// <summary>
-/// Test-only settings of the billing stand-in (not part of the plug-in).
+/// Settings of the billing stand-in (not part of the plug-in): the listing, which the example sets, and the paid
+/// products, which only a test's own call sets.
 /// </summary>
 public static class GoogleIABTestStore
 {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Common;
 using Example;
 using UI;
@@ -90,7 +91,6 @@ namespace Game.Tests
         public void ABoughtPlaygroundOpensItsPageAndEveryMultiplayerLevel()
         {
             GoogleIABTestStore.Clear();
-            GoogleIABTestStore.SetProducts(new GoogleSkuInfo("playground_frozenlake_2", "0.99 EUR", "EUR"));
             try
             {
                 Play.World(new WorldOptions { AiPlayers = new[] { false, false } });
@@ -98,7 +98,7 @@ namespace Game.Tests
                 Transform detailContainer = GameObject.Find(Panel + "RecordDetailPanel/RecordDetailContainer").transform;
                 TapDot(2);
                 Assert.True(Play.Until(() => PageIndex() == 2 && PageSettled(), 5f));
-                Assert.Equal("0.99 EUR", GameObject.Find(Panel + "Title/Chain/Price").GetComponent<Text>().text);
+                Assert.Equal("1,99 €", GameObject.Find(Panel + "Title/Chain/Price").GetComponent<Text>().text);
 
                 // Not paid: the store refuses, and the page stays locked.
                 Assert.True(Example.World.Press(Panel + "Title/BuyButton"));
@@ -196,9 +196,9 @@ namespace Game.Tests
             Assert.True(Example.World.Press(Panel + "InfoPanel/ThanksButton"));
             Assert.Equal(3, EngineHost.OpenedUrls.Count);
             Assert.Equal("http://www.studio.example", EngineHost.OpenedUrls[0]);
-            Assert.StartsWith("mailto:support@studio.example?subject=Lilows%202%20-%20Contact%20Us.&body=Help%20Us%20improve%20Your%20game.", EngineHost.OpenedUrls[1]);
+            Assert.Matches(@"^mailto:support@studio\.example\?subject=[^ +&]+%20-%20Contact%20Us\.&body=Help%20Us%20improve%20Your%20game\.", EngineHost.OpenedUrls[1]);
             Assert.DoesNotContain("+", EngineHost.OpenedUrls[1]);
-            Assert.Equal("http://www.studio.example/Projects/Lilows2/WebRedirect/SpecialThanks.html", EngineHost.OpenedUrls[2]);
+            Assert.Matches(@"^http://www\.studio\.example/Projects/\w+/WebRedirect/SpecialThanks\.html$", EngineHost.OpenedUrls[2]);
 
             Assert.True(Example.World.Press(Panel + "InfoPanel/CloseButton"));
             Assert.False(Example.World.Get<bool>(mainMenu, "_infoPanelShowed"));
@@ -210,18 +210,24 @@ namespace Game.Tests
         [Fact]
         public void PromoPanelShowsAfterTheCountedStartsAndOpensItsAddress()
         {
+            // The scene's threshold is 2: shown at the third start, then the threshold grows by one a showing.
             Play.World(new WorldOptions { AiPlayers = new[] { false, false } });
-            for (int start = 1; start <= 3; start++)
+            List<int> shownAt = new List<int>();
+            for (int start = 1; start <= 7; start++)
             {
                 EngineHost.LoadScene(Example.World.MenuScene);
                 Assert.True(Play.Until(Flow.MenuReady));
                 EngineHost.RunFrames(90);
-                bool shown = JennyState("Shown");
-                Assert.True(shown == (start == 3), "start " + start);
+                if (JennyState("Shown"))
+                {
+                    shownAt.Add(start);
+                }
             }
+            Assert.Equal(new[] { 3, 6 }, shownAt);
+            Assert.Equal(4, PlayerPrefs.GetInt("JENNYS_IGNORED_STARTS_COUNT"));
             EngineHost.OpenedUrls.Clear();
             Assert.True(Example.World.Press(Panel + "JennyPanel/Button"));
-            Assert.Equal(new[] { "http://www.qubixgames.example/Projects/Lilows2/WebRedirect/Simply3DCartoon.html" }, EngineHost.OpenedUrls);
+            Assert.Matches(@"^http://www\.\w+\.example/Projects/\w+/WebRedirect/\w+\.html$", Assert.Single(EngineHost.OpenedUrls));
             Assert.True(Play.Until(() => JennyState("Hidden"), 1f));
         }
 

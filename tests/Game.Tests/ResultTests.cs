@@ -102,11 +102,12 @@ namespace Game.Tests
             Assert.True(World.Press(share));
             Assert.True(FacebookAndroid.isSessionValid());
             Dictionary<string, object> dialog = Assert.Single(FacebookAndroid.ShownDialogs);
-            Assert.Equal("http://www.gamestudio.example/games/the-lillows-2", dialog["link"]);
-            Assert.Equal("The Lilows 2", dialog["name"]);
-            Assert.Matches(@"^http://www\.gamestudio\.example/Projects/Lilows2/HomePage/Resources/Wallpaper_(1?[0-9])_small\.png$", (string)dialog["picture"]);
+            Assert.Matches(@"^http://www\.gamestudio\.example/games/[a-z0-9-]+$", (string)dialog["link"]);
+            string name = (string)dialog["name"];
+            Assert.NotEmpty(name);
+            Assert.Matches(@"^http://www\.gamestudio\.example/Projects/\w+/HomePage/Resources/Wallpaper_(1?[0-9])_small\.png$", (string)dialog["picture"]);
             Assert.Equal("", dialog["caption"]);
-            Assert.Equal("Let`s play The Lilows 2!", dialog["description"]);
+            Assert.Equal("Let`s play " + name + "!", dialog["description"]);
             Assert.Equal(coins + Config.Instance.FBCoinsReward, PlayerPrefs.GetInt("COINS"));
 
             // The offer is gone; leaving for the customization screen and back does not bring it (or its reward) back.

@@ -20,15 +20,14 @@ namespace Game.Tests
         [Fact]
         public void UnpaidPurchaseIsRefusedAndUnlocksNothing()
         {
-            // No product list (the example sets none): purchases are not available.
+            // A store that lists no products: purchases are not available.
             GoogleIABTestStore.Clear();
-            Customization customization = OpenFromPause(StartFromSplash());
+            Customization customization = OpenFromPause(StartFromSplash(false));
             Assert.True(Press(customization, "ItemsPicker/Content/Item_Dracula/BuyButton"));
             Assert.StartsWith("Purchases not available.", Message(customization));
             Assert.True(Press(customization, "CloseButton"));
 
-            // Listed but not paid: the store refuses.
-            GoogleIABTestStore.SetProducts(new GoogleSkuInfo("character_dracula", "0,99 €", "EUR"));
+            // The example's store lists it, not paid: the store refuses.
             customization = OpenFromPause(StartFromSplash());
             Assert.Equal("0,99 €", Child(customization, "ItemsPicker/Content/Item_Dracula/BuyButton/Price").GetComponent<Text>().text);
             Assert.True(Press(customization, "ItemsPicker/Content/Item_Dracula/BuyButton"));
@@ -44,7 +43,6 @@ namespace Game.Tests
         public void PaidPurchaseUnlocksItsProductAndTheBoardTakesItOnClosing()
         {
             GoogleIABTestStore.Clear();
-            GoogleIABTestStore.SetProducts(new GoogleSkuInfo("character_dracula", "0,99 €", "EUR"));
             GoogleIABTestStore.SetPaid("character_dracula");
             GameController controller = StartFromSplash();
             Customization customization = OpenFromPause(controller);
@@ -140,20 +138,20 @@ namespace Game.Tests
         [Fact]
         public void MenuPurchasesShowTheStoresAnswerAndUnlockWithTheChain()
         {
-            // No product list: purchases are not available.
+            // A store that lists no products: purchases are not available.
             GoogleIABTestStore.Clear();
-            TitleCtrl title = MenuOnPaidPage();
+            TitleCtrl title = MenuOnPaidPage(false);
             Assert.True(Press(title, "BuyButton"));
             Assert.StartsWith("Purchases not available.", MenuMessage());
 
-            GoogleIABTestStore.SetProducts(new GoogleSkuInfo("playground_frozenlake_2", "1,99 €", "EUR"), new GoogleSkuInfo("playground_volcano_2", "2,99 €", "EUR"),
-                new GoogleSkuInfo("playground_allplayground", "3,49 €", "EUR"));
+            // The example's store: the bundle's price against the eight single playgrounds' summed prices.
             GoogleIABTestStore.SetPaid("playground_allplayground");
             title = MenuOnPaidPage();
             Assert.Equal("1,99 €", Child(title, "Chain/Price").GetComponent<Text>().text);
             GameObject offer = GameObject.Find("UI/Canvas/MainMenuPanel/SpecialOffer/BuyAllButton");
-            Assert.Equal("3,49 €", Child(offer.transform, "SpecialPrice").GetComponent<Text>().text);
-            Assert.Equal("4.98", Child(offer.transform, "OriginalPrice").GetComponent<Text>().text);
+            Assert.Equal("9,99 €", Child(offer.transform, "SpecialPrice").GetComponent<Text>().text);
+            Assert.Equal("19.42", Child(offer.transform, "OriginalPrice").GetComponent<Text>().text);
+            Assert.Empty(EngineHost.Exceptions);
 
             // The page's own product is not paid: refused, still locked.
             Assert.True(Press(title, "BuyButton"));
@@ -186,9 +184,9 @@ namespace Game.Tests
         }
 
         // The menu after the splash, scrolled by its dot to the page sold in the store.
-        private static TitleCtrl MenuOnPaidPage()
+        private static TitleCtrl MenuOnPaidPage(bool storeListing = true)
         {
-            Play.World();
+            Play.World(new WorldOptions { StoreListing = storeListing });
             Assert.True(Flow.SplashToMenu(), Flow.Describe());
             ScrollDotsCtrl dots = GameObject.Find("UI/Canvas/MainMenuPanel/ScrollDots").GetComponent<ScrollDotsCtrl>();
             dots.ProcessDotTouch(new PointerEventData { selectedObject = Child(dots, "Dot_PageID_2") });
@@ -210,9 +208,9 @@ namespace Game.Tests
         }
 
         // The program's way in: splash (which starts the store), main menu, level 1 from its button; two human players.
-        private static GameController StartFromSplash()
+        private static GameController StartFromSplash(bool storeListing = true)
         {
-            Play.World(new WorldOptions { AiPlayers = new[] { false, false }, ForcedVoteWinner = 0, Powerups = new string[0] });
+            Play.World(new WorldOptions { AiPlayers = new[] { false, false }, ForcedVoteWinner = 0, Powerups = new string[0], StoreListing = storeListing });
             Assert.True(Flow.SplashToMenu(), Flow.Describe());
             Assert.True(Flow.StartLevelFromMenu(1), Flow.Describe());
             Assert.True(Flow.StartSequence(), Flow.Describe());
