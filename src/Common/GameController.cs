@@ -727,7 +727,8 @@ namespace Common {
 			if(! TimerIgnored && State != (int)ControllerState.GAME_FINISHED) {
 				// A RoundTime of zero or less turns the timeout off. Once time runs out while the
 				// timer is running, an action coroutine in progress only gets its targeting
-				// cancelled and its target marks cleared. Otherwise the selected tiles are lowered and a move is pushed.
+				// cancelled and its target marks cleared. Otherwise the selected tiles are lowered and
+				// a move is pushed.
 				if(Config.Instance.RoundTime > 0 && Config.Instance.RoundTime - _timer.ActualTime < 0) {
 					if(_timer.TimerState == Timer.State.RUNNING) {
 						if(RunningCoroutine != string.Empty) {

@@ -4,7 +4,7 @@
 // - init raises billingSupportedEvent.
 // - queryInventory raises queryInventorySucceededEvent with no purchases and the sku infos its host has listed with
 //   GoogleIABTestStore.SetProducts (only those whose productId was asked for; none unless set). The example lists the
-//   game's products at each World.Register, doing the store's part as it does the engine's; a test may list others.
+//   game's products at each World.Register, doing the store's part as it does the engine's.
 // - purchaseProduct raises purchaseSucceededEvent when a test has called GoogleIABTestStore.SetPaid for that
 //   product id, and the product is owned from then on; a purchase of an owned product fails with Google Play's
 //   response code 7 (item already owned); any other fails with code 3 (billing unavailable).
