@@ -51,11 +51,14 @@ namespace UI
 
 		/// <summary>
 		/// Assumes the pushed action fills Result with a StartGOEffectResult synchronously. A
-		/// second Show or Hide before the end event replaces _audioEffect, and the earlier sound is
-		/// never faded out.
+		/// second Show or Hide before the end event fades the earlier sound out before replacing
+		/// _audioEffect.
 		/// </summary>
 		void StartSfxEffect()
 		{
+			if (_audioEffect != null)
+				_audioEffect.FadeOut(5);
+
 			Actions.StartSfx startSfxAction = new Actions.StartSfx("Clouds");
 			GameCtrl.Push(startSfxAction);
 			Actions.StartGOEffectResult startGOEffectResult = startSfxAction.Result as Actions.StartGOEffectResult;

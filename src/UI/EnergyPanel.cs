@@ -20,6 +20,7 @@ namespace UI
 
 			Image _fill;
 			List<ParticleSystem> _particles;
+			public bool Spent { get; set; }
 			
 
 			public Slot(GameObject slotObject)
@@ -105,6 +106,7 @@ namespace UI
 			for (int i = 0; i < _slots.Count; i++)
 			{
 				_slots[i].Fill.gameObject.SetActive(true);
+				_slots[i].Spent = false;
 				_slots[i].Fill.color = player.GetColor;
 			}
 			_timeFilledImage.color = player.GetColor;
@@ -112,8 +114,7 @@ namespace UI
 		}
 
 		/// <summary>
-		/// Listeners are added in Awake but removed in OnDisable, and OnEnable adds nothing back,
-		/// so a disabled and re-enabled panel no longer receives messages.
+		/// Listeners are added in Awake, removed in OnDisable and added back in OnEnable.
 		/// </summary>
 		void Awake()
 		{
@@ -168,6 +169,7 @@ namespace UI
 				// show animation starts.
 				iTween.StopByName("OnHideCompleted");
 				OnHideCompleted();	
+				PanelState = State.SHOW_IN_PROGRESS;
 					
 				_animator.SetTrigger("Show");
 			}
@@ -185,23 +187,24 @@ namespace UI
 			{
 				iTween.StopByName("OnShowCompleted");
 				OnShowCompleted();
+				PanelState = State.HIDE_IN_PROGRESS;
 
 				_animator.SetTrigger("Hide");
 			}
 		}
 
 		/// <summary>
-		/// Uses the first slot that still has a fill. The fill hides after MOVING_SPEED seconds,
-		/// while particles play at once.
+		/// Uses the first slot that still has a fill and is not spent yet. The fill hides after
+		/// MOVING_SPEED seconds, while particles play at once.
 		/// </summary>
 		void Decrement()
 		{
 			for (int i = 0; i < _slots.Count; i++)
 			{
-				// activeInHierarchy is checked, so two moves within MOVING_SPEED would both pick
-				// the same slot.
-				if (_slots[i].Fill.gameObject.activeInHierarchy)
+				// Spent marks the slot at once, so a second move within MOVING_SPEED takes the next one.
+				if (_slots[i].Fill.gameObject.activeInHierarchy && !_slots[i].Spent)
 				{
+					_slots[i].Spent = true;
 					StartForkCoroutine(DeactivateFill(_slots[i].Fill.gameObject));
 					_slots[i].PlayParticles();
 					break;
@@ -220,7 +223,7 @@ namespace UI
 
 		void OnEnable()
 		{
-
+			AddListeners();
 		}
 
 		void OnDestroy()

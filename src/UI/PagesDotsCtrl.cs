@@ -22,11 +22,11 @@ namespace UI
         }
 
         /// <summary>
-        /// SetPage does not update the stored index, so a later Next or Previous continues from the
-        /// old index.
+        /// SetPage stores the index, so a later Next or Previous continues from it.
         /// </summary>
         public void SetPage(int index)
         {
+            _actualIndex = index;
             for (int i = 0; i < _dots.Count; i++)
             {
                 _dots[i].SetActive(index == i);

@@ -251,8 +251,8 @@ namespace UI
                 _movementDetected = true;
             } else if (_movementDetected && _previousPosition == _content.transform.position) 
 			{
-                // On mobile the drag ends when no finger is down; elsewhere only in the frame the
-                // left button is released.
+                // On mobile the drag ends when no finger is down; elsewhere when the left button
+                // is not held.
                 if (Application.platform == RuntimePlatform.IPhonePlayer || 
 					Application.platform == RuntimePlatform.Android) 
 				{
@@ -260,7 +260,7 @@ namespace UI
 					{
                         DragEnd ();
                     }
-                } else if (Input.GetMouseButtonUp (0)) 
+                } else if (!Input.GetMouseButton (0)) 
 				{
                     DragEnd ();
                 }

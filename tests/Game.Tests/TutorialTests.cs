@@ -128,6 +128,22 @@ namespace Game.Tests
             Assert.Equal(paused, timer.ActualTime);
         }
 
+        [Fact]
+        public void TheEnergyBarStillFollowsTheSegmentAfterItsObjectWasDisabledAndEnabled()
+        {
+            Tutorial();
+            EnergyPanel panel = GameObject.Find("UI/Canvas/EnergyPanel").GetComponent<EnergyPanel>();
+            panel.gameObject.SetActive(false);
+            panel.gameObject.SetActive(true);
+
+            // Segment 2 asks for its energy bar.
+            Assert.True(Example.World.Press(Ui + "NextButton"));
+            WaitForSlide();
+            Assert.True(Example.World.Press(Ui + "NextButton"));
+            WaitForSlide();
+            Assert.True(Play.Until(() => panel.PanelState == EnergyPanel.State.SHOW, 1f));
+        }
+
         // ---- helpers ----------------------------------------------------------------------------------------
 
         // The tutorial level as the menu loads it, through the game's start (both players human, so nothing moves).

@@ -42,6 +42,12 @@ namespace UI.MainMenu {
 		public void OnStartClick(string levelId) {
 			GameCtrl.Push( new Actions.StartSfx("Button_Click"));
 
+			// Clicks are ignored until the clouds have fully opened; the level then loads when the
+			// show animation ends.
+			if (_cloudsUI != null && _state != State.CLOUDS_OPENED) {
+				return;
+			}
+
 			// Level ids look like "Level_Page_<page>_ID_<index>", as built by ScrollRecord; a
 			// missing part makes int.Parse throw.
 			var pageIndex	= levelId.Substring(levelId.IndexOf("Page_") + 5);
@@ -55,16 +61,10 @@ namespace UI.MainMenu {
 
 			_levelToStart++;
 
-			// Clicks are ignored until the clouds have fully opened; the level then loads when the
-			// show animation ends.
-			if (_cloudsUI != null && _state != State.CLOUDS_OPENED) {
-				return;
-			}
-
 			MessengerGlobal<int>.Broadcast("UI_MAIN_MENU_HIDE_RECORD_DETAIL", -1);
 			
 			if (_cloudsUI != null) {
-				_cloudsUI.Show(0f);
+				CloseClouds();
 			} else {
 				Application.LoadLevel(_levelToStart);
 				ScrollRecord actualScrollRecord = null;
