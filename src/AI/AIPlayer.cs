@@ -196,7 +196,11 @@ namespace AI
 				targetedHexagon = null;
 
 				// Loops until it finds an unfrozen character of this player; AllCharacters(false)
-				// already filters by player, so the loop never ends if every character is frozen.
+				// already filters by player. With none unfrozen, the pass ends as a refused selection does.
+				if (!AllCharacters (false).Exists (x => !x.IsFreezed)) {
+					yield return new WaitForSeconds (0.6f);
+					yield break;
+				}
 				do {
 					_actualCharacter = GetRandomCharacter (AllCharacters (false));
 				} while (_actualCharacter.IsFreezed || _actualCharacter.PlayerId != _player.Id);

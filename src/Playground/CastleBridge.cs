@@ -62,8 +62,7 @@ namespace Playground
         {
             if (_skipOneIdleTest)
                 _skipOneIdleTest = false;
-
-            if (_inProgress)
+            else if (_inProgress)
             {
                 // Opening and closing both end in a resting state, so reaching either one ends the
                 // transition; only an open also plays the slam and dust.

@@ -296,5 +296,28 @@ namespace Game.Tests
                 MessengerGlobal<int>.RemoveListener("OPEN_CASTLE_BRIDGE", onOpen);
             }
         }
+
+        [Fact]
+        public void BridgeOpenedBetweenFramesSlamsWhenTheOpeningEnds()
+        {
+            Play.World();
+            EngineHost.LoadScene(World.LevelSceneIndex(1));
+            EngineHost.Step();
+            CastleBridge bridge = World.Get<List<CastleBridge>>(Flow.Controller(), "_castleBridges")[0];
+
+            // The animator takes the trigger only in the next frame's animation step.
+            MessengerGlobal<int>.Broadcast("OPEN_CASTLE_BRIDGE", bridge.PlayerId);
+            EngineHost.Step();
+            Assert.True(bridge.InProgress);
+            Assert.Null(GameObject.Find("BridgeDust(Clone)"));
+            int frames = 0;
+            Assert.True(Play.Until(() =>
+            {
+                frames++;
+                return !bridge.InProgress;
+            }, 2f));
+            Assert.True(frames * EngineHost.DeltaTime > 0.5f, frames + " frames");
+            Assert.NotNull(GameObject.Find("BridgeDust(Clone)"));
+        }
     }
 }

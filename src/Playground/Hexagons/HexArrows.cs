@@ -417,6 +417,7 @@ namespace Playground.Hexagons {
                 return;
 
             IsMoving = true;
+            _selectionState = SelectionState.MOVING_UP;
             _worldUIAnimator.SetTrigger("Show");
             _rotationHintAnimator.SetTrigger("Show");
             _rotationHintAnimator.gameObject.transform.rotation = Quaternion.identity;
@@ -449,6 +450,7 @@ namespace Playground.Hexagons {
                 return;
 
             IsMoving = true;
+            _selectionState = SelectionState.MOVING_DOWN;
             _worldUIAnimator.SetTrigger("Hide");
             _rotationHintAnimator.SetTrigger("Hide");
 
@@ -480,11 +482,8 @@ namespace Playground.Hexagons {
 
             // A turn counts only when the new heading is neither the old one nor the old one ±180
             // degrees, since a tile turned half way points along the same line. For example, 0 to
-            // 180 is not counted, while 0 to 120 is.
-            if (Mathf.RoundToInt(_rotationInfo.OriginRotation.y) != Mathf.RoundToInt(transform.eulerAngles.y) &&
-           Mathf.RoundToInt(_rotationInfo.OriginRotation.y) != Mathf.RoundToInt(transform.eulerAngles.y) - 180 &&
-           Mathf.RoundToInt(_rotationInfo.OriginRotation.y) != Mathf.RoundToInt(transform.eulerAngles.y) + 180
-           ) {
+            // 180 is not counted, while 0 to 120 is; headings are compared modulo 360.
+            if (Mathf.RoundToInt(_rotationInfo.OriginRotation.y - transform.eulerAngles.y) % 180 != 0) {
                 if (_sleepingModeEnabled)
                     _markedForSleeping = true;
                 if( _arrowsRotationCountedAsMove )
@@ -596,11 +595,13 @@ namespace Playground.Hexagons {
 
             // The tile sleeps for one full round: one player change per other player. For example,
             // with 3 players it stays disabled for 2 changes. With one player the count is 0, so
-            // it never wakes.
+            // it wakes at once.
             _sleepingRounds = Common.GameController.Get().PlayersController.Players.Count - 1;
             _markedForSleeping = false;
 
             Selectable.Disabled = true;
+            if (_sleepingRounds == 0)
+                WakeUp();
         }
 
         private void WakeUp() {

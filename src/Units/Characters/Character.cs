@@ -2022,7 +2022,7 @@ namespace Units.Characters
             inDockParticlesObj.transform.parent = gobjectsContainer.transform;
 			
 			Destroy(startParticlesObj);
-			Destroy(inDockParticlesObj);
+			StartForkCoroutine(DelayedDestroyCoroutine(2, inDockParticlesObj));
 		}
 		#endregion
 		
