@@ -21,7 +21,7 @@ namespace Common
       iTween.MoveTo(gameObject, iTween.Hash(  "x", position.x, 
                                               "y", position.y,
                                               "z", position.z,
-                                              "easetype", iTween.EaseType.easeInOutSine,
+                                              "easetype", easeType,
                                               "time", duration,
                                               "oncomplete", "OnMovementComplete"));
     }

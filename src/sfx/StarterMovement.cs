@@ -59,9 +59,9 @@ public class StarterMovement : MonoBehaviourExtend
                 _direction = Direction.RIGHT;
             }
         } else {
-            if(currentPosition.x >= _previousPosition.x && _direction == Direction.RIGHT) {
+            if(currentPosition.x > _previousPosition.x && _direction == Direction.RIGHT) {
                 _direction = Direction.LEFT;
-            } else if(currentPosition.x <= _previousPosition.x && _direction == Direction.LEFT) {
+            } else if(currentPosition.x < _previousPosition.x && _direction == Direction.LEFT) {
                 _direction = Direction.RIGHT;
             };
         }

@@ -97,6 +97,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void StoppedEndlessSoundIsNotPlayedAgain()
+        {
+            Play.Level(new[] { false, false });
+            Actions.StartSfx sfx = new Actions.StartSfx("Rocket_Flying");
+            GameCtrl.Push(sfx);
+            GOE.Sfx.AudioEffect effect = (sfx.Result as Actions.StartGOEffectResult).EffectObject.GetComponent<GOE.Sfx.AudioEffect>();
+            effect.LoopCount = -1;
+            AudioSource source = effect.GetComponent<AudioSource>();
+            Assert.True(Play.Until(() => source.isPlaying, 1f));
+            effect.StopEffect();
+            Assert.False(Play.Until(() => source.isPlaying, 1f));
+        }
+
+        [Fact]
         public void TurnPassesAfterTheMovesOfAPlayerAndWraps()
         {
             GameController controller = Play.Level(new[] { false, false });

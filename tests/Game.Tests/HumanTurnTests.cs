@@ -373,6 +373,23 @@ namespace Game.Tests
             Assert.Equal(3, World.Get<int>(bar, "_actualCount"));
         }
 
+        [Fact]
+        public void FingerDownBeforeTheTouchManagerStartedDoesNotStopATap()
+        {
+            GameController controller = Start();
+            Character a = Mine(controller, A);
+            Vector3 p = Camera.main.WorldToScreenPoint(a.transform.position + Vector3.up * 0.35f);
+            Vector2 at = new Vector2(p.x, p.y);
+            // Finger 1 rests on the screen since before the level's touch manager started, so its Began was never seen.
+            Touch resting = new Touch(1, new Vector2(5f, 5f), TouchPhase.Stationary);
+            EngineHost.SetTouches(resting, new Touch(0, at, TouchPhase.Began));
+            EngineHost.Step();
+            EngineHost.SetTouches(resting, new Touch(0, at, TouchPhase.Ended));
+            EngineHost.Step();
+            Assert.True(a.Selectable.IsSelected);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
         // ---- the scene and the touches -----------------------------------------------------------------------
 
         // The example's level 1 with the human's and the AI's characters on their docks; `change` alters the loaded

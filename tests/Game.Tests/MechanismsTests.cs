@@ -120,6 +120,18 @@ namespace Game.Tests
             AssertNeighboursMatchPlaces(controller);
         }
 
+        // A portal reacts on release: with no character selected a tap selects it and the next tap deselects it.
+        [Fact]
+        public void PortalIsSelectedByATapAndDeselectedByTheNext()
+        {
+            GameController controller = Play.Level(new[] { false, false });
+            Hexagon portal = Portals(controller)[0];
+            World.TapObject(portal.gameObject);
+            Assert.True(portal.Selectable.IsSelected, Flow.Describe());
+            World.TapObject(portal.gameObject);
+            Assert.False(portal.Selectable.IsSelected, Flow.Describe());
+        }
+
         [Fact]
         public void BothUsedPortalsSwapAfterATripOnlyWhenConfigured()
         {

@@ -96,6 +96,10 @@ namespace GOE.Sfx
       Data aData = data as Data;
       if (aData == null) return;
       _startDelay = aData.Delay;      
+      if (aData.PrefferedClipIndex >= 0 && aData.PrefferedClipIndex < _clips.Count)
+      {
+        _audioSource.clip = _clips[aData.PrefferedClipIndex];
+      }//if
     }//ApplyEffectData()
     #endregion
 
@@ -163,6 +167,7 @@ namespace GOE.Sfx
 
     private void Stop()
     {
+      StopAllCoroutines();
       _audioSource.Stop();
     }//Stop();
     #endregion
@@ -170,7 +175,7 @@ namespace GOE.Sfx
     #region Tools
     private AudioClip GetClip()
     {
-      return _clips[Random.Range(0, _clips.Count)];
+      return _clips.Count > 0 ? _clips[Random.Range(0, _clips.Count)] : null;
     }//GetClip()
     #endregion
 

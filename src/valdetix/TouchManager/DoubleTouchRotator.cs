@@ -103,9 +103,10 @@ namespace valdetix.TouchManager
             }
 
             _actualAngle = Angle(touches);
-            // Delta is a plain difference of two values in [0, 360). A turn across 0° therefore
-            // reads as about ±360, e.g. 359 → 1 gives -358.
+            // Both angles lie in [0, 360), so the difference is wrapped into [-180, 180]: a turn
+            // across 0° reads as the small step it is, e.g. 359 → 1 gives 2.
             _delta = _actualAngle - _previousAngle;
+            _delta = (_delta > 180) ? (_delta - 360) : (_delta < -180) ? (_delta + 360) : _delta;
             Debug.Log("DoubleTouchRotator.ProcessRotation() - delta:" + Delta);
             _previousAngle = _actualAngle;
 

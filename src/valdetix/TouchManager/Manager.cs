@@ -97,9 +97,13 @@ namespace valdetix.TouchManager
             for (int i = 0; i < Input.touches.Length; i++)
             {
 
-                // Every finger in Input.touches must have been registered by an earlier Began, or
-                // the indexer throws KeyNotFoundException.
-                TTouch ttouch = _touches[Input.touches[i].fingerId];
+                // A finger whose Began was not seen (down before Start or Clear) is skipped
+                // until it is lifted.
+                TTouch ttouch;
+                if (!_touches.TryGetValue(Input.touches[i].fingerId, out ttouch))
+                {
+                    continue;
+                }
                 touch = Input.touches[i];
 
                 // forward further

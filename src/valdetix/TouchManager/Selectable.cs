@@ -354,6 +354,7 @@ namespace valdetix.TouchManager
 
         private void HighlightEnabled(bool enabled)
         {
+            _highlightEnabled = enabled;
             if (_highlightObj != null)
             {
                 // Order: highlight object first, then the override hook, then registered
