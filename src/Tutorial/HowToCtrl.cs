@@ -107,7 +107,7 @@ namespace Tutorial
 			_hexagonsContainer.transform.position = mirroredPosition;
 			// Pieces are set from their saved positions plus the same offset, -12 in that example,
 			// so they stay aligned with the mirrored container.
-			AddOffsetFromOriginToObjects(_originPosition.x - _hexagonsContainer.transform.position.x);
+			AddOffsetFromOriginToObjects(_hexagonsContainer.transform.position.x - _originPosition.x);
 			ActivateSegment(_actualSegment);
 			
 			float distanceFromCenter = Vector3.Distance(_hexagonsContainer.transform.position, _originPosition);

@@ -180,9 +180,9 @@ namespace UI
 
 			while( progress > 0 )
 			{
-				// Moves 10 units per frame regardless of frame time, and snaps onto the resting Y
-				// on the last step so it never overshoots.
-				myTransform.anchoredPosition = new Vector2(myTransform.anchoredPosition.x, myTransform.anchoredPosition.y - step);
+				// Moves 10 units per frame towards the resting Y regardless of frame time, and snaps
+				// onto it on the last step so it never overshoots.
+				myTransform.anchoredPosition = new Vector2(myTransform.anchoredPosition.x, myTransform.anchoredPosition.y + Mathf.Sign(_originAnchoredPosition.y - newY) * step);
 
 				progress -= step;
 

@@ -92,18 +92,16 @@ namespace UI
 
             StarterParticles.Data gamData = new StarterParticles.Data();
             // Maps the clock hand from this UI camera to the main camera through viewport
-            // coordinates, so the particles start where the hand appears on screen.
+            // coordinates, so the particles start where the hand appears on screen, 1.5 units in
+            // front of the main camera so they sit in view.
             Vector2 relativePos = _camera.WorldToViewportPoint(clockHand.transform.position);
             Camera camera = GameObject.Find("CameraController/pivot/Main Camera").GetComponent<Camera>();
-            Vector3 handPos = camera.ViewportToWorldPoint(relativePos);
+            Vector3 handPos = camera.ViewportToWorldPoint(new Vector3(relativePos.x, relativePos.y, 1.5f));
             GameObject go = (GameObject)Instantiate(Resources.Load("Prefabs/Common/StarterParticlesCamera"));
             RemoveCloneFromName(go);
             go.transform.parent = camera.transform.parent;
             go.transform.position = camera.transform.position;
             go.transform.rotation = camera.transform.rotation;
-            // Pushes the start point 1.5 units in front of the main camera so it sits in view.
-            handPos += (camera.transform.forward * 1.5f);
-
             gamData.StartPosition = handPos;
             gamData.EndPosition = winnerChar.transform.position;
             gamData.PlayerId = WinnerId;

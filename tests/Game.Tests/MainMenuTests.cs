@@ -88,6 +88,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void APageOpenedAgainRightAfterItsBackButtonStaysOpen()
+        {
+            Menu();
+            Transform detailContainer = GameObject.Find(Panel + "RecordDetailPanel/RecordDetailContainer").transform;
+            Assert.True(Example.World.Press(Pages + "Page_0/Content/MainButton"));
+            Assert.True(Play.Until(() => detailContainer.childCount == 1, 1f));
+            Transform detail = detailContainer.Find("Detail");
+            Example.World.Press(detail.Find("Content/BackButton").GetComponent<Button>());
+            EngineHost.RunFrames(2);
+            Assert.True(Example.World.Press(Pages + "Page_0/Content/MainButton"));
+
+            Flow.Wait(0.5f);
+            Assert.Same(detailContainer, detail.parent);
+            Assert.True(detail.Find("Content").gameObject.activeSelf);
+            Assert.Null(GameObject.Find(Panel + "ScrollDots"));
+        }
+
+        [Fact]
         public void ABoughtPlaygroundOpensItsPageAndEveryMultiplayerLevel()
         {
             GoogleIABTestStore.Clear();

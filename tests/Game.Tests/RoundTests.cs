@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Common;
 using Example;
+using GOE;
 using Playground.Hexagons;
 using UI;
 using Units.Characters;
@@ -121,6 +122,42 @@ namespace Game.Tests
             Color colour = Example.Prefabs.PlayerColors[second.Id];
             Assert.True(Play.Until(() => fill.rectTransform.localScale.x > full * 0.95f && Mathf.Abs(fill.color.r - colour.r) < 0.02f
                 && Mathf.Abs(fill.color.g - colour.g) < 0.02f && Mathf.Abs(fill.color.b - colour.b) < 0.02f, 2f));
+        }
+
+        [Fact]
+        public void EnergyPanelParkedBelowTheScreenSlidesUpToItsPlace()
+        {
+            // Resting 50 above its anchor, the panel is parked at -100 until the start shows it.
+            List<float> ys = new List<float>();
+            StartChangedLevel(() => ((RectTransform)GameObject.Find("UI/Canvas/GameUI/EnergyPanelNew").transform).anchoredPosition = new Vector2(0f, 50f),
+                () => ys.Add(((RectTransform)EnergyPanel(Flow.Controller()).transform).anchoredPosition.y));
+            Assert.True(Play.Until(() => ((RectTransform)EnergyPanel(Flow.Controller()).transform).anchoredPosition.y == 50f, 2f));
+            Assert.Contains(-100f, ys);
+            Assert.Contains(ys, y => y > -100f && y < 50f);
+            Assert.True(ys.TrueForAll(y => y >= -100f && y <= 50f), string.Join(" ", ys));
+        }
+
+        [Fact]
+        public void StarterParticlesStartWhereTheClockHandIsOnScreen()
+        {
+            // The hand at the tip of its pendulum, off the middle of the screen.
+            Vector3 hand = Vector3.zero;
+            Vector3 particles = Vector3.zero;
+            StartChangedLevel(() => GameObject.Find("UI/Canvas/GameUI/VotePlayer/Starter/Pendulum/ClockHand").transform.localPosition = new Vector3(6f, 0f, 4f), () =>
+            {
+                VotePlayerUICtrl vote = Flow.Controller().GameUICtrl.VotePlayerCtrl;
+                StarterParticles effect = Example.World.Get<StarterParticles>(vote, "_starterParticlesGOE");
+                if (effect != null && particles == Vector3.zero)
+                {
+                    Camera main = GameObject.Find("CameraController/pivot/Main Camera").GetComponent<Camera>();
+                    particles = main.WorldToViewportPoint(effect.transform.position);
+                    hand = Example.World.Get<Camera>(vote, "_camera").WorldToViewportPoint(vote.transform.Find("Starter/Pendulum/ClockHand").position);
+                }
+            });
+            Assert.True(Mathf.Abs(hand.x - 0.5f) > 0.1f, "hand at " + hand);
+            Assert.InRange(particles.x, hand.x - 0.02f, hand.x + 0.02f);
+            Assert.InRange(particles.y, hand.y - 0.02f, hand.y + 0.02f);
+            Assert.InRange(particles.z, 1f, 2f);
         }
 
         [Fact]
@@ -266,6 +303,29 @@ namespace Game.Tests
                 }
             }
             return null;
+        }
+
+        // Level 1 as the example builds it, changed as another scene might place its UI, through the start sequence
+        // with a tap on the draw; watch sees every frame of it.
+        private static void StartChangedLevel(System.Action change, System.Action watch)
+        {
+            Play.World(new WorldOptions { AiPlayers = new[] { false, false }, ForcedVoteWinner = 0 });
+            EngineHost.RegisterScene(Example.World.LevelSceneIndex(1), "GreenIsland_Level_ID_1", () =>
+            {
+                LevelScene.Build();
+                change();
+            });
+            EngineHost.LoadScene(Example.World.LevelSceneIndex(1));
+            Assert.True(Play.Until(() =>
+            {
+                GameController controller = Flow.Controller();
+                watch();
+                if (controller.GameUICtrl.VotePlayerCtrl.WaitingForInput)
+                {
+                    Example.World.Press(controller.GameUICtrl.VotePlayerCtrl.GetComponent<Button>());
+                }
+                return controller.IsReady && controller.State == (int)GameController.ControllerState.GAME_IN_PROGRESS;
+            }, 60f), Flow.Describe());
         }
 
         private static GameObject EnergyPanel(GameController controller)

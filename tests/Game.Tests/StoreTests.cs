@@ -136,6 +136,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASelectedViewEnlargesItsFigure()
+        {
+            GameController controller = Play.Level(new[] { false, false }, 1, new WorldOptions { ForcedVoteWinner = 0, Powerups = new string[0] });
+            // A device drawing 60 frames a second.
+            EngineHost.DeltaTime = 1f / 60f;
+            Customization customization = OpenFromPause(controller);
+            float scale = Figure(customization, 1).transform.localScale.x;
+            Assert.True(World.Press(Child(customization, "CharacterView_1").GetComponent<Button>()));
+            Flow.Wait(1f);
+            Assert.True(Figure(customization, 1).transform.localScale.x > scale * 1.1f, "scale " + Figure(customization, 1).transform.localScale.x);
+        }
+
+        [Fact]
         public void MenuPurchasesShowTheStoresAnswerAndUnlockWithTheChain()
         {
             // A store that lists no products: purchases are not available.

@@ -85,6 +85,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ThePiecesSlideWithTheTilesOnBothSidesOfTheJump()
+        {
+            Tutorial();
+            Transform container = GameObject.Find("HowToPlay/TutorialHexagons").transform;
+            Dictionary<GameObject, float> offsets = new Dictionary<GameObject, float>();
+            foreach (GameObject piece in Pieces())
+            {
+                offsets[piece] = piece.transform.position.x - container.position.x;
+            }
+
+            Assert.True(Example.World.Press(Ui + "NextButton"));
+            float worst = 0f;
+            Assert.True(Play.Until(() =>
+            {
+                foreach (GameObject piece in Pieces())
+                {
+                    worst = Mathf.Max(worst, Mathf.Abs(piece.transform.position.x - container.position.x - offsets[piece]));
+                }
+                return !Sliding();
+            }, 10f));
+            Assert.True(worst < 0.01f, "a piece " + worst + " off its place on the tiles");
+        }
+
+        [Fact]
         public void TheEnergyBarAndTheClockFollowTheSegment()
         {
             GameController controller = Tutorial();

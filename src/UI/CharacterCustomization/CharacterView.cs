@@ -292,7 +292,7 @@ namespace UI.CharacterCustomization
             {
                 // Moves the existing weapon onto the new figure's hand, since WeaponLocator(true)
                 // now resolves through the new figure.
-                AttachWeapon( weaponGameObject, true );
+                AttachWeapon( weaponGameObject, useHighlightMaterial );
             }
             
             Destroy( currentCharacter );
@@ -504,10 +504,9 @@ namespace UI.CharacterCustomization
                 ModelLocator().transform.localPosition = Vector3.Lerp( ModelLocator().transform.localPosition, position, _selectedScaleLerpFactor * Time.deltaTime );
                 _shadowObjUsed.transform.localScale = Vector3.Lerp( _shadowObjUsed.transform.localScale, _shadowLocalScaleOrigin * _selectedScaleDelta, _selectedScaleLerpFactor * Time.deltaTime );
 
-                // Measured against the original scale rather than the enlarged target, so this
-                // stops as soon as the scale leaves 0.1 of the original. That is at most the first
-                // frame when 0.2 times the original size is more than 0.1.
-                float distance = Vector3.Distance( CharacterModel(false).transform.localScale, _modelLocalScaleOrigin );
+                // Stops when the figure's scale comes within 0.1 of the enlarged size, or when the
+                // view is deselected.
+                float distance = Vector3.Distance( CharacterModel(false).transform.localScale, _modelLocalScaleOrigin * _selectedScaleDelta );
 
                 if( distance < 0.1f )
                 {

@@ -123,6 +123,8 @@ namespace UI.CharacterCustomization
             }
 
             MessengerGlobal<int>.Broadcast( "UI_CHARACTER_CUSTOMIZATION_HIDDEN", (int)_oppenedFrom );
+            _oppenedFrom = OpenFrom.PAUSE;
+            _fromResult = false;
         }
     }
 }

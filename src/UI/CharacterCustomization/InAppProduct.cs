@@ -229,7 +229,9 @@ namespace UI.CharacterCustomization
         void PurchaseFailed(string productId)
         {
             Debug.Log("!!!!!!!!!! InAppProduct - PurchaseFailed(string productId) - product:" +  productId);
-            MessengerGlobal<string, string, int>.Broadcast("SHOW_MESSAGE_PANEL", "FAILED", "Unable to purchase product at this time.", 1);
+            // Only the failed product's own item shows the message, so it is shown once.
+            if (productId == _productName)
+                MessengerGlobal<string, string, int>.Broadcast("SHOW_MESSAGE_PANEL", "FAILED", "Unable to purchase product at this time.", 1);
 
             if (_connectingObj != null)
                 _connectingObj.SetActive(false);

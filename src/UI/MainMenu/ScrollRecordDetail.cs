@@ -28,6 +28,9 @@ namespace UI.MainMenu
         public void Show()
         {
             _showed = true;
+            // A hide still waiting for its animation is stopped, so it cannot report the panel
+            // hidden or switch the content off after this show.
+            StopAllCoroutines();
             // The flag is set before the coroutine starts, so LoadLevelStarted sees the new state
             // at once.
             StartForkCoroutine(ShowCoroutine());
