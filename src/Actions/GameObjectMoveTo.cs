@@ -87,9 +87,12 @@ namespace Actions
             }            
 
 			// Snaps to the exact target afterwards, since tweens can stop just short of it. The
-			// rotation is copied even when rotation was not tweened.
+			// rotation is copied only when it was tweened; the helper object is then removed.
 			_object.transform.position = _target.position;
-			_object.transform.eulerAngles = _target.eulerAngles;
+			if (_rotationIncluded){
+				_object.transform.eulerAngles = _target.eulerAngles;
+			}
+			Object.Destroy(abstractObject);
         }
 
         override public GameCtrl.GCResult DoActionAfterCoroutine(GameCtrl controller)

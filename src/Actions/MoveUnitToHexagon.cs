@@ -147,12 +147,13 @@ namespace Actions{
                                 yield return null;
                             }
                             movementData.MovementNormal = "ForwardNormal";
-                            // A shield blocks the move, so the character stays on its hexagon and
-                            // the forward animation is cleared.
+                            // A shield blocks the move, so the character stays on its hexagon, the
+                            // forward animation is cleared and the rest of the path is dropped.
                             if (enemy.HasShield){  
                                 hexagon = character.ActualHexagon;
                                 movementData.MovementNormal = string.Empty;        
                                 fixRotationHexagon = hexagon;          
+                                shortestPathHexagons.RemoveRange(1, shortestPathHexagons.Count - 1);
                             }
                             character.StopSwordTrails();
                         }

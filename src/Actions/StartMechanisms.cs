@@ -44,13 +44,13 @@ public class StartMechanisms : GameCtrl.GCAction
 			}
 		}
 		List<Character> characters = GameController.Get().CharactersList();
-		// This makes a single pass, yielding one frame for each character with a hammer in
-		// progress. It does not wait until all hammers finish.
+		// This makes a single pass, waiting on each character in turn until its hammer is no
+		// longer in progress.
 		while (true)
 		{
 			for (int j = 0; j < characters.Count; j++)
 			{
-				if (characters[j].ThorHammerInProgress)
+				while (characters[j].ThorHammerInProgress)
 				{
 					yield return null;
 				}

@@ -148,7 +148,7 @@ namespace Playground
 
 		/// <summary>
 		/// startingHexagon is placed first, so its key is always "0". If the target is not in the
-		/// list or cannot be reached, shortestPathIds stays null and the loop below throws.
+		/// list or cannot be reached, the path is empty.
 		/// </summary>
 		public static List<Hexagon> GetHexagonsShortestPath(Hexagon startingHexagon, Hexagon targetHexagon, List<Hexagon> availableHexagons)
 		{
@@ -167,7 +167,7 @@ namespace Playground
 			valdetix.Utils.ShortestPath.Node startingNode = valdetix.Utils.ShortestPath.FindNodeInGraph("0", graph);
 			
 			string nodeKey  = GetKeyFromShortestPathHexagonsMap(targetHexagon, hexagonsMap);
-			List<string> shortestPathIds  = null;
+			List<string> shortestPathIds  = new List<string>();
 
 			foreach (string key in startingNode.distanceDict.Keys) {
 				if (key == nodeKey) {
@@ -384,10 +384,10 @@ namespace Playground
             }
 
             for (int i = 0; i < hexagons.Count; i++) {
-                // Angles are multiples of 60 up to 5940; 0 and 180 are rerolled so every arrow
-                // visibly changes direction.
+                // Angles are multiples of 60 up to 5940; any that ends like 0 or 180 (modulo 360)
+                // is rerolled so every arrow visibly changes direction.
                 int angle = Random.Range(0, 100) * 60;
-                while (angle == 180 || angle == 0) {
+                while (angle % 360 == 180 || angle % 360 == 0) {
                     angle = Random.Range(0, 100) * 60;
                 }
 
@@ -399,12 +399,14 @@ namespace Playground
                 hexagons[i].Rotate(angle, ignoreMoves, true);
             }
 
-            // Yields a frame for each arrow still turning or moving, then ends after one pass;
-            // arrows that start moving again later are not waited for.
+            // Waits on each arrow in turn until it no longer turns or moves, then ends after one
+            // pass; arrows that start moving again later are not waited for. The check comes at
+            // the end of the frame, once the arrow's own coroutine has passed from lift to turn
+            // to drop.
             while (true) {
                 for (int i = 0; i < hexagons.Count; i++) {
-                    if (hexagons[i].IsRotating || hexagons[i].IsMoving) {
-                        yield return null;
+                    while (hexagons[i].IsRotating || hexagons[i].IsMoving) {
+                        yield return new WaitForEndOfFrame();
                     }
                 }
                 break;

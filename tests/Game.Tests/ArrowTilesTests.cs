@@ -158,6 +158,16 @@ namespace Game.Tests
             Assert.False(Play.Until(() => tiles[0].IsMoving, 0.5f));
         }
 
+        [Fact]
+        public void StartShuffleOfTheArrowsEndsBeforeTheGameIsReady()
+        {
+            Play.World(new WorldOptions { AiPlayers = new[] { false, false } });
+            EngineHost.LoadScene(World.LevelSceneIndex(1));
+            World.Set(Config.Instance, "_arrowsShuffleOnStart", true);
+            Assert.True(Flow.StartSequence(), Flow.Describe());
+            Assert.All(GameController.HexArrowsScripts(), x => Assert.False(x.IsMoving || x.IsRotating || x.transform.position.y > 0.01f));
+        }
+
         private static HexArrows Tile(string name)
         {
             return GameObject.Find("Playground/HexagonsContainer/" + name).GetComponent<HexArrows>();

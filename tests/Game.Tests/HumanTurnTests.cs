@@ -191,6 +191,39 @@ namespace Game.Tests
             Assert.Empty(EngineHost.Exceptions);
         }
 
+        // From (2,1) the arrow tile (2,0) reaches (1,-2) over (1,-1); the only walk there goes over the arrow tile.
+        [Fact]
+        public void ShieldedEnemyOnThePathStopsTheWalkWhereItStarted()
+        {
+            GameController controller = Start();
+            Character b = Put(Mine(controller, B), 2, 1);
+            Character enemy = Put(Enemy(controller), 2, 0);
+            enemy.ActivateShield();
+            Assert.Contains(Tile(1, -2), Select(b));
+            World.TapObject(Tile(1, -2).gameObject);
+            bool attacked = false;
+            Assert.True(Play.Until(() =>
+            {
+                attacked |= b.AttackInProgress;
+                return attacked && Settled(controller);
+            }, 15f), Flow.Describe());
+            Assert.Same(Tile(2, 1), b.ActualHexagon);
+            Assert.Same(Tile(2, 0), enemy.ActualHexagon);
+        }
+
+        [Fact]
+        public void TargetWhoseOnlyWayATeamMateHoldsIsNotWalkedTo()
+        {
+            GameController controller = Start();
+            Character b = Put(Mine(controller, B), 2, 1);
+            Put(Mine(controller, A), 2, 0);
+            Assert.Contains(Tile(1, -2), Select(b));
+            World.TapObject(Tile(1, -2).gameObject);
+            Assert.True(Play.Until(() => Settled(controller), 15f), Flow.Describe());
+            Assert.Empty(EngineHost.Exceptions);
+            Assert.Same(Tile(2, 1), b.ActualHexagon);
+        }
+
         [Fact]
         public void WalkingOntoAnOwnBombPicksItUpAndACarrierHoldsOne()
         {

@@ -326,6 +326,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MechanismsStartedAtTheTimeoutWaitForTheHammerOfRotateArrows()
+        {
+            Playground.Mechanisms.RotatorMechanism rotator = null;
+            Level(new[] { "RotateArrows" }, editData: Only(Data("RotateArrows", 99)), editScene: () => rotator = Rotator());
+            Character character = Characters(0).First(x => x.ActualHexagon.NeighborsHexagons.Any(FreeNormal));
+            Hexagon tile = character.ActualHexagon.NeighborsHexagons.First(FreeNormal);
+            Place("RotateArrows", tile);
+            // The step onto the power-up comes in the round's last second: the time runs out while the hammer swings.
+            Assert.True(Play.Until(() => Flow.Controller().RemainingTime() < 1f, 40f));
+            Example.World.TapObject(character.gameObject);
+            Example.World.TapObject(tile.gameObject);
+            bool hammered = false;
+            bool rotated = false;
+            bool overlapped = false;
+            Assert.True(Play.Until(() =>
+            {
+                hammered |= character.ThorHammerInProgress;
+                rotated |= rotator.InProgress;
+                overlapped |= rotator.InProgress && character.ThorHammerInProgress;
+                return hammered && rotated && !character.ThorHammerInProgress && !rotator.InProgress;
+            }, 15f), Flow.Describe());
+            Assert.False(overlapped);
+        }
+
+        [Fact]
         public void TurnOfAPlayerWhoseCharactersAreAllFrozenIsSkippedAfterTwoSeconds()
         {
             Level(new[] { "FreezeEnemy" });
@@ -480,18 +505,20 @@ namespace Game.Tests
             Assert.Empty(first.AttachedUnits);
         }
 
+        // A rotator turning a tile pair after every move.
+        private static Playground.Mechanisms.RotatorMechanism Rotator()
+        {
+            GameObject go = Example.World.Obj("Rotator", GameObject.Find("Playground/Mechanisms"));
+            Hexagon pivot = GameObject.Find("Playground/HexagonsContainer/Hex_0_-2").GetComponent<Hexagon>();
+            Hexagon target = GameObject.Find("Playground/HexagonsContainer/Hex_1_-2").GetComponent<Hexagon>();
+            return Example.World.Add<Playground.Mechanisms.RotatorMechanism>(go, "_pivot", pivot, "_targets", Example.World.ListOf(target));
+        }
+
         [Fact]
         public void CreationWaitsWhileAMechanismMoves()
         {
             Playground.Mechanisms.RotatorMechanism rotator = null;
-            Level(new[] { "Shield" }, editData: Only(Data("Shield", 1)), editScene: () =>
-            {
-                // A rotator turning a tile pair after every move.
-                GameObject go = Example.World.Obj("Rotator", GameObject.Find("Playground/Mechanisms"));
-                Hexagon pivot = GameObject.Find("Playground/HexagonsContainer/Hex_0_-2").GetComponent<Hexagon>();
-                Hexagon target = GameObject.Find("Playground/HexagonsContainer/Hex_1_-2").GetComponent<Hexagon>();
-                rotator = Example.World.Add<Playground.Mechanisms.RotatorMechanism>(go, "_pivot", pivot, "_targets", Example.World.ListOf(target));
-            });
+            Level(new[] { "Shield" }, editData: Only(Data("Shield", 1)), editScene: () => rotator = Rotator());
             Character character = Characters(0).First(x => x.ActualHexagon.NeighborsHexagons.Any(FreeNormal));
             Example.World.TapObject(character.gameObject);
             Example.World.TapObject(character.ActualHexagon.NeighborsHexagons.First(FreeNormal).gameObject);
