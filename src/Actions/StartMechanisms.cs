@@ -61,7 +61,7 @@ public class StartMechanisms : GameCtrl.GCAction
 		while (rotators.Count > 0)
 		{
 			RotatorMechanism rotator = rotators[0];
-			// PLAYER_CHANGE mechanisms start only when the player changed, while IMMEDIATELY ones
+			// PLAYER_CHANGE mechanisms start only when the player changed, while PLAYER_MOVE ones
 			// always start. Each one is waited for even if it did not start.
 			if ((rotator.StartingType == Mechanism.StartingEventType.PLAYER_CHANGE && _playerChanged) || rotator.StartingType == Mechanism.StartingEventType.PLAYER_MOVE)
 			{
