@@ -19,19 +19,19 @@ public class ShufflePortals : GameCtrl.GCAction
 
 	public override GameCtrl.GCResult DoActionBeforeCoroutine(GameCtrl controller)
 	{
-		List<Hexagon> list = GameController.HexagonScripts();
-		List<HexPortal> list2 = new List<HexPortal>();
-		for (int i = 0; i < list.Count; i++)
+		List<Hexagon> hexagons = GameController.HexagonScripts();
+		List<HexPortal> portals = new List<HexPortal>();
+		for (int i = 0; i < hexagons.Count; i++)
 		{
-			if (list[i].Definition.HexagonType == Hexagon.HexagonType.PORTAL)
+			if (hexagons[i].Definition.HexagonType == Hexagon.HexagonType.PORTAL)
 			{
-				list2.Add(list[i] as HexPortal);
+				portals.Add(hexagons[i] as HexPortal);
 			}
 		}
 		Hexagon hexagon = null;
-		List<Hexagon> list3 = new List<Hexagon>();
-		Vector3 vector = Vector3.zero;
-		for (int j = 0; j < list2.Count; j++)
+		List<Hexagon> oldNeighbors = new List<Hexagon>();
+		Vector3 previousPortalSpot = Vector3.zero;
+		for (int j = 0; j < portals.Count; j++)
 		{
 			// If no free hexagon is found, the method returns at once, and the portals already
 			// swapped keep their new places.
@@ -40,40 +40,40 @@ public class ShufflePortals : GameCtrl.GCAction
 			{
 				return null;
 			}
-			int num = 0;
+			int tries = 0;
 			// The method retries up to 10 times to keep this portal at least 4 units from the
 			// previous portal's new spot. After 10 tries the last pick is used even if it is
 			// closer.
-			while (Vector3.Distance(hexagon.transform.position, vector) < 4f && num < 10)
+			while (Vector3.Distance(hexagon.transform.position, previousPortalSpot) < 4f && tries < 10)
 			{
 				hexagon = GameController.RandomizedNormalFreeHexagon(true, false);
-				num++;
+				tries++;
 			}
-			bool isSpawnPoint = list2[j].Definition.IsSpawnPoint;
-			int playerId = list2[j].Definition.PlayerId;
-			list2[j].Definition.IsSpawnPoint = hexagon.Definition.IsSpawnPoint;
-			list2[j].Definition.PlayerId = hexagon.Definition.PlayerId;
+			bool isSpawnPoint = portals[j].Definition.IsSpawnPoint;
+			int playerId = portals[j].Definition.PlayerId;
+			portals[j].Definition.IsSpawnPoint = hexagon.Definition.IsSpawnPoint;
+			portals[j].Definition.PlayerId = hexagon.Definition.PlayerId;
 			hexagon.Definition.IsSpawnPoint = isSpawnPoint;
 			hexagon.Definition.PlayerId = playerId;
 			// Neighbours of both old spots are collected before the move, because after it they
 			// still point at the wrong hexagons.
 			for (int k = 0; k < hexagon.NeighborsHexagons.Count; k++)
 			{
-				list3.Add(hexagon.NeighborsHexagons[k]);
+				oldNeighbors.Add(hexagon.NeighborsHexagons[k]);
 			}
-			for (int l = 0; l < list2[j].NeighborsHexagons.Count; l++)
+			for (int l = 0; l < portals[j].NeighborsHexagons.Count; l++)
 			{
-				list3.Add(list2[j].NeighborsHexagons[l]);
+				oldNeighbors.Add(portals[j].NeighborsHexagons[l]);
 			}
 			Vector3 position = hexagon.transform.position;
-			hexagon.transform.position = list2[j].transform.position;
-			list2[j].transform.position = position;
-			vector = position;
-			for (int m = 0; m < list3.Count; m++)
+			hexagon.transform.position = portals[j].transform.position;
+			portals[j].transform.position = position;
+			previousPortalSpot = position;
+			for (int m = 0; m < oldNeighbors.Count; m++)
 			{
-				list3[m].FindNeighbors();
+				oldNeighbors[m].FindNeighbors();
 			}
-			list2[j].FindNeighbors();
+			portals[j].FindNeighbors();
 			hexagon.FindNeighbors();
 		}
 		return null;
