@@ -42,7 +42,7 @@ public class SwitchHexagons : GameCtrl.GCAction
 			// With no second hexagon given, a free normal hexagon is picked when the action runs.
 			this._hexB = GameController.Get().Playground.GetNormalFreeHexagon(true, false);
 		}
-		List<Hexagon> list = new List<Hexagon>();
+		List<Hexagon> oldNeighbors = new List<Hexagon>();
 		bool isSpawnPoint = this._hexA.Definition.IsSpawnPoint;
 		int playerId = this._hexA.Definition.PlayerId;
 		this._hexA.Definition.IsSpawnPoint = this._hexB.Definition.IsSpawnPoint;
@@ -53,11 +53,11 @@ public class SwitchHexagons : GameCtrl.GCAction
 		// stale positions.
 		for (int i = 0; i < this._hexB.NeighborsHexagons.Count; i++)
 		{
-			list.Add(this._hexB.NeighborsHexagons[i]);
+			oldNeighbors.Add(this._hexB.NeighborsHexagons[i]);
 		}
 		for (int j = 0; j < this._hexA.NeighborsHexagons.Count; j++)
 		{
-			list.Add(this._hexA.NeighborsHexagons[j]);
+			oldNeighbors.Add(this._hexA.NeighborsHexagons[j]);
 		}
 		Vector3 position = this._hexB.transform.position;
 		this._hexB.transform.position = this._hexA.transform.position;
@@ -79,20 +79,20 @@ public class SwitchHexagons : GameCtrl.GCAction
 		{
 			// The lists are copied first, because MoveToHexagon may change AttachedUnits while the
 			// loop walks over it.
-			List<Unit> list2 = this.CreateCopyOfAttachementsList(this._hexA.AttachedUnits);
-			List<Unit> list3 = this.CreateCopyOfAttachementsList(this._hexB.AttachedUnits);
-			for (int m = 0; m < list2.Count; m++)
+			List<Unit> unitsOfA = this.CreateCopyOfAttachementsList(this._hexA.AttachedUnits);
+			List<Unit> unitsOfB = this.CreateCopyOfAttachementsList(this._hexB.AttachedUnits);
+			for (int m = 0; m < unitsOfA.Count; m++)
 			{
-				list2[m].MoveToHexagon(this._hexB, true);
+				unitsOfA[m].MoveToHexagon(this._hexB, true);
 			}
-			for (int n = 0; n < list3.Count; n++)
+			for (int n = 0; n < unitsOfB.Count; n++)
 			{
-				list3[n].MoveToHexagon(this._hexA, true);
+				unitsOfB[n].MoveToHexagon(this._hexA, true);
 			}
 		}
-		for (int num = 0; num < list.Count; num++)
+		for (int i = 0; i < oldNeighbors.Count; i++)
 		{
-			list[num].FindNeighbors();
+			oldNeighbors[i].FindNeighbors();
 		}
 		this._hexA.FindNeighbors();
 		this._hexB.FindNeighbors();
@@ -101,12 +101,12 @@ public class SwitchHexagons : GameCtrl.GCAction
 
 	private List<Unit> CreateCopyOfAttachementsList(List<Unit> origin)
 	{
-		List<Unit> list = new List<Unit>();
+		List<Unit> copy = new List<Unit>();
 		for (int i = 0; i < origin.Count; i++)
 		{
-			list.Add(origin[i]);
+			copy.Add(origin[i]);
 		}
-		return list;
+		return copy;
 	}
 }
 }
