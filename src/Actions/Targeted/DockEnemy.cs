@@ -88,15 +88,15 @@ public class DockEnemy : TargetedAction
 		// A copy is used, so the caller's Targets list stays unchanged while targets are handled
 		// one by one.
 		List<Unit> targetsCopy = new List<Unit>();
-		int num = 0;
-		while (num < Targets.Count)
+		int i = 0;
+		while (i < Targets.Count)
 		{
-			targetsCopy.Add(Targets[num]);
-			num++;
+			targetsCopy.Add(Targets[i]);
+			i++;
 		}
 		while (targetsCopy.Count > 0)
 		{
-			character = (targetsCopy[0] as Character);
+			character = targetsCopy[0] as Character;
 			// A rocket flies from the owner along a random arc and ends 0.3 units above the
 			// target. It must land before the defence starts.
 			if (_reason == Character.DockingReason.POWERUP_ROCKET)

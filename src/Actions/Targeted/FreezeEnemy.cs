@@ -80,9 +80,9 @@ public class FreezeEnemy : TargetedAction
 		Character character = null;
 		// All chosen targets are frozen in the same frame, with no animation wait and no timer
 		// pause.
-		for (int num = 0; num < Targets.Count; num++)
+		for (int i = 0; i < Targets.Count; i++)
 		{
-			character = (Targets[num] as Character);
+			character = Targets[i] as Character;
 			character.IsFreezed = true;
 		}
 		yield break;
