@@ -33,18 +33,18 @@ public class PlayersCtrlPlayerChanged : GameCtrl.GCAction
 		GameController.Get().DisableObjectsTouch();
 		this.UseCoroutine = true;
 		MessengerGlobal<Common.PlayersController.Player, Common.PlayersController.Player>.Broadcast("COMMON_PLAYER_CHANGED_START", this._previousPlayer, this._newPlayer);
-		List<Units.Characters.Character> list = GameController.Get().CharactersList();
-		for (int i = 0; i < list.Count; i++)
+		List<Units.Characters.Character> characters = GameController.Get().CharactersList();
+		for (int i = 0; i < characters.Count; i++)
 		{
-			if (list[i].IsInSitting())
+			if (characters[i].IsInSitting())
 			{
-				list[i].SetUnitAnimationTrigger("SitToIdle", false);
+				characters[i].SetUnitAnimationTrigger("SitToIdle", false);
 			}
-			else if (list[i].IsInSayHello())
+			else if (characters[i].IsInSayHello())
 			{
-				list[i].SetUnitAnimationTrigger("CancelSayHello", false);
+				characters[i].SetUnitAnimationTrigger("CancelSayHello", false);
 			}
-			list[i].BackFromHighlightMaterialToNormal();
+			characters[i].BackFromHighlightMaterialToNormal();
 		}
 		GameController.Get().Playground.DeselectAllCharacters();
 		GameController.Get().Playground.DeselectAllHexagons();
@@ -83,18 +83,18 @@ public class PlayersCtrlPlayerChanged : GameCtrl.GCAction
 		List<Units.Characters.Character> characters = GameController.Get().CharactersList();
 		// This stays true only if every character of the new player is docked. In that case a push
 		// hint is shown under each of that player's non-AI characters.
-		bool flag = true;
+		bool allDocked = true;
 		for (int i = 0; i < characters.Count; i++)
 		{
 			if (characters[i].PlayerId == this._newPlayer.Id && !characters[i].IsDocked)
 			{
-				flag = false;
+				allDocked = false;
 			}
 			// IsActual is set for every character, so characters of the previous player are
 			// cleared in the same pass.
 			characters[i].IsActual = (characters[i].PlayerId == this._newPlayer.Id);
 		}
-		if (flag)
+		if (allDocked)
 		{
 			for (int j = 0; j < characters.Count; j++)
 			{
@@ -115,8 +115,8 @@ public class PlayersCtrlPlayerChanged : GameCtrl.GCAction
 			}
 			if (characters[k].PlayerId == this._newPlayer.Id && !this._newPlayer.IsAI && !characters[k].Selectable.IsSelected)
 			{
-				GOE.FingerPush.Data data2 = new GOE.FingerPush.Data(GOE.FingerPush.VisualType.UNDER_CHARACTER);
-				GameCtrl.Push(new StartGOEffect("GOE_TutorialPush", characters[k].gameObject.transform, Vector3.zero, data2));
+				GOE.FingerPush.Data tutorialData = new GOE.FingerPush.Data(GOE.FingerPush.VisualType.UNDER_CHARACTER);
+				GameCtrl.Push(new StartGOEffect("GOE_TutorialPush", characters[k].gameObject.transform, Vector3.zero, tutorialData));
 			}
 		}
 		gameController.Playground.ProcessPlayerChange();
