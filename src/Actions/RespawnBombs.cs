@@ -16,10 +16,10 @@ public class RespawnBombs : GameCtrl.GCAction
 		GameObject bombsContainer = GameController.Get().BombsContainer;
 		for (int i = 0; i < bombsContainer.transform.childCount; i++)
 		{
-			Bomb component = bombsContainer.transform.GetChild(i).GetComponent<Bomb>();
-			if (component != null && component.PreparedForRespawn)
+			Bomb bomb = bombsContainer.transform.GetChild(i).GetComponent<Bomb>();
+			if (bomb != null && bomb.PreparedForRespawn)
 			{
-				component.Respawn();
+				bomb.Respawn();
 			}
 		}
 		return null;
