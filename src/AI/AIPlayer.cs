@@ -87,7 +87,7 @@ namespace AI
 
 		IEnumerator ProcessTargetedActionCoroutine ()
 		{
-			TargetedAction action = (_gameController.ActualAction as TargetedAction);
+			TargetedAction action = _gameController.ActualAction as TargetedAction;
 
 			yield return new WaitForSeconds (Random.Range (0.5f, 1f));
 

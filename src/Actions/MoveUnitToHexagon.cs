@@ -267,7 +267,7 @@ namespace Actions{
 					while (character.IsMoving){						
 						yield return null;
 					}
-                    ((Character)character).transform.forward = new Vector3(0, 0, 1);
+                    character.transform.forward = new Vector3(0, 0, 1);
 					Collectable collectable = _hexagon.AttachedUnit<Collectable>();
 					if (collectable != null){
 						TakeCollectable takeCollectable = new TakeCollectable(character, collectable, true);						

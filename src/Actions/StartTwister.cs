@@ -96,7 +96,7 @@ namespace Actions
 				{
 					Twister.Data data = new Twister.Data(targetsCopy);
 
-					StartGOEffect startGoe = new StartGOEffect("GOE_Twister", GameObject.Find("GObjects").transform, (Owner as MonoBehaviour).transform.position, data as GOEffect.EffectData);
+					StartGOEffect startGoe = new StartGOEffect("GOE_Twister", GameObject.Find("GObjects").transform, Owner.transform.position, data);
 					valdetix.GameCtrl.Push(startGoe);
 					StartGOEffectResult result = startGoe.Result as StartGOEffectResult;
 					Twister twister = result.EffectObject.GetComponent<Twister>();

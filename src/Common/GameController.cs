@@ -158,7 +158,7 @@ namespace Common {
 				var gameControllerAction = new GetGameController();
 				GameCtrl.Push(gameControllerAction);
 				if(gameControllerAction.Result != null) {
-					_instance = (((gameControllerAction.Result)) as GetGameControllerResult).Controller;
+					_instance = (gameControllerAction.Result as GetGameControllerResult).Controller;
 				}
 			}
 

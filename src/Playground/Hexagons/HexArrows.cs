@@ -236,7 +236,7 @@ namespace Playground.Hexagons {
             {
                 Hexagon hex = Hexagon.FindNearestHexagon(ArrowsNeighborsData[i].Locator, ArrowsNeighborsHexagons);
                 // Dock tiles are never counted as arrow destinations.
-                if (hex == (Hexagon)null || hex.Definition.HexagonType == HexagonType.DOCK)
+                if (hex == null || hex.Definition.HexagonType == HexagonType.DOCK)
                     continue;
 
                 // The locator name decides the group: one containing "1x" is an adjacent target,
@@ -386,7 +386,7 @@ namespace Playground.Hexagons {
                 Hexagon hexSelectablePair = Hexagon.FindNearestHexagon(bridges[i], hexagons);
                 // A bridge position with no tile under it blocks the path, as do detonators,
                 // bombs, characters, barriers and portals.
-                if (hexSelectablePair == (Hexagon)null)
+                if (hexSelectablePair == null)
                     return false;
 
                 if (hexSelectablePair.Definition.HexagonType == HexagonType.DETONATOR)
@@ -510,7 +510,7 @@ namespace Playground.Hexagons {
 
             for (int i = 0; i < ArrowsNeighborsData.Count; i++) {
                 Hexagon hex = Hexagon.FindNearestHexagon(ArrowsNeighborsData[i].Locator, ArrowsNeighborsHexagons);
-                if (hex == (Hexagon) null || hex.Definition.HexagonType == HexagonType.DOCK)
+                if (hex == null || hex.Definition.HexagonType == HexagonType.DOCK)
                     continue;
 
                 // Arrow tiles pass the hint on along their own arrows, so paths are shown through

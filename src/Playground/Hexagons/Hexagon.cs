@@ -340,7 +340,7 @@ namespace Playground.Hexagons
                 this.gameObject,
                 iTween.Hash(
                     "x", 0,
-                    "y", (float)this.gameObject.transform.eulerAngles.y + (float)angle,
+                    "y", this.gameObject.transform.eulerAngles.y + angle,
                     "z", 0,
                     "time", ROTATION_EFFECT_MOVEMENT_SPEED,
                     "easetype", iTween.EaseType.linear,

@@ -750,7 +750,7 @@ namespace Units.Characters
 						if(nearestHexagon)
 						{
 							FingerPush.Data data = new FingerPush.Data(FingerPush.VisualType.UNDER_CHARACTER);
-							GameCtrl.Push(new StartGOEffect("GOE_TutorialPushHexagon", gameObject.transform, nearestHexagon.transform.position - transform.position, (GOE.GOEffect.EffectData)data));
+							GameCtrl.Push(new StartGOEffect("GOE_TutorialPushHexagon", gameObject.transform, nearestHexagon.transform.position - transform.position, data));
 						}
 					}
 					else
@@ -807,7 +807,7 @@ namespace Units.Characters
 						if(nearestHexagonWithBomb && !nearestHexagonWithBombIsFree)
 						{
 							FingerPush.Data data = new FingerPush.Data(FingerPush.VisualType.UNDER_CHARACTER);
-							GameCtrl.Push(new StartGOEffect("GOE_TutorialPushHexagon", gameObject.transform, nearestHexagonWithBomb.transform.position - transform.position, (GOE.GOEffect.EffectData)data));
+							GameCtrl.Push(new StartGOEffect("GOE_TutorialPushHexagon", gameObject.transform, nearestHexagonWithBomb.transform.position - transform.position, data));
 						}
 						
 						
@@ -1187,7 +1187,7 @@ namespace Units.Characters
 				GOE.StartingVoteWin.Data data = new StartingVoteWin.Data();
 				data.Color = _gameController.PlayersController.GetPlayer(PlayerId).GetColor;
 				
-				StartGOEffect action = new StartGOEffect("GOE_startingVoteWin", gameObject.transform, Vector3.zero, (GOEffect.EffectData)data);
+				StartGOEffect action = new StartGOEffect("GOE_startingVoteWin", gameObject.transform, Vector3.zero, data);
 				GameCtrl.Push(action);
 				
 				GameCtrl.Push(new StartSfx("Starter_VoteWin", true));
@@ -2130,7 +2130,7 @@ namespace Units.Characters
 				if(!GameController.Get().PlayersController.GetActualPlayer.IsAI && PlayerId == GameController.Get().PlayersController.GetActualPlayer.Id)
 				{
 					FingerPush.Data data = new FingerPush.Data(FingerPush.VisualType.UNDER_CHARACTER);
-					StartGOEffect action = new StartGOEffect("GOE_TutorialFirstJumpPush", gameObject.transform, Vector3.zero, (GOEffect.EffectData)data);
+					StartGOEffect action = new StartGOEffect("GOE_TutorialFirstJumpPush", gameObject.transform, Vector3.zero, data);
 					action.UseCoroutine = false;
 					action.ExecuteImmediately = true;
 					GameCtrl.Push(action);
