@@ -34,8 +34,7 @@ namespace Playground.AreaGenerators {
 		}
 
 		protected GameObject CreateHexagon(GameObject prefabObj, Vector3 position, Transform parent) {
-			var prefab = prefabObj;
-			GameObject hex = Instantiate(prefab);
+			GameObject hex = Instantiate(prefabObj);
 
 			hex.transform.position = position;
 			// Always parents to HexagonsContainer; the parent argument is not used.

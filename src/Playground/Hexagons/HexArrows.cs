@@ -126,9 +126,7 @@ namespace Playground.Hexagons {
         }
 
         public override bool AttachUnit(Units.Unit unit) {
-            bool ret = base.AttachUnit(unit);
-
-            return ret;
+            return base.AttachUnit(unit);
         }
 
         public void ShowArrowedNeighbor()
