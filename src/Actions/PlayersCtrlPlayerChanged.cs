@@ -53,9 +53,9 @@ public class PlayersCtrlPlayerChanged : GameCtrl.GCAction
 
 	public override IEnumerator DoActionCoroutine(GameCtrl controller)
 	{
-		// The AI wait and the banner only run when the controller State is 1. In any other state
+		// The AI wait and the banner only run while the game is in progress. In any other state
 		// the coroutine ends at once.
-		if (controller.State == 1)
+		if (controller.State == (int)GameController.ControllerState.GAME_IN_PROGRESS)
 		{
 			AI.AIPlayer ai = (controller as GameController).GetComponent<AI.AIPlayer>();
 			while (ai.InProgress)
