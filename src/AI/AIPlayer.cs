@@ -645,15 +645,15 @@ namespace AI
 		/// </summary>
 		List<Character> AllCharacters(bool enemies)
 		{
-			List<Character> abc = GameController.Get ().CharactersList ();
+			List<Character> characters = GameController.Get ().CharactersList ();
 
 			while (true) {
 				bool changeDetected = false;
-				for (int i = 0; i < abc.Count; i++) {
-					if ((!enemies && abc [i].PlayerId != _player.Id) || 
-						(enemies && abc [i].PlayerId == _player.Id)) {
+				for (int i = 0; i < characters.Count; i++) {
+					if ((!enemies && characters [i].PlayerId != _player.Id) || 
+						(enemies && characters [i].PlayerId == _player.Id)) {
 						
-						abc.RemoveAt (i);
+						characters.RemoveAt (i);
 						changeDetected = true;
 						break;
 					}
@@ -666,7 +666,7 @@ namespace AI
 				break;
 			}
 		
-			return abc;
+			return characters;
 		}
 
 		Hexagon NearestHexagonTo(List<Hexagon> hexagons, Hexagon hexagon)

@@ -23,21 +23,21 @@ namespace Abilities
         public override IEnumerator ProcessCoroutine(AbilityData data)
 		{
             int ownerPlayerId = data.OwnerPlayerId;
-			List<Character> _characters = Common.GameController.Get().CharactersList();
-			if (_characters.Count == 0) yield break;
+			List<Character> characters = Common.GameController.Get().CharactersList();
+			if (characters.Count == 0) yield break;
 			Hexagon hexagon = null;
 			MoveUnitToHexagon moveToHexagon = null;
 			Character activeCharacter = null;
 			List<Character> correctCharacters = new List<Character> ();
 
-			for (int i = 0; i < _characters.Count; i++) {
+			for (int i = 0; i < characters.Count; i++) {
 				// Docked or shielded characters are never shuffled, whatever the shuffle type.
-				if (_characters [i].IsDocked || _characters [i].HasShield) continue;
-                if ((_shuffleType == ShuffleType.YOURS && _characters [i].PlayerId == ownerPlayerId) ||
-                    (_shuffleType == ShuffleType.ENEMIES && _characters [i].PlayerId != ownerPlayerId) ||
+				if (characters [i].IsDocked || characters [i].HasShield) continue;
+                if ((_shuffleType == ShuffleType.YOURS && characters [i].PlayerId == ownerPlayerId) ||
+                    (_shuffleType == ShuffleType.ENEMIES && characters [i].PlayerId != ownerPlayerId) ||
                     _shuffleType == ShuffleType.ALL) 
                 {
-                    correctCharacters.Add (_characters [i]);
+                    correctCharacters.Add (characters [i]);
 				}
 			}
 

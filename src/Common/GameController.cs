@@ -130,8 +130,8 @@ namespace Common {
 						infoList.RemoveCloneFromName();
 					}
 
-					LevelsList list = infoList.GetComponent<LevelsList>();
-					_levelInfo = list.InfoList.Find(x => { return x.LevelId == ActualLevelId; });
+					LevelsList levelsList = infoList.GetComponent<LevelsList>();
+					_levelInfo = levelsList.InfoList.Find(x => { return x.LevelId == ActualLevelId; });
 
 					// The island type only follows the level entry when one exists; otherwise it
 					// stays FOREST.
@@ -362,13 +362,13 @@ namespace Common {
 		/// hold at least one character, because it is only created by AddCharacterScript.
 		/// </summary>
 		public List<Character> CharactersList() {
-			List<Character> temp = new List<Character>();
+			List<Character> copy = new List<Character>();
 
 			for(int i = 0; i < _characters.Count; i++) {
-				temp.Add(_characters[i]);
+				copy.Add(_characters[i]);
 			}
 
-			return temp;
+			return copy;
 		}
 
 		/// <summary>
@@ -913,10 +913,10 @@ namespace Common {
 
 			yield return new WaitForSeconds(1.0f);
 
-			AIPlayer AI = GetComponent<AIPlayer>();
-			AI.ProcessMove(this, player);
+			AIPlayer aiPlayer = GetComponent<AIPlayer>();
+			aiPlayer.ProcessMove(this, player);
 
-			while(AI.InProgress) {
+			while(aiPlayer.InProgress) {
 				yield return null;
 			}
 		}

@@ -126,16 +126,16 @@ namespace Playground
 		/// </summary>
 		public static valdetix.Utils.ShortestPath.Node CreateGraphRecord(Hexagon startingHexagon, int index, List<Hexagon> hexagons, Dictionary<string, Hexagon> hexagonsMap)
 		{
-			Hexagon startngHexagon = hexagons[index];
+			Hexagon nodeHexagon = hexagons[index];
 
 			ShortestPathNode node = new ShortestPathNode();
 			node.name = string.Empty + index;
-			node.Hexagon = startngHexagon;
+			node.Hexagon = nodeHexagon;
 			
 			Dictionary<string, List<string>> distanceDict  = new Dictionary<string, List<string>>();
 
 			for (int i = 0; i < hexagons.Count; i++) {
-				if (startngHexagon.IsNeighbor(hexagons[i])) {
+				if (nodeHexagon.IsNeighbor(hexagons[i])) {
 					string id = GetKeyFromShortestPathHexagonsMap(hexagons[i], hexagonsMap);
 					distanceDict.Add(string.Empty + id, new List<string>() { id });
 				}

@@ -85,10 +85,10 @@ namespace Playground
 		private List<Bomb> Bombs()
 		{
 			List<Bomb> listToReturn = new List<Bomb>();
-			GameObject gameObject = GameObject.Find("GObjects/Bombs");
-			for (int i = 0; i < gameObject.transform.childCount; i++)
+			GameObject bombsContainer = GameObject.Find("GObjects/Bombs");
+			for (int i = 0; i < bombsContainer.transform.childCount; i++)
 			{
-				listToReturn.Add(gameObject.transform.GetChild(i).GetComponent<Bomb>());
+				listToReturn.Add(bombsContainer.transform.GetChild(i).GetComponent<Bomb>());
 			}
 			
 			return listToReturn;

@@ -159,9 +159,9 @@ namespace Units.Collectables
 
 			if (_onDestroyDelegate != null)
 			{
-				Callback<Powerup> m = _onDestroyDelegate as Callback<Powerup>;
-				if (m != null)
-					m(this);
+				Callback<Powerup> onDestroy = _onDestroyDelegate as Callback<Powerup>;
+				if (onDestroy != null)
+					onDestroy(this);
 			}
 
 			character.CreateOnCollectParticles();

@@ -141,8 +141,8 @@ namespace Units.Collectables
 				return;
 
 			// Check if powerup has reached the maximum amount on this game
-			int temp = _generateCounts[data.Name];
-			if (data.MaxCountPerGame != -1 && temp >= data.MaxCountPerGame)
+			int generatedCount = _generateCounts[data.Name];
+			if (data.MaxCountPerGame != -1 && generatedCount >= data.MaxCountPerGame)
 				return;
 
 			// Postpone creation while some mechanism is running
