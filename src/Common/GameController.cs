@@ -134,7 +134,7 @@ namespace Common {
 					_levelInfo = levelsList.InfoList.Find(x => { return x.LevelId == ActualLevelId; });
 
 					// The island type only follows the level entry when one exists; otherwise it
-					// stays FOREST.
+					// stays GREEN.
 					if(_levelInfo != null) {
 						_islandType = _levelInfo.IslandType;
 					}
