@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using valdetix; using static valdetix.GameCtrl; using GCController = valdetix.GameCtrl; // GCController/GCAction/GCResult: old names of GameCtrl and its nested types
+using valdetix; using static valdetix.GameCtrl;
 using Common;
 using Units;
 using Units.Characters;
@@ -20,7 +20,7 @@ namespace Actions
 		{
 			public StartTwister(Character owner) : base(owner) { UseCoroutine = true; }
 
-			override public GCResult DoActionBeforeCoroutine (GCController controller) 
+			override public GCResult DoActionBeforeCoroutine (GameCtrl controller) 
 			{
 				int ownerPlayerId = Owner.PlayerId;
 				List <Character> characters = GameController.Get().CharactersList();
@@ -71,7 +71,7 @@ namespace Actions
 				return null;
 			}
 		
-			override public IEnumerator DoActionCoroutine (GCController controller) 
+			override public IEnumerator DoActionCoroutine (GameCtrl controller) 
 			{
 				if (NoTargetsAvailable)
 					yield break;
@@ -113,7 +113,7 @@ namespace Actions
 
 			}
 
-			override public GCResult DoActionAfterCoroutine (GCController controller) 
+			override public GCResult DoActionAfterCoroutine (GameCtrl controller) 
 			{
 				return null;
 			}

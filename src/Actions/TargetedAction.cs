@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using valdetix; using static valdetix.GameCtrl; using GCController = valdetix.GameCtrl; // GCController/GCAction/GCResult: old names of GameCtrl and its nested types
+using valdetix; using static valdetix.GameCtrl;
 using Common;
 using Units;
 using Units.Characters;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using valdetix; using static valdetix.GameCtrl; using GCController = valdetix.GameCtrl; // GCController/GCAction/GCResult: old names of GameCtrl and its nested types
+using valdetix; using static valdetix.GameCtrl;
 using Common;
 using Playground.Hexagons;
 using GOE;
@@ -22,7 +22,7 @@ namespace Actions
 				UseCoroutine = true; 
 			}
 	
-			override public GCResult DoActionBeforeCoroutine (GCController controller) 
+			override public GCResult DoActionBeforeCoroutine (GameCtrl controller) 
 			{
 				List <Hexagon> hexagons = GameController.HexagonScripts();
 			
@@ -46,7 +46,7 @@ namespace Actions
 				return null;
 			}
 		
-			override public IEnumerator DoActionCoroutine (GCController controller) 
+			override public IEnumerator DoActionCoroutine (GameCtrl controller) 
 			{
 				if (NoTargetsAvailable)
 					yield break;
@@ -98,7 +98,7 @@ namespace Actions
 		
 			}
 
-			override public GCResult DoActionAfterCoroutine (GCController controller) 
+			override public GCResult DoActionAfterCoroutine (GameCtrl controller) 
 			{
 	
 				return null;

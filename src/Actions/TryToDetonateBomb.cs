@@ -1,5 +1,5 @@
 using UnityEngine;
-using valdetix; using static valdetix.GameCtrl; using GCController = valdetix.GameCtrl; // GCController/GCAction/GCResult: old names of GameCtrl and its nested types
+using valdetix; using static valdetix.GameCtrl;
 using Common;
 
 using Playground.Hexagons;
@@ -19,7 +19,7 @@ namespace Actions
 			this._hexagon = hexagon;
 		}
 	
-		override public GCResult DoActionBeforeCoroutine (GCController controller) 
+		override public GCResult DoActionBeforeCoroutine (GameCtrl controller) 
 		{
 			HexDetonator detonator = _hexagon as HexDetonator;
 
@@ -27,7 +27,7 @@ namespace Actions
 			// character, and only if that character holds a bomb; otherwise nothing happens.
 			if (detonator != null && _hexagon.Definition.PlayerId == _character.PlayerId && _character.HasBomb) 
 			{
-				GCController.Push(new DetonateBombOnHexagon(_character, detonator));
+				GameCtrl.Push(new DetonateBombOnHexagon(_character, detonator));
 			}
 
 			return null;

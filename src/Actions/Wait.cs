@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using valdetix; using static valdetix.GameCtrl; using GCController = valdetix.GameCtrl; // GCController/GCAction/GCResult: old names of GameCtrl and its nested types
+using valdetix; using static valdetix.GameCtrl;
 
 namespace Actions
 {
@@ -18,7 +18,7 @@ namespace Actions
 		/// <summary>
 		/// For example, Wait(0.5f) pauses for half a second of scaled game time.
 		/// </summary>
-		override public IEnumerator DoActionCoroutine (GCController controller)
+		override public IEnumerator DoActionCoroutine (GameCtrl controller)
 		{
 			yield return new WaitForSeconds(WaitingTime);
 		}
