@@ -262,7 +262,7 @@ namespace Touches
 		{
 			// Simulated touches use a fixed touch id and go through ProcessTouch directly,
 			// skipping the AI check in OnTouchBegan.
-			TTouch ttouch = new TTouch(999);
+			TTouch ttouch = new TTouch(Manager.SIMULATED_TOUCH_ID);
 			ttouch.ProcessTouchBegan(simulatedTouch.ActualPosition);
 			ProcessTouch(ttouch);
 		}
