@@ -82,31 +82,31 @@ namespace Touches
 				}
 			}
 			
-			int char_i = -1;
+			int characterIndex = -1;
 			// Only the first character hit is recorded; later characters keep their relative
 			// order.
 			for (int i = 0; i < allHits.Count; i++)
 			{
-				if (char_i == -1)
+				if (characterIndex == -1)
 				{
 					Units.Characters.Character character = allHits[i].transform.gameObject.GetComponent<Units.Characters.Character>();
 					if (character != null)
 					{
-						char_i = i;
+						characterIndex = i;
 					}
 				}
 			}
 			
 			//move character to zero position
-			if (char_i != -1)
+			if (characterIndex != -1)
 			{
 				// Rebuilt as a new list with the character first, then every other hit in its
 				// original order.
 				List<RaycastHit> newAllHits = new List<RaycastHit>();
-				newAllHits.Add(allHits[char_i]);
+				newAllHits.Add(allHits[characterIndex]);
 				for (int i = 0; i < allHits.Count; i++)
 				{
-					if (char_i == i)
+					if (characterIndex == i)
 					{
 						continue;
 					}
@@ -313,18 +313,18 @@ namespace Touches
 					// The last argument is true only for the jump out of the exit portal.
 					GameCtrl.Push(new Actions.MoveUnitToHexagon(oldCharacter, exitPortalHexagon, highlightedHexagons, true));
 					// switch hexagons before destination hexagon will be changed
-					Actions.SwitchHexagons sHexTLb = new Actions.SwitchHexagons(exitPortalHexagon, false);
-					sHexTLb.UseCoroutine = true;
-					sHexTLb.ExecuteImmediately = false;
-					GameCtrl.Push(sHexTLb);
+					Actions.SwitchHexagons switchHexagons = new Actions.SwitchHexagons(exitPortalHexagon, false);
+					switchHexagons.UseCoroutine = true;
+					switchHexagons.ExecuteImmediately = false;
+					GameCtrl.Push(switchHexagons);
 					// When the config asks for it, the entry portal is also switched, after the
 					// exit one.
 					if (Common.Config.Instance.ShuffleBothUsedPortalsAfterUse)
 					{
-						sHexTLb = new Actions.SwitchHexagons(newHexagon, false);
-						sHexTLb.UseCoroutine = true;
-						sHexTLb.ExecuteImmediately = false;
-						GameCtrl.Push(sHexTLb);
+						switchHexagons = new Actions.SwitchHexagons(newHexagon, false);
+						switchHexagons.UseCoroutine = true;
+						switchHexagons.ExecuteImmediately = false;
+						GameCtrl.Push(switchHexagons);
 					}
 				}
 				else
