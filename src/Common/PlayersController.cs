@@ -35,7 +35,7 @@ namespace Common
         {
             // Requires a current player set through StartWithPlayer. The lookup goes by Id, so ids
             // must be unique.
-            int playerIndex = IndexOfActuallayer();
+            int playerIndex = IndexOfActualPlayer();
             bool playerChanged = false;
             Player prevPlayer = null;
 
@@ -99,7 +99,7 @@ namespace Common
             }
         }//InitAllPlayers(
 
-        private int IndexOfActuallayer()
+        private int IndexOfActualPlayer()
         {
             return Players.FindIndex( delegate(Player item)
                                                 {
