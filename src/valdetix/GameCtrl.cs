@@ -134,15 +134,15 @@ namespace valdetix {
       }
       //------------------------------------
       
-      private static GameCtrl _gameState = null;
+      private static GameCtrl _controller = null;
       /// <summary>
       /// Skipped actions never reach a controller. The controller is looked up once by the object
       /// name "GameController" and cached; if none is found, the action is dropped silently.
       /// </summary>
       public static void Push(GCAction action) {
          if (action.MarkedForSkip) { return; }
-         if (_gameState == null) { var go = GameObject.Find("GameController"); if (go) _gameState = go.GetComponent<GameCtrl>(); }
-         if (_gameState) _gameState.PushAction(action);
+         if (_controller == null) { var go = GameObject.Find("GameController"); if (go) _controller = go.GetComponent<GameCtrl>(); }
+         if (_controller) _controller.PushAction(action);
       }
       public GameObject InstantiateEntity(string EntityName, GameObject parent) {
          // Loads from Resources/Prefabs/Entities by name and renames the clone to drop the
@@ -233,8 +233,8 @@ namespace valdetix {
          // A prioritized follow-up runs before anything queued, and the queue is not touched on
          // this path.
          if (action.GetPrioritizedActionsOnEnd()!=null && action.GetPrioritizedActionsOnEnd().Count>0) { 
-            var actionTmp = action.GetPrioritizedActionsOnEnd()[0];
-            StartForkCoroutine(ExecuteActionCoroutine(actionTmp));
+            var nextAction = action.GetPrioritizedActionsOnEnd()[0];
+            StartForkCoroutine(ExecuteActionCoroutine(nextAction));
             action.GetPrioritizedActionsOnEnd().RemoveAt(0);
             yield break;
          } else if (Queue.Count>0 && _runningCoroutinedActionName == string.Empty) {
@@ -242,8 +242,8 @@ namespace valdetix {
             // action (index 0) is taken.
             int index = Queue.FindIndex(x => x == action);
             if (index < Queue.Count - 1) {
-               var actionTmp = Queue[index + 1]; Queue.RemoveAt(index + 1);
-               StartForkCoroutine(ExecuteActionCoroutine(actionTmp));
+               var nextAction = Queue[index + 1]; Queue.RemoveAt(index + 1);
+               StartForkCoroutine(ExecuteActionCoroutine(nextAction));
             }
          }
       }
