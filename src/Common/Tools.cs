@@ -14,14 +14,14 @@ namespace Common
     /// </summary>
     public static Hexagon GetRaycastedHexagon(GameObject obj)
     {
-      RaycastHit[] rays = Physics.RaycastAll(new Vector3(obj.transform.position.x, 10.0f, obj.transform.position.z),
+      RaycastHit[] hits = Physics.RaycastAll(new Vector3(obj.transform.position.x, 10.0f, obj.transform.position.z),
                                               new Vector3(0.0f, -1.0f, 0.0f), 100.0f);            
       Hexagon hex = null;                                      
       // RaycastAll does not sort hits by distance. The first hit that carries a Hexagon is
       // returned, and null if none does.
-      for (int i = 0; i < rays.Length; i++) 
+      for (int i = 0; i < hits.Length; i++) 
       {
-        hex = rays[i].collider.gameObject.GetComponent<Hexagon>();
+        hex = hits[i].collider.gameObject.GetComponent<Hexagon>();
         if (hex != null)
         {
           return hex;

@@ -37,14 +37,14 @@ namespace GOE
         public override void ApplyEffectData(EffectData data)
         {
             base.ApplyEffectData(data);
-            var fgData = data as Data;
-            Debug.Assert(fgData != null, "GOE.FingerPush.ApplyEffectData(data) - data not found (wrong type of Data?)");
+            var fingerPushData = data as Data;
+            Debug.Assert(fingerPushData != null, "GOE.FingerPush.ApplyEffectData(data) - data not found (wrong type of Data?)");
             // Both named types hide the glow; only UNDER_CHARACTER also moves the finger.
-            if (fgData.VisualType == VisualType.PUSH_ROTATED_ARROWS_DOWN)
+            if (fingerPushData.VisualType == VisualType.PUSH_ROTATED_ARROWS_DOWN)
             {
                 _glowObject.SetActive(false);
             }
-            else if (fgData.VisualType == VisualType.UNDER_CHARACTER)
+            else if (fingerPushData.VisualType == VisualType.UNDER_CHARACTER)
             {
                 _glowObject.SetActive(false);
 

@@ -93,12 +93,12 @@ namespace GOE.Sfx
     public override void ApplyEffectData(EffectData data)
     {
       base.ApplyEffectData(data);
-      Data aData = data as Data;
-      if (aData == null) return;
-      _startDelay = aData.Delay;      
-      if (aData.PrefferedClipIndex >= 0 && aData.PrefferedClipIndex < _clips.Count)
+      Data audioData = data as Data;
+      if (audioData == null) return;
+      _startDelay = audioData.Delay;      
+      if (audioData.PrefferedClipIndex >= 0 && audioData.PrefferedClipIndex < _clips.Count)
       {
-        _audioSource.clip = _clips[aData.PrefferedClipIndex];
+        _audioSource.clip = _clips[audioData.PrefferedClipIndex];
       }//if
     }//ApplyEffectData()
     #endregion
