@@ -70,7 +70,7 @@ namespace GOE {
 			OnEffectEnd();
 		}
 
-		public new class Data : GOEffect.EffectData{
+		public class Data : GOEffect.EffectData{
 			public int PlayerId;
 			public Vector3 StartPosition;
 			public Vector3 EndPosition;

@@ -31,7 +31,7 @@ namespace GOE {
 			OnEffectEnd();
 		}
 
-		public new class Data : GOEffect.EffectData {
+		public class Data : GOEffect.EffectData {
 			public Color Color;
 		}
 	}

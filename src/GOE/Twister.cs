@@ -141,7 +141,7 @@ namespace GOE {
 			OnEffectEnd();
 		}
 
-		public new class Data : GOEffect.EffectData {
+		public class Data : GOEffect.EffectData {
 
 			private List<Units.Characters.Character> _targetedCharacters;
 
