@@ -329,8 +329,7 @@ namespace Touches
 				}
 				else
 				{
-					Actions.MoveUnitToHexagon moveUnit = new Actions.MoveUnitToHexagon(oldCharacter, newHexagon, highlightedHexagons, false);
-					GameCtrl.Push(moveUnit);
+					GameCtrl.Push(new Actions.MoveUnitToHexagon(oldCharacter, newHexagon, highlightedHexagons, false));
 				}
 				
 				return true;
