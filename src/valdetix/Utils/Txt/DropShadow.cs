@@ -16,13 +16,13 @@ namespace valdetix.Utils.Txt {
 							var shadowController = shadow.GetComponent<DropShadow> ();
 							shadowController.enabled = false;
 
-							var aux = new Vector3 (-0.2f, 0.2f, 0);
+							var offset = new Vector3 (-0.2f, 0.2f, 0);
 							// The offset grows with scale: at localScale 2 the shadow sits 0.4
 							// right and 0.4 down.
-							aux.Scale (transform.localScale);
+							offset.Scale (transform.localScale);
 
 							shadow.transform.parent = transform.parent;
-							shadow.transform.localPosition = transform.localPosition - aux;
+							shadow.transform.localPosition = transform.localPosition - offset;
 							shadow.transform.localRotation = transform.localRotation;
 							shadow.transform.localScale = transform.localScale;
 							shadow.hideFlags = HideFlags.NotEditable;
