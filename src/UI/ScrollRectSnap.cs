@@ -85,11 +85,11 @@ namespace UI
 
             int index = -1;
 
-            UI.MainMenu.ScrollRecord scoreRecord = null;
+            UI.MainMenu.ScrollRecord scrollRecord = null;
 
             // Throws a NullReferenceException when the content has no children, because
             // FindNearest returns null.
-            _target = FindNearest (null, ref index, ref scoreRecord).gameObject;
+            _target = FindNearest (null, ref index, ref scrollRecord).gameObject;
             RecomputeTargetPosition (_target);
             if (OnDragEndEvent != null)
             {
@@ -116,14 +116,14 @@ namespace UI
 
             int index = -1;
 
-            UI.MainMenu.ScrollRecord scoreRecord = null;
+            UI.MainMenu.ScrollRecord scrollRecord = null;
 
-            Transform t0 = FindNearest (null, ref index, ref scoreRecord);
+            Transform t0 = FindNearest (null, ref index, ref scrollRecord);
 
             int index0 = index;
 
             // index is overwritten here, which is why the first page's index was saved in index0.
-            Transform t1 = FindNearest (t0, ref index, ref scoreRecord);
+            Transform t1 = FindNearest (t0, ref index, ref scrollRecord);
 
             float totalDistance = Vector3.Distance (t0.position, t1.position) * 0.5f;
             float dist = Vector3.Distance (transform.position, t0.position);
@@ -201,9 +201,9 @@ namespace UI
 					|| (_scroll.velocity.x > -_velocitySnappingFactor && _scroll.velocity.x <= 0)) 
 				{
                     int index = -1;
-                    UI.MainMenu.ScrollRecord scoreRecord = null;
+                    UI.MainMenu.ScrollRecord scrollRecord = null;
 
-                    GameObject target = FindNearest (null, ref index, ref scoreRecord).gameObject;
+                    GameObject target = FindNearest (null, ref index, ref scrollRecord).gameObject;
 
                     if (_forcedTarget != null)
                     {
