@@ -60,11 +60,11 @@ namespace UI
         /// </summary>
         public int ActualPageIndex (ref UI.MainMenu.ScrollRecord scrollRecord)
         {
-            int retVal = -1;
+            int pageIndex = -1;
 
-            FindNearest (null, ref retVal, ref scrollRecord);
+            FindNearest (null, ref pageIndex, ref scrollRecord);
 
-            return retVal;
+            return pageIndex;
         }
 
         public int PageIndex (GameObject pageObj)
@@ -118,21 +118,21 @@ namespace UI
 
             UI.MainMenu.ScrollRecord scrollRecord = null;
 
-            Transform t0 = FindNearest (null, ref index, ref scrollRecord);
+            Transform nearest = FindNearest (null, ref index, ref scrollRecord);
 
-            int index0 = index;
+            int nearestIndex = index;
 
-            // index is overwritten here, which is why the first page's index was saved in index0.
-            Transform t1 = FindNearest (t0, ref index, ref scrollRecord);
+            // index is overwritten here, which is why the first page's index was saved in nearestIndex.
+            Transform secondNearest = FindNearest (nearest, ref index, ref scrollRecord);
 
-            float totalDistance = Vector3.Distance (t0.position, t1.position) * 0.5f;
-            float dist = Vector3.Distance (transform.position, t0.position);
+            float totalDistance = Vector3.Distance (nearest.position, secondNearest.position) * 0.5f;
+            float dist = Vector3.Distance (transform.position, nearest.position);
 
 			if(dist > totalDistance )
 			{
 				// Past the halfway point from an end page there is no further page, so the result
 				// is clamped at 1.
-				if(index0 == 0 || index0 == _content.transform.childCount - 1)
+				if(nearestIndex == 0 || nearestIndex == _content.transform.childCount - 1)
 				{
 					return 1.0f;
 				}                
@@ -222,17 +222,17 @@ namespace UI
                     // _elasticity * deltaTime above 1 overshoots.
                     _content.transform.position = Vector3.Lerp (_content.transform.position, _targetPosition, _elasticity * Time.deltaTime);
 
-                    float round0 = Tools.Round( _content.transform.position.x, 2);
-                    float round1 = Tools.Round( _content.transform.position.y, 2);
-                    float round2 = Tools.Round( _content.transform.position.z, 2);
+                    float roundedX = Tools.Round( _content.transform.position.x, 2);
+                    float roundedY = Tools.Round( _content.transform.position.y, 2);
+                    float roundedZ = Tools.Round( _content.transform.position.z, 2);
 
                     // Once every axis matches to 2 decimals, the position is snapped exactly and
                     // the targets are cleared, so a new target can be chosen.
-                    if( Mathf.Approximately(round0, Tools.Round (_targetPosition.x, 2)) &&
-                        Mathf.Approximately(round1, Tools.Round (_targetPosition.y, 2)) &&
-                        Mathf.Approximately(round2, Tools.Round (_targetPosition.z, 2)))
+                    if( Mathf.Approximately(roundedX, Tools.Round (_targetPosition.x, 2)) &&
+                        Mathf.Approximately(roundedY, Tools.Round (_targetPosition.y, 2)) &&
+                        Mathf.Approximately(roundedZ, Tools.Round (_targetPosition.z, 2)))
                     {
-                        _content.transform.position = new Vector3 (round0, round1, round2);
+                        _content.transform.position = new Vector3 (roundedX, roundedY, roundedZ);
                         _target = null;
                         _forcedTarget = null;
                     }
