@@ -78,8 +78,8 @@ namespace UI
 
         public void CreateStarterParticlesGOE(GameObject clockHand)
         {
-            // If several characters share WinnerId, the last one wins; if none do, line 435
-            // throws.
+            // If several characters share WinnerId, the last one wins; if none do, setting
+            // EndPosition below throws.
             Character[] characters = GameObject.Find("GObjects/Characters").GetComponentsInChildren<Character>();
             Character winnerChar = null;
             for (int i = 0; i < characters.Length; i++)
