@@ -90,7 +90,7 @@ namespace UI
                 }
             }
 
-            StarterParticles.Data gamData = new StarterParticles.Data();
+            StarterParticles.Data particlesData = new StarterParticles.Data();
             // Maps the clock hand from this UI camera to the main camera through viewport
             // coordinates, so the particles start where the hand appears on screen, 1.5 units in
             // front of the main camera so they sit in view.
@@ -102,11 +102,11 @@ namespace UI
             go.transform.parent = camera.transform.parent;
             go.transform.position = camera.transform.position;
             go.transform.rotation = camera.transform.rotation;
-            gamData.StartPosition = handPos;
-            gamData.EndPosition = winnerChar.transform.position;
-            gamData.PlayerId = WinnerId;
+            particlesData.StartPosition = handPos;
+            particlesData.EndPosition = winnerChar.transform.position;
+            particlesData.PlayerId = WinnerId;
 
-            StartGOEffect startGOEffect = new StartGOEffect("GOE_StarterParticles", GameObject.Find("GObjects").transform, Vector3.zero, gamData);
+            StartGOEffect startGOEffect = new StartGOEffect("GOE_StarterParticles", GameObject.Find("GObjects").transform, Vector3.zero, particlesData);
             GameCtrl.Push(startGOEffect);
 
             // Reads the result right after Push, which requires Push to process the effect
