@@ -70,7 +70,7 @@ namespace UI
 			
 			valdetix.GameCtrl.Push(new Actions.ShowUIClouds(0f) { UseCoroutine = true });
 
-			valdetix.GameCtrl.Push(new Actions.RestartScene(1));
+			valdetix.GameCtrl.Push(new Actions.RestartScene(Common.Config.SCENE_MAINMENU));
 		}
 
 		public void ProcessPauseButton()

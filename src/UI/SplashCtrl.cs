@@ -26,7 +26,7 @@ namespace UI
             if (Time.timeSinceLevelLoad > _startingTime + _duration )
             {
                 // Called every frame after the delay until the level load takes over.
-                Application.LoadLevel(1);
+                Application.LoadLevel(Config.SCENE_MAINMENU);
             }
         }
     }

@@ -220,7 +220,7 @@ namespace UI.Result
 			}
 			else {
 				// Scene index 1 is loaded as the main menu.
-				LoadNewScene(1);
+				LoadNewScene(Config.SCENE_MAINMENU);
 			}
 		}
 
