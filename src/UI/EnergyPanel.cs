@@ -150,12 +150,12 @@ namespace UI
 		}
 
 		/// <summary>
-		/// Ignored while the game controller is in state 2. This throws if no game controller was
+		/// Ignored once the game has finished. This throws if no game controller was
 		/// set up before a show message arrives.
 		/// </summary>
 		void Show(bool value)
 		{
-			if (_gameController.State == 2) return;
+			if (_gameController.State == (int)Common.GameController.ControllerState.GAME_FINISHED) return;
 
 			if (PanelState == State.HIDE)
 			{
