@@ -183,8 +183,8 @@ namespace UI
 
 		private void Show(int value)
 		{
-			// Customization messages carry a value; only 1 reacts.
-			if( value != 1 )
+			// Customization messages carry where it was opened from; only PAUSE reacts.
+			if( value != (int)CharacterCustomization.Customization.OpenFrom.PAUSE )
 				return;
 
 			Show();
@@ -214,7 +214,7 @@ namespace UI
 
 		private void Hide(int value)
 		{
-			if( value != 1 )
+			if( value != (int)CharacterCustomization.Customization.OpenFrom.PAUSE )
 				return;
 
 			Hide();
