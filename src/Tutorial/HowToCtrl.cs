@@ -204,19 +204,19 @@ namespace Tutorial
 		/// </summary>
 		private void UpdateActiveForObjects()
 		{
-			int value = -1;
+			int stageId = -1;
 			foreach (KeyValuePair<GameObject, Vector3> pair in _charactersDict)
 			{
 				Units.Unit unit = pair.Key.GetComponent<Units.Unit>();
-				value = unit.HowToPlayStageId;
-				pair.Key.SetActive(value == _actualSegment);
+				stageId = unit.HowToPlayStageId;
+				pair.Key.SetActive(stageId == _actualSegment);
 			}
 
 			foreach (KeyValuePair<GameObject, Vector3> pair in _bombsDict)
 			{
 				Units.Unit unit = pair.Key.GetComponent<Units.Unit>();
-				value = unit.HowToPlayStageId;
-				pair.Key.SetActive(value == _actualSegment);
+				stageId = unit.HowToPlayStageId;
+				pair.Key.SetActive(stageId == _actualSegment);
 			}
 		}
 	}
