@@ -21,9 +21,9 @@ namespace UI.MainMenu {
 		/// </summary>
 		public void ProcessDotTouch(BaseEventData data) {
 			var objName = data.selectedObject.name;
-			var temp	= objName.Substring(objName.IndexOf("PageID_") + 7);
+			var pageIdText	= objName.Substring(objName.IndexOf("PageID_") + 7);
 			var pageId	= -1;
-			int.TryParse(temp, out pageId);
+			int.TryParse(pageIdText, out pageId);
 			_scrollRectSnap.GoToPage(pageId);
 		}
 
