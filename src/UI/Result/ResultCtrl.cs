@@ -464,18 +464,18 @@ namespace UI.Result
 
 			// Each shown button starts after its own random delay of up to one second, staggering
 			// the attention animations.
-			float value = UnityEngine.Random.Range(0, 1.0f);
+			float delay = UnityEngine.Random.Range(0, 1.0f);
 			if ( _facebookFunctionalityContainer.activeInHierarchy == true ) {
-				if (value > 0) {
-					yield return new WaitForSeconds(value);
+				if (delay > 0) {
+					yield return new WaitForSeconds(delay);
 				}
 				_fbSpecialRewardAnimator.SetTrigger("Start");
 			}
 
 			if (_videoFunctionalityContainer.activeInHierarchy == true) {
-				value = UnityEngine.Random.Range(0, 1.0f);
-				if (value > 0) {
-					yield return new WaitForSeconds(value);
+				delay = UnityEngine.Random.Range(0, 1.0f);
+				if (delay > 0) {
+					yield return new WaitForSeconds(delay);
 				}
 				_videoSpecialRewardAnimator.SetTrigger("Start");
 			}
@@ -487,9 +487,9 @@ namespace UI.Result
 					if (_collectionButtonAnimator != null) {
 						_collectionButtonAnimator.SetTrigger("Stop");
 					}
-					value = UnityEngine.Random.Range(0, 1.0f);
-					if (value > 0) {
-						yield return new WaitForSeconds(value);
+					delay = UnityEngine.Random.Range(0, 1.0f);
+					if (delay > 0) {
+						yield return new WaitForSeconds(delay);
 					}
 					_nextLevelButtonAnimator.SetTrigger("Start");
 				}
@@ -499,9 +499,9 @@ namespace UI.Result
 					if (_nextLevelButtonAnimator != null) {
 						_nextLevelButtonAnimator.SetTrigger("Stop");
 					}
-					value = UnityEngine.Random.Range(0, 1.0f);
-					if (value > 0) {
-						yield return new WaitForSeconds(value);
+					delay = UnityEngine.Random.Range(0, 1.0f);
+					if (delay > 0) {
+						yield return new WaitForSeconds(delay);
 					}
 					_collectionButtonAnimator.SetTrigger("Start");
 				}
