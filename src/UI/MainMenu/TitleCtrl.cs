@@ -178,18 +178,18 @@ namespace UI.MainMenu
             UpdateTitleGraphicsVisibility(false);
         }
 
-        void UpdateTitleGraphicsPosition(float delta)
+        void UpdateTitleGraphicsPosition(float progress)
         {
             // Progress 0 keeps the title at its origin; progress 1 lifts it by the full
             // show-to-hide distance.
-            _titleObj.transform.position = new Vector3(_origin.x, _origin.y + delta * Vector3.Distance(_showTrans.position, _hideTrans.position), _origin.z);
+            _titleObj.transform.position = new Vector3(_origin.x, _origin.y + progress * Vector3.Distance(_showTrans.position, _hideTrans.position), _origin.z);
 
             for (var i = 0; i < _titlePlayersCounters.Length; i++)
             {
-                _titlePlayersCounters[i].UpdateProgress(delta);
+                _titlePlayersCounters[i].UpdateProgress(progress);
             }
             // At progress 1 the chain moves up by one full canvas height, off the screen.
-            _chainRectTransform.anchoredPosition = new Vector2(_chainOriginTransform.x, _chainOriginTransform.y + delta * _uiCanvas.GetComponent<RectTransform>().sizeDelta.y);
+            _chainRectTransform.anchoredPosition = new Vector2(_chainOriginTransform.x, _chainOriginTransform.y + progress * _uiCanvas.GetComponent<RectTransform>().sizeDelta.y);
             _buyButtonObj.transform.position = _buyBuyttonLocatorObj.transform.position;
         }
 
