@@ -311,11 +311,11 @@ namespace UI.Result
 			GameObject newCharacter = Instantiate(Resources.Load(path)) as GameObject;
 			RemoveCloneFromName(newCharacter);
 			path = "Prefabs/Common/Materials/Characters/" + characterName + "Materials";
-			GameObject textureContainer = Instantiate(Resources.Load(path)) as GameObject;
+			GameObject materialsContainer = Instantiate(Resources.Load(path)) as GameObject;
 			// The body material is the child of the materials prefab named after the player id, so
 			// each player id needs a matching child.
-			Material bodyMat = textureContainer.transform.Find("" + actualPlayerId).renderer.material;
-			Material shadowMat = textureContainer.transform.Find("Shadow").renderer.material;
+			Material bodyMat = materialsContainer.transform.Find("" + actualPlayerId).renderer.material;
+			Material shadowMat = materialsContainer.transform.Find("Shadow").renderer.material;
 
 			Renderer[] renderers = newCharacter.GetComponentsInChildren<Renderer>();
 			for (int i = 0; i < renderers.Length; i++) {
@@ -390,7 +390,7 @@ namespace UI.Result
 
 			Destroy(newCharacter.GetComponent<Character>());
 			Destroy(_characterModel);
-			Destroy(textureContainer);
+			Destroy(materialsContainer);
 		}
 
 
