@@ -312,12 +312,12 @@ namespace UI
 			if( Mathf.Approximately(_energyFill.rectTransform.localScale.x, _expectedProgress) )
 				return;
 
-			float mod = Mathf.Abs(_energyFill.rectTransform.localScale.x - _expectedProgress);
+			float remainingGap = Mathf.Abs(_energyFill.rectTransform.localScale.x - _expectedProgress);
 
 			if( _scrollEdgeParticlesDecrement.isPlaying || _scrollEdgeParticlesIncrement.isPlaying )
 			{
 				// Edge particles stop once the remaining gap falls under 10% of the full bar.
-				if( mod < (_originLocalScaleX) * 0.1f )
+				if( remainingGap < (_originLocalScaleX) * 0.1f )
 				{
 					_scrollEdgeParticlesIncrement.Stop();
 					_scrollEdgeParticlesDecrement.Stop();
