@@ -40,7 +40,7 @@ namespace UI
         public enum Direction{ LEFT, RIGHT, UP, DOWN };
 
         /// <summary>
-        /// Stored only; the shown code never calls OnMovementEnd, so this callback is not invoked
+        /// Stored only; nothing here calls OnMovementEnd, so this callback is not invoked
         /// from here.
         /// </summary>
         public void SetOnMovementEndDelegate(Callback<Direction, bool, bool> callback)
