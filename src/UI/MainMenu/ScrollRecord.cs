@@ -76,11 +76,11 @@ namespace UI.MainMenu {
 		}
 
 		private void OnEnable() {
-			MessengerGlobal<int>.AddListener("UI.MainMenu.ShowDeatilTitleButton.MSG_SHOW_ACTUAL_PLAYGROUND_DETAIL",ShowActualRecord);
+			MessengerGlobal<int>.AddListener(ShowDetailTitleButton.MSG_SHOW_ACTUAL_PLAYGROUND_DETAIL,ShowActualRecord);
 		}
 
 		private void OnDisable() {
-			MessengerGlobal<int>.RemoveListener("UI.MainMenu.ShowDeatilTitleButton.MSG_SHOW_ACTUAL_PLAYGROUND_DETAIL",ShowActualRecord);
+			MessengerGlobal<int>.RemoveListener(ShowDetailTitleButton.MSG_SHOW_ACTUAL_PLAYGROUND_DETAIL,ShowActualRecord);
 		}
 
 		private void ShowActualRecord(int value) {
