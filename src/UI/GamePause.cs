@@ -70,7 +70,7 @@ namespace UI
 			
 			valdetix.GameCtrl.Push(new Actions.ShowUIClouds(0f) { UseCoroutine = true });
 
-			valdetix.GameCtrl.Push(new Actions.RestartScene(1));
+			valdetix.GameCtrl.Push(new Actions.RestartScene(Common.Config.SCENE_MAINMENU));
 		}
 
 		public void ProcessPauseButton()
@@ -183,8 +183,8 @@ namespace UI
 
 		private void Show(int value)
 		{
-			// Customization messages carry a value; only 1 reacts.
-			if( value != 1 )
+			// Customization messages carry where it was opened from; only PAUSE reacts.
+			if( value != (int)CharacterCustomization.Customization.OpenFrom.PAUSE )
 				return;
 
 			Show();
@@ -214,7 +214,7 @@ namespace UI
 
 		private void Hide(int value)
 		{
-			if( value != 1 )
+			if( value != (int)CharacterCustomization.Customization.OpenFrom.PAUSE )
 				return;
 
 			Hide();

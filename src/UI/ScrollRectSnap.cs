@@ -40,7 +40,7 @@ namespace UI
         public enum Direction{ LEFT, RIGHT, UP, DOWN };
 
         /// <summary>
-        /// Stored only; the shown code never calls OnMovementEnd, so this callback is not invoked
+        /// Stored only; nothing here calls OnMovementEnd, so this callback is not invoked
         /// from here.
         /// </summary>
         public void SetOnMovementEndDelegate(Callback<Direction, bool, bool> callback)
@@ -60,11 +60,11 @@ namespace UI
         /// </summary>
         public int ActualPageIndex (ref UI.MainMenu.ScrollRecord scrollRecord)
         {
-            int retVal = -1;
+            int pageIndex = -1;
 
-            FindNearest (null, ref retVal, ref scrollRecord);
+            FindNearest (null, ref pageIndex, ref scrollRecord);
 
-            return retVal;
+            return pageIndex;
         }
 
         public int PageIndex (GameObject pageObj)
@@ -85,11 +85,11 @@ namespace UI
 
             int index = -1;
 
-            UI.MainMenu.ScrollRecord scoreRecord = null;
+            UI.MainMenu.ScrollRecord scrollRecord = null;
 
             // Throws a NullReferenceException when the content has no children, because
             // FindNearest returns null.
-            _target = FindNearest (null, ref index, ref scoreRecord).gameObject;
+            _target = FindNearest (null, ref index, ref scrollRecord).gameObject;
             RecomputeTargetPosition (_target);
             if (OnDragEndEvent != null)
             {
@@ -116,23 +116,23 @@ namespace UI
 
             int index = -1;
 
-            UI.MainMenu.ScrollRecord scoreRecord = null;
+            UI.MainMenu.ScrollRecord scrollRecord = null;
 
-            Transform t0 = FindNearest (null, ref index, ref scoreRecord);
+            Transform nearest = FindNearest (null, ref index, ref scrollRecord);
 
-            int index0 = index;
+            int nearestIndex = index;
 
-            // index is overwritten here, which is why the first page's index was saved in index0.
-            Transform t1 = FindNearest (t0, ref index, ref scoreRecord);
+            // index is overwritten here, which is why the first page's index was saved in nearestIndex.
+            Transform secondNearest = FindNearest (nearest, ref index, ref scrollRecord);
 
-            float totalDistance = Vector3.Distance (t0.position, t1.position) * 0.5f;
-            float dist = Vector3.Distance (transform.position, t0.position);
+            float totalDistance = Vector3.Distance (nearest.position, secondNearest.position) * 0.5f;
+            float dist = Vector3.Distance (transform.position, nearest.position);
 
 			if(dist > totalDistance )
 			{
 				// Past the halfway point from an end page there is no further page, so the result
 				// is clamped at 1.
-				if(index0 == 0 || index0 == _content.transform.childCount - 1)
+				if(nearestIndex == 0 || nearestIndex == _content.transform.childCount - 1)
 				{
 					return 1.0f;
 				}                
@@ -201,9 +201,9 @@ namespace UI
 					|| (_scroll.velocity.x > -_velocitySnappingFactor && _scroll.velocity.x <= 0)) 
 				{
                     int index = -1;
-                    UI.MainMenu.ScrollRecord scoreRecord = null;
+                    UI.MainMenu.ScrollRecord scrollRecord = null;
 
-                    GameObject target = FindNearest (null, ref index, ref scoreRecord).gameObject;
+                    GameObject target = FindNearest (null, ref index, ref scrollRecord).gameObject;
 
                     if (_forcedTarget != null)
                     {
@@ -222,17 +222,17 @@ namespace UI
                     // _elasticity * deltaTime above 1 overshoots.
                     _content.transform.position = Vector3.Lerp (_content.transform.position, _targetPosition, _elasticity * Time.deltaTime);
 
-                    float round0 = Tools.Round( _content.transform.position.x, 2);
-                    float round1 = Tools.Round( _content.transform.position.y, 2);
-                    float round2 = Tools.Round( _content.transform.position.z, 2);
+                    float roundedX = Tools.Round( _content.transform.position.x, 2);
+                    float roundedY = Tools.Round( _content.transform.position.y, 2);
+                    float roundedZ = Tools.Round( _content.transform.position.z, 2);
 
                     // Once every axis matches to 2 decimals, the position is snapped exactly and
                     // the targets are cleared, so a new target can be chosen.
-                    if( Mathf.Approximately(round0, Tools.Round (_targetPosition.x, 2)) &&
-                        Mathf.Approximately(round1, Tools.Round (_targetPosition.y, 2)) &&
-                        Mathf.Approximately(round2, Tools.Round (_targetPosition.z, 2)))
+                    if( Mathf.Approximately(roundedX, Tools.Round (_targetPosition.x, 2)) &&
+                        Mathf.Approximately(roundedY, Tools.Round (_targetPosition.y, 2)) &&
+                        Mathf.Approximately(roundedZ, Tools.Round (_targetPosition.z, 2)))
                     {
-                        _content.transform.position = new Vector3 (round0, round1, round2);
+                        _content.transform.position = new Vector3 (roundedX, roundedY, roundedZ);
                         _target = null;
                         _forcedTarget = null;
                     }

@@ -220,7 +220,7 @@ namespace UI.Result
 			}
 			else {
 				// Scene index 1 is loaded as the main menu.
-				LoadNewScene(1);
+				LoadNewScene(Config.SCENE_MAINMENU);
 			}
 		}
 
@@ -311,11 +311,11 @@ namespace UI.Result
 			GameObject newCharacter = Instantiate(Resources.Load(path)) as GameObject;
 			RemoveCloneFromName(newCharacter);
 			path = "Prefabs/Common/Materials/Characters/" + characterName + "Materials";
-			GameObject textureContainer = Instantiate(Resources.Load(path)) as GameObject;
+			GameObject materialsContainer = Instantiate(Resources.Load(path)) as GameObject;
 			// The body material is the child of the materials prefab named after the player id, so
 			// each player id needs a matching child.
-			Material bodyMat = textureContainer.transform.Find("" + actualPlayerId).renderer.material;
-			Material shadowMat = textureContainer.transform.Find("Shadow").renderer.material;
+			Material bodyMat = materialsContainer.transform.Find("" + actualPlayerId).renderer.material;
+			Material shadowMat = materialsContainer.transform.Find("Shadow").renderer.material;
 
 			Renderer[] renderers = newCharacter.GetComponentsInChildren<Renderer>();
 			for (int i = 0; i < renderers.Length; i++) {
@@ -390,7 +390,7 @@ namespace UI.Result
 
 			Destroy(newCharacter.GetComponent<Character>());
 			Destroy(_characterModel);
-			Destroy(textureContainer);
+			Destroy(materialsContainer);
 		}
 
 
@@ -464,18 +464,18 @@ namespace UI.Result
 
 			// Each shown button starts after its own random delay of up to one second, staggering
 			// the attention animations.
-			float value = UnityEngine.Random.Range(0, 1.0f);
+			float delay = UnityEngine.Random.Range(0, 1.0f);
 			if ( _facebookFunctionalityContainer.activeInHierarchy == true ) {
-				if (value > 0) {
-					yield return new WaitForSeconds(value);
+				if (delay > 0) {
+					yield return new WaitForSeconds(delay);
 				}
 				_fbSpecialRewardAnimator.SetTrigger("Start");
 			}
 
 			if (_videoFunctionalityContainer.activeInHierarchy == true) {
-				value = UnityEngine.Random.Range(0, 1.0f);
-				if (value > 0) {
-					yield return new WaitForSeconds(value);
+				delay = UnityEngine.Random.Range(0, 1.0f);
+				if (delay > 0) {
+					yield return new WaitForSeconds(delay);
 				}
 				_videoSpecialRewardAnimator.SetTrigger("Start");
 			}
@@ -487,9 +487,9 @@ namespace UI.Result
 					if (_collectionButtonAnimator != null) {
 						_collectionButtonAnimator.SetTrigger("Stop");
 					}
-					value = UnityEngine.Random.Range(0, 1.0f);
-					if (value > 0) {
-						yield return new WaitForSeconds(value);
+					delay = UnityEngine.Random.Range(0, 1.0f);
+					if (delay > 0) {
+						yield return new WaitForSeconds(delay);
 					}
 					_nextLevelButtonAnimator.SetTrigger("Start");
 				}
@@ -499,9 +499,9 @@ namespace UI.Result
 					if (_nextLevelButtonAnimator != null) {
 						_nextLevelButtonAnimator.SetTrigger("Stop");
 					}
-					value = UnityEngine.Random.Range(0, 1.0f);
-					if (value > 0) {
-						yield return new WaitForSeconds(value);
+					delay = UnityEngine.Random.Range(0, 1.0f);
+					if (delay > 0) {
+						yield return new WaitForSeconds(delay);
 					}
 					_collectionButtonAnimator.SetTrigger("Start");
 				}
